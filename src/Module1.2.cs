@@ -1,0 +1,1097 @@
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+
+using HPCPlugin;
+using std;
+using ATL;
+using Gdiplus;
+
+ internal unsafe partial class Module1
+{
+	/// <summary>
+	/// Copies _N wide characters into a buffer of _N1 and turns the errno from wmemcpy_s into an
+	/// MFC exception: 0 and 80 return quietly, 12 throws a memory exception, and 22, 34 or any
+	/// other code throws an invalid-argument exception.
+	/// </summary>
+	internal static void dfe(char* _S1, uint _N1, char* _S2, uint _N)
+	{
+		switch (wmemcpy_s(_S1, _N1, _S2, _N))
+		{
+		case 0:
+		{
+			return;
+		}
+		case 12:
+		{
+			AfxThrowMemoryException();
+			return;
+		}
+		case 22:
+		{
+			AfxThrowInvalidArgException();
+			return;
+		}
+		case 34:
+		{
+			AfxThrowInvalidArgException();
+			return;
+		}
+		case 80:
+		{
+			return;
+		}
+		}
+		AfxThrowInvalidArgException();
+	}
+
+	/// <summary>
+	/// An nSrcLength of -1 means the source is zero-terminated. Its length is then counted here and
+	/// the terminator is copied as well.
+	/// </summary>
+	internal static void dff(char* pszDest, int nDestLength, char* pszSrc, int nSrcLength)
+	{
+		// A null source with -1 gives a length of 1 (0 plus the terminator), so wmemcpy_s still
+		// receives the null source and reports an error code.
+		if (nSrcLength == -1)
+		{
+			int b;
+			if (pszSrc == null)
+			{
+				b = 0;
+			}
+			else
+			{
+				char* a = pszSrc;
+				if (*(short*)(pszSrc) != 0)
+				{
+                    do
+                    {
+                        a += 1;
+                    }
+					while(*(short*)(a) != 0);
+					
+				}
+				b = (int)(a - pszSrc);
+			}
+			// The +1 includes the terminating zero. For example, "abc" gives b = 3 and copies 4
+			// characters.
+			nSrcLength = b + 1;
+		}
+        // A negative destination or source length becomes a very large uint here, so wmemcpy_s
+        // sees it as an oversized count.
+        switch (wmemcpy_s(pszDest, (uint)nDestLength, pszSrc, (uint)nSrcLength))
+        {
+            case 0:
+                {
+                    return;
+                }
+            case 12:
+                {
+                    AfxThrowMemoryException();
+                    return;
+                }
+            case 22:
+                {
+                    AfxThrowInvalidArgException();
+                    return;
+                }
+            case 34:
+                {
+                    AfxThrowInvalidArgException();
+                    return;
+                }
+            case 80:
+                {
+                    return;
+                }
+        }
+        AfxThrowInvalidArgException();
+    }
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static bool dfg(CStringData* a)
+	{
+		sbyte b;
+		// True when the int at offset 12 of the string data is above 1, which means the buffer is
+		// referenced more than once.
+		if (*(int*)((long)a + 12L) > 1)
+		{
+			b = 1;
+		}
+		else
+		{
+			b = 0;
+		}
+		return unchecked((byte)b) != 0;
+	}
+
+	internal static void* dfi(CStringData* a)
+	{
+		// The characters start 16 bytes past the header.
+		return (void*)((long)a + 16L);
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static bool dfp(CPluginAPI* a, uint id)
+	{
+		return false;
+	}
+
+	internal static void dfq(CPluginAPI* a, uint id)
+	{
+	}
+
+	internal static ce* dfr(ce* a)
+	{
+		return a;
+	}
+
+	internal static bz* dfs(bz* a)
+	{
+		return a;
+	}
+
+	internal static cb* dft(cb* a)
+	{
+		*(int*)((void*)a) = 0;
+		*(int*)((long)a + 4L) = 0;
+		*(int*)((long)a + 8L) = 0;
+		return a;
+	}
+
+	internal static cc* dfu(cc* a, _Zero_then_variadic_args_t A_0)
+	{
+		*(int*)((void*)a) = 0;
+		*(int*)((long)a + 4L) = 0;
+		*(int*)((long)a + 8L) = 0;
+		return a;
+	}
+
+	internal static bw* dfv(bw* a)
+	{
+		*(int*)((void*)a) = 0;
+		*(int*)((long)a + 4L) = 0;
+		*(int*)((long)a + 8L) = 0;
+		return a;
+	}
+
+	internal static bq* dfw(bq* a)
+	{
+		*(int*)((void*)a) = 0;
+		*(int*)((long)a + 4L) = 0;
+		*(int*)((long)a + 8L) = 0;
+		return a;
+	}
+
+	internal static void dfy(bq* a)
+	{
+		dfx(a);
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static bool IsWindowRTL(HWND__* hwnd)
+	{
+		sbyte b;
+		// 4194304 is 0x00400000, the WS_EX_LAYOUTRTL bit of the extended style (index -20,
+		// GWL_EXSTYLE). A handle that is not a window always counts as left-to-right.
+		if (IsWindow(hwnd) != 0 && (int)(GetWindowLongW(hwnd, -20) & 4194304U) != 0)
+		{
+			b = 1;
+		}
+		else
+		{
+			b = 0;
+		}
+		return unchecked((byte)b) != 0;
+	}
+
+	/// <summary>
+	/// Undoes the mirroring transform only when the flag at offset 0 is non-zero. A failure status
+	/// is stored at offset 4 of the Graphics object and is not thrown.
+	/// </summary>
+	internal static void dgc(AdjustForRTL* a)
+	{
+		if (*(int*)((void*)a) != 0)
+		{
+			Status b;
+			Gdiplus.Graphics* c = *(Gdiplus.Graphics**)((long)a + 4L);
+			b = GdipResetWorldTransform(*(GpGraphics**)c);
+			if (b != 0)
+			{
+				*(int*)((long)c + 4L) = (int)b;
+			}
+		}
+	}
+
+	internal static void dgf(ig* a)
+	{
+		AdjustForRTL* b = *(AdjustForRTL**)((void*)a);
+		if (b != null)
+		{
+			dgn(b, 1U);
+		}
+	}
+
+	/// <summary>
+	/// Move assignment. _Right is cleared before the old object is destroyed, so that destroying it
+	/// cannot reach the pointer being moved in. Self-assignment does nothing.
+	/// </summary>
+	internal static ig* dgg(ig* a, ig* _Right)
+	{
+		if (a != _Right)
+		{
+			AdjustForRTL* b;
+			AdjustForRTL* c = *(AdjustForRTL**)((void*)_Right);
+			*(int*)((void*)_Right) = 0;
+			b = *(AdjustForRTL**)((void*)a);
+			*(AdjustForRTL**)((void*)a) = c;
+			if (b != null)
+			{
+				dgn(b, 1U);
+			}
+		}
+		return a;
+	}
+
+	internal static ig* dgh(ig* a)
+	{
+		*(int*)((void*)a) = 0;
+		return a;
+	}
+
+	internal static ii* dgi(ih* a)
+	{
+		return (ii*)(a);
+	}
+
+	/// <summary>
+	/// Installs _Ptr before destroying the previous object, which makes the slot hold the new
+	/// pointer even while the old one is being torn down.
+	/// </summary>
+	internal static void dgj(ig* a, AdjustForRTL* _Ptr)
+	{
+		AdjustForRTL* b = *(AdjustForRTL**)((void*)a);
+		*(AdjustForRTL**)((void*)a) = _Ptr;
+		if (b != null)
+		{
+			dgn(b, 1U);
+		}
+	}
+
+	/// <summary>
+	/// Gives up ownership: the caller receives the pointer, and the slot is cleared so it will not
+	/// delete the object a second time.
+	/// </summary>
+	internal static AdjustForRTL* dgk(ig* a)
+	{
+		AdjustForRTL* b = *(AdjustForRTL**)((void*)a);
+		*(int*)((void*)a) = 0;
+		return b;
+	}
+
+	internal static AdjustForRTL* dgl(ig* a)
+	{
+		return *(AdjustForRTL**)((void*)a);
+	}
+
+	internal static void dgm(ii* a, AdjustForRTL* _Ptr)
+	{
+		if (_Ptr != null)
+		{
+			dgn(_Ptr, 1U);
+		}
+	}
+
+	/// <summary>
+	/// Resets the world transform when the flag is set. Bit 0 of A_0 also frees the 8-byte object,
+	/// and a zero A_0 only resets the transform.
+	/// </summary>
+	internal static void* dgn(AdjustForRTL* a, uint A_0)
+	{
+		if (*(int*)((void*)a) != 0)
+		{
+			Status b;
+			Gdiplus.Graphics* c = *(Gdiplus.Graphics**)((long)a + 4L);
+			b = GdipResetWorldTransform(*(GpGraphics**)c);
+			if (b != 0)
+			{
+				*(int*)((long)c + 4L) = (int)b;
+			}
+		}
+		if ((A_0 & 1U) != 0U)
+		{
+			delete((void*)a, 8U);
+		}
+		return a;
+	}
+
+	internal static ii* dgo(ij* a)
+	{
+		return (ii*)(a);
+	}
+
+	internal static AdjustForRTL** dgp(ih* a)
+	{
+		return (AdjustForRTL**)(a);
+	}
+
+	internal static AdjustForRTL** ejf(ih* a)
+	{
+		return (AdjustForRTL**)(a);
+	}
+
+	internal static AdjustForRTL** dgq(ij* a)
+	{
+		return (AdjustForRTL**)(a);
+	}
+
+	internal static AdjustForRTL** ejg(ij* a)
+	{
+		return (AdjustForRTL**)(a);
+	}
+
+	internal static ii* dgs(ii* _Arg)
+	{
+		return _Arg;
+	}
+
+	internal static ih* dgt(ih* a, AdjustForRTL* _Ptr)
+	{
+		*(AdjustForRTL**)((void*)a) = _Ptr;
+		return a;
+	}
+
+	internal static ig* dgh(ig* a, AdjustForRTL* _Ptr)
+	{
+		*(AdjustForRTL**)((void*)a) = _Ptr;
+		return a;
+	}
+
+	internal static HWND__** dgu(HWND__** _Arg)
+	{
+		return _Arg;
+	}
+
+	internal static Gdiplus.Graphics** dgv(Gdiplus.Graphics** _Arg)
+	{
+		return _Arg;
+	}
+
+	internal static ij* dgw(ij* a, _Zero_then_variadic_args_t __unnamed000, AdjustForRTL** b)
+	{
+		*(int*)((void*)a) = *(int*)((void*)b);
+		return a;
+	}
+
+	internal static AdjustForRTL** dgx(AdjustForRTL** _Arg)
+	{
+		return _Arg;
+	}
+
+	internal static int GetObject(void* h, int c, void* pv)
+	{
+		return GetObjectW(h, c, pv);
+	}
+
+	internal static Status ctt(Graphics* a, Image* image, int x, int y, int width, int height)
+	{
+		Status b;
+		GpImage* c;
+		if (image != null)
+		{
+			c = *(GpImage**)((long)image + 4L);
+		}
+		else
+		{
+			c = null;
+		}
+		// A null image is passed on as a null native image, so GDI+ reports the error itself and
+		// does not fail here. A non-zero status is also kept as the Graphics object's last status.
+		b = GdipDrawImageRectI(*(GpGraphics**)((void*)a), c, x, y, width, height);
+		Status g;
+		if (b != 0)
+		{
+			*(int*)((long)a + 4L) = (int)b;
+			g = b;
+		}
+		else
+		{
+			g = 0;
+		}
+		return g;
+	}
+
+	internal static Status ctt(Graphics* a, Image* image, Rect* rect)
+	{
+		Status b;
+		int h;
+		int l;
+		GpImage* c;
+		int n;
+		int p;
+		Status g;
+		// The Rect is laid out as X, Y, Width, Height at offsets 0, 4, 8 and 12.
+		p = *(int*)((long)rect + 12L);
+		n = *(int*)((long)rect + 8L);
+		l = *(int*)((long)rect + 4L);
+		h = *(int*)((void*)rect);
+		if (image != null)
+		{
+			c = *(GpImage**)((long)image + 4L);
+		}
+		else
+		{
+			c = null;
+		}
+		b = GdipDrawImageRectI(*(GpGraphics**)((void*)a), c, h, l, n, p);
+		if (b != 0)
+		{
+			*(int*)((long)a + 4L) = (int)b;
+			g = b;
+		}
+		else
+		{
+			g = 0;
+		}
+		return g;
+	}
+
+	internal static byte dha(Color* a)
+	{
+		// The byte at offset 3 of an ARGB value is alpha.
+		return *(byte*)((long)a + 3L);
+	}
+
+	internal static byte dhb(Color* a)
+	{
+		return *(byte*)((long)a + 3L);
+	}
+
+	internal static Status dhc(Bitmap* a, int x, int y, Color* color)
+	{
+		uint g = *(uint*)((void*)color);
+		var b = GdipBitmapSetPixel(*(GpBitmap**)((long)a + 4L), x, y, g);
+		Status c;
+		if (b != 0)
+		{
+			*(int*)((long)a + 8L) = (int)b;
+			c = b;
+		}
+		else
+		{
+			c = 0;
+		}
+		return c;
+	}
+
+	internal static byte dhd(Color* a)
+	{
+		return unchecked((byte)(*(short*)((long)a + 2L)));
+	}
+
+	internal static byte dhe(Color* a)
+	{
+		return unchecked((byte)(*(int*)((void*)a) >> 8));
+	}
+
+	internal static byte dhf(Color* a)
+	{
+		return unchecked((byte)(*(int*)((void*)a)));
+	}
+
+	internal static byte dhg(Color* a)
+	{
+		return unchecked((byte)(*(short*)((long)a + 2L)));
+	}
+
+	internal static byte dhh(Color* a)
+	{
+		return unchecked((byte)(*(int*)((void*)a) >> 8));
+	}
+
+	internal static byte dhi(Color* a)
+	{
+		return unchecked((byte)(*(int*)((void*)a)));
+	}
+
+	internal static uint dhj(Color* a)
+	{
+		uint b = *(uint*)((void*)a);
+		// Builds a COLORREF (0x00BBGGRR) from ARGB by swapping the red and blue bytes. For
+		// example, 0xFF112233 becomes 0x00332211.
+		return (((byte)(b >> 8) | (uint)((uint)(byte)b << 8)) << 8 | (byte)(b >> 16));
+	}
+
+	internal static void dhk(Color* a, uint argb)
+	{
+		*(int*)((void*)a) = (int)argb;
+	}
+
+	internal static Color* cue(Color* a)
+	{
+		*(int*)((void*)a) = -16777216;
+		return a;
+	}
+
+	internal static HINSTANCE__* AfxGetInstanceHandle()
+	{
+		return *(HINSTANCE__**)((long)AfxGetModuleState() + 8L);
+	}
+
+	internal static void dht(Image* a, GpImage* nativeImage)
+	{
+		*(GpImage**)((long)a + 4L) = nativeImage;
+	}
+
+	internal static Status dhu(Graphics* a)
+	{
+		var b = GdipResetWorldTransform(*(GpGraphics**)((void*)a));
+		Status c;
+		if (b != 0)
+		{
+			*(int*)((long)a + 4L) = (int)b;
+			c = b;
+		}
+		else
+		{
+			c = 0;
+		}
+		return c;
+	}
+
+	internal static Status dhv(Graphics* a, float sx, float sy, MatrixOrder order)
+	{
+		var b = GdipScaleWorldTransform(*(GpGraphics**)((void*)a), sx, sy, order);
+		Status c;
+		if (b != 0)
+		{
+			*(int*)((long)a + 4L) = (int)b;
+			c = b;
+		}
+		else
+		{
+			c = 0;
+		}
+		return c;
+	}
+
+	internal static Status dhw(Graphics* a, float dx, float dy, MatrixOrder order)
+	{
+		var b = GdipTranslateWorldTransform(*(GpGraphics**)((void*)a), dx, dy, order);
+		Status c;
+		if (b != 0)
+		{
+			*(int*)((long)a + 4L) = (int)b;
+			c = b;
+		}
+		else
+		{
+			c = 0;
+		}
+		return c;
+	}
+
+	internal static CRuntimeClass* dhx()
+	{
+		return efg();
+	}
+
+	internal static AFX_MSGMAP* did(COneHPButton* a)
+	{
+		return die();
+	}
+
+	/// <summary>
+	/// After enabling or disabling, the button is repainted at once through its own DC, and that DC
+	/// is released after the paint.
+	/// </summary>
+	internal static int dig(COneHPButton* a, int bEnable)
+	{
+		int c;
+		c = eff((CWnd*)a, bEnable);
+		CDC* pDC = efe(GetDC(*(HWND__**)((long)a + 32L)));
+		dii(a, pDC);
+		ReleaseDC(*(HWND__**)((long)a + 32L), *(HDC__**)((long)pDC + 4L));
+		return c;
+	}
+
+	internal static int dik(COneHPButton* a, uint wparam, int lparam)
+	{
+		*(int*)((long)a + 216L) = 0;
+		InvalidateRect(*(HWND__**)((long)a + 32L), null, 0);
+		return 0;
+	}
+
+	internal static uint dim(COneHPButton* a)
+	{
+		int b;
+		if (*(int*)((long)a + 224L) == 0)
+		{
+			b = 32;
+		}
+		else
+		{
+			b = 16;
+		}
+		// 8192 is 0x2000 (DLGC_BUTTON). It is combined with 32 (DLGC_DEFPUSHBUTTON) or 16
+		// (DLGC_UNDEFPUSHBUTTON), depending on the field at offset 224.
+		return (uint)(b | 8192);
+	}
+
+	internal static void dio(CRect* a, int x, int y)
+	{
+		InflateRect((tagRECT*)a, -x, -y);
+	}
+
+	internal static void dip(CWnd* a, int bErase)
+	{
+		InvalidateRect(*(HWND__**)((long)a + 32L), null, bErase);
+	}
+
+	/// <summary>
+	/// Grows a GDI+ Rect by dx and dy on every side. The width and height gain twice those amounts,
+	/// so dx = 2 turns {10, 10, 50, 20} into {8, 10, 54, 20}.
+	/// </summary>
+	internal static void diq(Rect* a, int dx, int dy)
+	{
+        *(int*)((void*)a) -= dx;
+        *(int*)((long)a + 4L) -= dy;
+        *(int*)((long)a + 8L) += dx << 1;
+        *(int*)((long)a + 12L) += dy << 1;
+    }
+
+	internal static CWnd* dir()
+	{
+		return edm(GetFocus());
+	}
+
+	internal static RectF* diu(RectF* a, float x, float y, float width, float height)
+	{
+		*(float*)((void*)a) = x;
+		*(float*)((long)a + 4L) = y;
+		*(float*)((long)a + 8L) = width;
+		*(float*)((long)a + 12L) = height;
+		return a;
+	}
+
+	internal static PointF* div(PointF* a, float x, float y)
+	{
+		*(float*)((void*)a) = x;
+		*(float*)((long)a + 4L) = y;
+		return a;
+	}
+
+	internal static void diw(StringFormat* a)
+	{
+		GdipDeleteStringFormat(*(GpStringFormat**)((void*)a));
+	}
+
+	internal static StringFormat* dix(StringFormat* a, int formatFlags, ushort language)
+	{
+		*(int*)((void*)a) = 0;
+		*(int*)((long)a + 4L) = (int)GdipCreateStringFormat(formatFlags, language, (GpStringFormat**)a);
+		return a;
+	}
+
+	internal static void diy(Font* a)
+	{
+		GdipDeleteFont(*(GpFont**)((void*)a));
+	}
+
+	internal static void diz(Font* a, GpFont* Font)
+	{
+		*(GpFont**)((void*)a) = Font;
+	}
+
+	internal static void djb(FontFamily* a)
+	{
+		GdipDeleteFontFamily(*(GpFontFamily**)((void*)a));
+	}
+
+	internal static FontFamily* djc(FontFamily* a, char* name, FontCollection* fontCollection)
+	{
+		GpFontCollection* b;
+		*(int*)((void*)a) = 0;
+		if (fontCollection != null)
+		{
+			b = *(GpFontCollection**)((long)fontCollection + 4L);
+		}
+		else
+		{
+			b = null;
+		}
+		*(int*)((long)a + 4L) = (int)GdipCreateFontFamilyFromName(name, b, (GpFontFamily**)a);
+		return a;
+	}
+
+	internal static int djd(CWnd* a, CDC* pDC)
+	{
+		return ReleaseDC(*(HWND__**)((long)a + 32L), *(HDC__**)((long)pDC + 4L));
+	}
+
+	internal static CDC* dje(CWnd* a)
+	{
+		return efe(GetDC(*(HWND__**)((long)a + 32L)));
+	}
+
+	internal static int djf(Rect* a)
+	{
+        return *(int*)((long)a + 8L) + *(int*)((void*)a);
+    }
+
+	internal static int djg(Rect* a)
+	{
+        return *(int*)((long)a + 12L) + *(int*)((long)a + 4L);
+    }
+
+	internal static Color* cue(Color* a, byte r, byte g, byte b)
+	{
+		*(int*)((void*)a) = ((((r | unchecked((int)0xFFFFFF00)) << 8) | g) << 8) | b;
+		return a;
+	}
+
+	internal static Status ctt(Graphics* a, Image* image, Point* destPoints, int count)
+	{
+		// GDI+ accepts only 3 points (a parallelogram) or 4 points. Any other count is refused
+		// with InvalidParameter before the native call is made.
+		switch (count)
+		{
+		case 3:
+		case 4:
+			Status b;
+			Status g;
+			GpImage* c;
+			if (image != null)
+			{
+				c = *(GpImage**)((long)image + 4L);
+			}
+			else
+			{
+				c = null;
+			}
+			b = GdipDrawImagePointsI(*(GpGraphics**)((void*)a), c, destPoints, count);
+			if (b != 0)
+			{
+				*(int*)((long)a + 4L) = (int)b;
+				g = b;
+			}
+			else
+			{
+				g = 0;
+			}
+			return g;
+		}
+		*(int*)((long)a + 4L) = (int)Status.InvalidParameter;
+		return Status.InvalidParameter;
+	}
+
+	internal static Rect* cup(Rect* a)
+	{
+        *(int*)((long)a + 12L) = 0;
+        *(int*)((long)a + 8L) = 0;
+        *(int*)((long)a + 4L) = 0;
+        *(int*)((void*)a) = 0;
+        return a;
+    }
+
+	internal static CRuntimeClass* djh()
+	{
+		return efg();
+	}
+
+	internal static AFX_MSGMAP* djn(COneHPCheckBox* a)
+	{
+		return djo();
+	}
+
+	internal static int djq(COneHPCheckBox* a, int bEnable)
+	{
+		int c;
+		c = eff((CWnd*)a, bEnable);
+		CDC* pDC = efe(GetDC(*(HWND__**)((long)a + 32L)));
+		dju(a, pDC);
+		ReleaseDC(*(HWND__**)((long)a + 32L), *(HDC__**)((long)pDC + 4L));
+		return c;
+	}
+
+	internal static void djs(COneHPCheckBox* a, int nCheck)
+	{
+		int c;
+		// 241 is BM_SETCHECK. Any non-zero nCheck, indeterminate included, is cached as a checked
+		// flag of 1 at offset 184, and dkb reads that flag.
+		SendMessageW(*(HWND__**)((long)a + 32L), 241u, (uint)nCheck, 0);
+		int b;
+		if (nCheck == 0)
+		{
+			c = 0;
+		}
+		else
+		{
+			c = 1;
+		}
+		b = c;
+		*(sbyte*)((long)a + 184L) = (sbyte)b;
+		InvalidateRect(*(HWND__**)((long)a + 32L), null, 0);
+	}
+
+	internal static CRect* djv(COneHPCheckBox* a, CRect* b)
+	{
+        *(int*)((void*)b) = 0;
+        *(int*)((long)b + 4L) = 0;
+        *(int*)((long)b + 8L) = 0;
+        *(int*)((long)b + 12L) = 0;
+        
+        GetClientRect(*(HWND__**)((long)a + 32L), (tagRECT*)b);
+        *(int*)((void*)b) += -3;
+        InflateRect((tagRECT*)b, -2, -2);
+        if (IsWindowRTL(*(HWND__**)((long)a + 32L)))
+        {
+            int c;
+            var g = *(int*)((void*)b);
+            c = g + 1;
+            *(int*)((long)b + 8L) += c - g;
+            *(int*)((void*)b) = c;
+        }
+        return b;
+    }
+
+	internal static int djx(COneHPCheckBox* a, uint wparam, int lparam)
+	{
+		*(int*)((long)a + 180L) = 0;
+		InvalidateRect(*(HWND__**)((long)a + 32L), null, 0);
+		return 0;
+	}
+
+	internal static void djy(COneHPCheckBox* a, tagDRAWITEMSTRUCT* A_0)
+	{
+	}
+
+	internal static int djz(COneHPCheckBox* a, CDC* pDC)
+	{
+		return 1;
+	}
+
+	internal static int dka(COneHPCheckBox* a, uint wparam, int lparam)
+	{
+		djs(a, unchecked((int)wparam));
+		return 0;
+	}
+
+	internal static int dkb(COneHPCheckBox* a, uint wparam, int lparam)
+	{
+		sbyte b;
+		if (*(byte*)((long)a + 184L) == 0)
+		{
+			b = 0;
+		}
+		else
+		{
+			b = 1;
+		}
+		return unchecked((byte)b);
+	}
+
+	internal static int dkc(CRect* a)
+	{
+        return *(int*)((long)a + 8L) - *(int*)((void*)a);
+    }
+
+	internal static void dkd(CRect* a, int x)
+	{
+        *(int*)((long)a + 8L) += x - *(int*)((void*)a);
+        *(int*)((void*)a) = x;
+    }
+
+	internal static void dke(CWnd* a, tagRECT* lpRect)
+	{
+		GetClientRect(*(HWND__**)((long)a + 32L), lpRect);
+	}
+
+	internal static Status dkf(Graphics* a, TextRenderingHint newMode)
+	{
+		var b = GdipSetTextRenderingHint(*(GpGraphics**)((void*)a), newMode);
+		Status c;
+		if (b != 0)
+		{
+			*(int*)((long)a + 4L) = (int)b;
+			c = b;
+		}
+		else
+		{
+			c = 0;
+		}
+		return c;
+	}
+
+	internal static PointF* div(PointF* a)
+	{
+		*(float*)((long)a + 4L) = 0f;
+		*(float*)((void*)a) = 0f;
+		return a;
+	}
+
+	internal static void dkg(Rect* a, int dx, int dy)
+	{
+		*(int*)((void*)a) += dx;
+		*(int*)((long)a + 4L) += dy;
+	}
+
+	internal static void dkh(Color* a, uint rgb)
+	{
+		*(int*)((void*)a) = (((((byte)rgb | unchecked((int)0xFFFFFF00)) << 8) | (byte)((uint)(ushort)rgb >> 8)) << 8) | (byte)(rgb >> 16);
+	}
+
+	internal static void dki(CDC* a, tagRECT* lpRect)
+	{
+		DrawFocusRect(*(HDC__**)((long)a + 4L), lpRect);
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static bool dkj(COneHPComboBox* a)
+	{
+		// True when bit 13 of the value returned by efw is clear.
+		return (byte)(~(efw((CWnd*)a) >> 13) & 1u) != 0;
+	}
+
+	internal static CRuntimeClass* dkk()
+	{
+		return efv();
+	}
+
+	internal static AFX_MSGMAP* dkq(COneHPComboBox* a)
+	{
+		return dkr();
+	}
+
+	internal static void dks(COneHPComboBox* a)
+	{
+		efu((CWnd*)a);
+		efr((CWnd*)a, 1);
+	}
+
+	internal static CRect* dkw(COneHPComboBox* a, CRect* b)
+	{
+        *(int*)((void*)b) = 0;
+        *(int*)((long)b + 4L) = 0;
+        *(int*)((long)b + 8L) = 0;
+        *(int*)((long)b + 12L) = 0;
+
+        GetClientRect(*(HWND__**)((long)a + 32L), (tagRECT*)b);
+
+        *(int*)((void*)b) += 2;
+        *(int*)((long)b + 4L) += 2;
+        *(int*)((long)b + 8L) += -32;
+        *(int*)((long)b + 12L) += -2;
+        return b;
+    }
+
+	internal static CRect* dkx(COneHPComboBox* a, CRect* b)
+	{
+        *(int*)((void*)b) = 0;
+        *(int*)((long)b + 4L) = 0;
+        *(int*)((long)b + 8L) = 0;
+        *(int*)((long)b + 12L) = 0;
+
+        GetClientRect(*(HWND__**)((long)a + 32L), (tagRECT*)b);
+        var u = *(int*)((long)b + 8L);
+        *(int*)((void*)b) = u - 31;
+        *(int*)((long)b + 4L) += 2;
+        *(int*)((long)b + 8L) = u - 2;
+        *(int*)((long)b + 12L) += -2;
+        return b;
+    }
+
+	internal static HBRUSH__* dkz(COneHPComboBox* a, CDC* pDC, CWnd* pWnd, uint nCtlColor)
+	{
+		// Stock object 0 is WHITE_BRUSH. A stock brush must never be deleted by the caller.
+		return (HBRUSH__*)GetStockObject(0);
+	}
+
+	internal static int dlb(COneHPComboBox* a, CDC* pDC)
+	{
+		return 1;
+	}
+
+	internal static int dld(COneHPComboBox* a, uint wparam, int lparam)
+	{
+		*(int*)((long)a + 148L) = 0;
+		InvalidateRect(*(HWND__**)((long)a + 32L), null, 0);
+		return 0;
+	}
+
+	internal static void dle(COneHPComboBox* a, tagMEASUREITEMSTRUCT* A_0)
+	{
+		*(int*)((long)A_0 + 16L) = 20;
+	}
+
+	internal static CGdiObject* dlg(CDC* a, CGdiObject* pObject)
+	{
+		void* b;
+		if (pObject == null)
+		{
+			b = null;
+		}
+		else
+		{
+			b = *(void**)((long)pObject + 4L);
+		}
+		return efp(*(HDC__**)((long)a + 4L), b);
+	}
+
+	internal static int dlh(CDC* a, int x, int y, int nWidth, int nHeight, CDC* pSrcDC, int xSrc, int ySrc, uint dwRop)
+	{
+		HDC__* b;
+		if (pSrcDC == null)
+		{
+			b = null;
+		}
+		else
+		{
+			b = *(HDC__**)((long)pSrcDC + 4L);
+		}
+		return BitBlt(*(HDC__**)((long)a + 4L), x, y, nWidth, nHeight, b, xSrc, ySrc, dwRop);
+	}
+
+	internal static int dli(CDC* a, tagRECT* lpRect)
+	{
+        return Rectangle(*(HDC__**)((long)a + 4L), *(int*)((void*)lpRect),*(int*) ((long)lpRect + 4L),*(int*) ((long)lpRect + 8L),*(int*) ((long)lpRect + 12L));
+    }
+
+	internal static tagRECT* dll(CRect* a)
+	{
+		return (tagRECT*)(a);
+	}
+
+	internal static int dlm(CDC* a, int x, int y, uint nOptions, tagRECT* lpRect, gr* str, int* lpDxWidths)
+	{
+		return ExtTextOutW(*(HDC__**)((long)a + 4L), x, y, nOptions, lpRect, edl((gx*)(str)),(uint) eew((gx*)(str)), lpDxWidths);
+	}
+
+	internal static int dln(CDC* a, int x, int y, int nWidth, int nHeight, uint dwRop)
+	{
+		return PatBlt(*(HDC__**)((long)a + 4L), x, y, nWidth, nHeight, dwRop);
+	}
+
+	internal static int GetTextMetrics(HDC__* hdc, tagTEXTMETRICW* lptm)
+	{
+		return GetTextMetricsW(hdc, lptm);
+	}
+
+	internal static int dlo(CDC* a, tagTEXTMETRICW* lpMetrics)
+	{
+		// The handle is read from offset 8 and not offset 4 as in the other CDC helpers. In MFC,
+		// offset 8 is the attribute DC, which is where text metrics come from.
+		return GetTextMetricsW(*(HDC__**)((long)a + 8L), lpMetrics);
+	}
+
+	internal static int dlp(CDC* a, tagTEXTMETRICW* lpMetrics)
+	{
+		return GetTextMetricsW(*(HDC__**)((long)a + 8L), lpMetrics);
+	}
+
+	internal static int dlq(CComboBox* a)
+	{
+		// 327 is CB_GETCURSEL, which returns -1 (CB_ERR) when no item is selected.
+		return SendMessageW(*(HWND__**)((long)a + 32L), 327u, 0u, 0);
+	}
+}

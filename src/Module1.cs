@@ -1,0 +1,1008 @@
+using System.Runtime.InteropServices;
+
+internal partial class Module1 {
+    /// <summary>
+    /// Byte stride of one FileList entry. Every pointer step, count and capacity in the list
+    /// helpers multiplies or divides by it, so it must match the native entry size.
+    /// </summary>
+    private const int FileListEntrySize = 48;
+    /// <summary>
+    /// This is the largest element count whose byte size fits in 32 bits: 89478485 * 48 =
+    /// 4294967280, and one more entry would exceed uint.MaxValue.
+    /// </summary>
+    private const uint MaxFileListCount = 89478485u;
+    /// <summary>
+    /// A negative HRESULT, so callers testing for failure see it. 0 means success.
+    /// </summary>
+    private const int ArithmeticOverflowResult = -2147024362;
+
+    /// <summary>
+    /// The native handle is nulled first, so it holds null if GdipCreatePen2 fails. The returned
+    /// status is kept at +4 as the pen's last status. The width is in world units, and the pen uses
+    /// the brush's native handle at +4.
+    /// </summary>
+    internal static unsafe Gdiplus.Pen* ConstructPen(Gdiplus.Pen* pen, Gdiplus.Brush* brush, float width) {
+        *(Gdiplus.GpPen**)pen = null;
+        *(Gdiplus.Status*)((byte*)pen + 4) = GdipCreatePen2(*(Gdiplus.GpBrush**)((byte*)brush + 4), width, Gdiplus.Unit.UnitWorld, (Gdiplus.GpPen**)pen);
+        return pen;
+    }
+
+    /// <summary>
+    /// Only failures are recorded, so an Ok never clears an earlier error. The status returned is
+    /// the one passed in.
+    /// </summary>
+    internal static unsafe Gdiplus.Status SetGraphicsStatus(Gdiplus.Graphics* graphics, Gdiplus.Status status) {
+        if (status != Gdiplus.Status.Ok) {
+            *(Gdiplus.Status*)((byte*)graphics + 4) = status;
+            return status;
+        }
+        return Gdiplus.Status.Ok;
+    }
+
+    /// <summary>
+    /// A failed fill stores its status at +4 of the Graphics, the same slot that SetGraphicsStatus
+    /// uses.
+    /// </summary>
+    internal static unsafe Gdiplus.Status FillRectangle(Gdiplus.Graphics* graphics, Gdiplus.Brush* brush, int x, int y, int width, int height) {
+        Gdiplus.Status status = GdipFillRectangleI(*(Gdiplus.GpGraphics**)graphics, *(Gdiplus.GpBrush**)((byte*)brush + 4), x, y, width, height);
+        if (status != Gdiplus.Status.Ok) {
+            *(Gdiplus.Status*)((byte*)graphics + 4) = status;
+            return status;
+        }
+        return Gdiplus.Status.Ok;
+    }
+
+    /// <summary>
+    /// The Rect layout is X, Y, Width, Height at 0, 4, 8, 12, matching ConstructRect.
+    /// </summary>
+    internal static unsafe Gdiplus.Status FillRectangle(Gdiplus.Graphics* graphics, Gdiplus.Brush* brush, Gdiplus.Rect* rect) {
+        int height = *(int*)((byte*)rect + 12);
+        int width = *(int*)((byte*)rect + 8);
+        int y = *(int*)((byte*)rect + 4);
+        int x = *(int*)rect;
+        Gdiplus.Status status = GdipFillRectangleI(*(Gdiplus.GpGraphics**)graphics, *(Gdiplus.GpBrush**)((byte*)brush + 4), x, y, width, height);
+        if (status != Gdiplus.Status.Ok) {
+            *(Gdiplus.Status*)((byte*)graphics + 4) = status;
+            return status;
+        }
+        return Gdiplus.Status.Ok;
+    }
+
+    /// <summary>
+    /// Alpha ends up in the top byte. Example: alpha 0xFF, red 0x10, green 0x20, blue 0x30 gives
+    /// 0xFF102030.
+    /// </summary>
+    internal static uint MakeArgb(byte alpha, byte red, byte green, byte blue) {
+        return (((uint)alpha << 8 | red) << 8 | green) << 8 | blue;
+    }
+
+    /// <summary>
+    /// Same packing as MakeArgb but done in int. An alpha of 128 or more sets the sign bit, and the
+    /// stored bits are the same.
+    /// </summary>
+    internal static unsafe Gdiplus.Color* ConstructColor(Gdiplus.Color* color, byte alpha, byte red, byte green, byte blue) {
+        *(int*)color = ((alpha << 8 | red) << 8 | green) << 8 | blue;
+        return color;
+    }
+
+    internal static unsafe Gdiplus.Status SetBrushStatus(Gdiplus.Brush* brush, Gdiplus.Status status) {
+        if (status != Gdiplus.Status.Ok) {
+            *(Gdiplus.Status*)((byte*)brush + 8) = status;
+            return status;
+        }
+        return Gdiplus.Status.Ok;
+    }
+
+    internal static unsafe uint GetColorValue(Gdiplus.Color* color) {
+        return *(uint*)color;
+    }
+
+    internal static unsafe void SetNativeBrush(Gdiplus.Brush* brush, Gdiplus.GpBrush* nativeBrush) {
+        *(Gdiplus.GpBrush**)((byte*)brush + 4) = nativeBrush;
+    }
+
+    internal static unsafe Gdiplus.Rect* ConstructRect(Gdiplus.Rect* rect, int x, int y, int width, int height) {
+        *(int*)rect = x;
+        *(int*)((byte*)rect + 4) = y;
+        *(int*)((byte*)rect + 8) = width;
+        *(int*)((byte*)rect + 12) = height;
+        return rect;
+    }
+
+    internal static unsafe void DestroyGraphics(Gdiplus.Graphics* graphics) {
+        GdipDeleteGraphics(*(Gdiplus.GpGraphics**)graphics);
+    }
+
+    internal static unsafe void SetNativeGraphics(Gdiplus.Graphics* graphics, Gdiplus.GpGraphics* nativeGraphics) {
+        *(Gdiplus.GpGraphics**)graphics = nativeGraphics;
+    }
+
+    internal static unsafe void DoDataExchange(CWnd* window, CDataExchange* pDX) {
+    }
+
+    internal static int _AfxInitManaged() {
+        return 0;
+    }
+
+    internal static unsafe void GdiplusDelete(void* pointer) {
+        GdipFree(pointer);
+    }
+
+    internal static unsafe Gdiplus.Status SetImageStatus(Gdiplus.Image* image, Gdiplus.Status status) {
+        if (status != Gdiplus.Status.Ok) {
+            *(Gdiplus.Status*)((byte*)image + 8) = status;
+            return status;
+        }
+        return Gdiplus.Status.Ok;
+    }
+
+    internal static unsafe void* GdiplusNew(uint size) {
+        return GdipAlloc(size);
+    }
+
+    internal static unsafe void GdiplusDeleteArray(void* pointer) {
+        GdipFree(pointer);
+    }
+
+    internal static unsafe void FreeObject(void* pointer) {
+        delete(pointer);
+    }
+
+    internal static unsafe CPoint* ConstructPoint(CPoint* point) {
+        *(int*)point = 0;
+        *(int*)((byte*)point + 4) = 0;
+        return point;
+    }
+
+    /// <summary>
+    /// Unlike the Gdiplus Rect, the third and fourth values here are the right and bottom edges,
+    /// not a width and height.
+    /// </summary>
+    internal static unsafe CRect* ConstructCRect(CRect* rect, int left, int top, int right, int bottom) {
+        *(int*)rect = left;
+        *(int*)((byte*)rect + 4) = top;
+        *(int*)((byte*)rect + 8) = right;
+        *(int*)((byte*)rect + 12) = bottom;
+        return rect;
+    }
+
+    internal static unsafe void SetDialogLanguage(CHPCSharePoint365Dlg* dialog, uint langId) {
+        *(uint*)((byte*)dialog + 168) = langId;
+    }
+
+    internal static unsafe void SetPluginId(HPCPlugin.CHPCSharePoint365* plugin, ushort id) {
+        *(ushort*)((byte*)plugin + 4) = id;
+    }
+
+    internal static unsafe ushort GetPluginId(HPCPlugin.CHPCSharePoint365* plugin) {
+        return *(ushort*)((byte*)plugin + 4);
+    }
+
+    /// <summary>
+    /// Writes the type into the plugin at +20 as well as returning it.
+    /// </summary>
+    internal static unsafe CHR_ENUM_FILE_TYPE GetFileType(HPCPlugin.CHPCSharePoint365* plugin) {
+        // Cheat to not display type
+        *(CHR_ENUM_FILE_TYPE*)((byte*)plugin + 20) = CHR_ENUM_FILE_TYPE.HR_FILE_LAST;
+        return CHR_ENUM_FILE_TYPE.HR_FILE_LAST;
+    }
+
+    internal static unsafe char* GetPluginNameFor(HPCPlugin.CHPCSharePoint365* plugin) {
+        return GetPluginName();
+    }
+
+    /// <summary>
+    /// Copies the stored settings out. The four strings lie 24 bytes apart starting at +176, and
+    /// the remember flag follows at +272.
+    /// </summary>
+    internal static unsafe void GetPackageInfo(HPCPlugin.CHPCSharePoint365* plugin, std.bp* strUrl, std.bp* strUsername, std.bp* strPassword, std.bp* strDestination, bool* bRememberSettings) {
+        CopyAssignString(strUrl, (std.bp*)((byte*)plugin + 176));
+        CopyAssignString(strUsername, (std.bp*)((byte*)plugin + 200));
+        CopyAssignString(strPassword, (std.bp*)((byte*)plugin + 224));
+        CopyAssignString(strDestination, (std.bp*)((byte*)plugin + 248));
+        *bRememberSettings = *(bool*)((byte*)plugin + 272);
+    }
+
+    /// <summary>
+    /// The response type is ignored and the code becomes the progress position in g_TimerPos. A
+    /// code above int.MaxValue turns negative in the cast. Always returns 1.
+    /// </summary>
+    internal static int SharePointCallback(uint nResponseType, uint nResponseCode) {
+        g_TimerPos = (int)nResponseCode;
+        return 1;
+    }
+
+    /// <summary>
+    /// Hands ownership of the characters to the caller. The field is nulled so that a later
+    /// CharBufferDestroy does not pass the same pointer again.
+    /// </summary>
+    internal static unsafe sbyte* CharBufferRelease(msclr.interop.details.hk* buffer) {
+        sbyte* result = *(sbyte**)buffer;
+        *(sbyte**)buffer = null;
+        return result;
+    }
+
+    internal static unsafe sbyte* CharBufferGet(msclr.interop.details.hk* buffer) {
+        return *(sbyte**)buffer;
+    }
+
+    internal static unsafe void CharBufferDestroy(msclr.interop.details.hk* buffer) {
+        ebp(*(sbyte**)buffer);
+    }
+
+    internal static unsafe msclr.interop.details.hk* CharBufferConstruct(msclr.interop.details.hk* buffer, uint size) {
+        *(sbyte**)buffer = (sbyte*)edd(size);
+        return buffer;
+    }
+
+    /// <summary>
+    /// Destroys every entry but keeps the storage. Only the last pointer moves back to first, and
+    /// the end pointer at +8 is left alone, so the capacity stays.
+    /// </summary>
+    internal static unsafe void FileListClear(std.hm* list) {
+        HPCPlugin.FileList* last = *(HPCPlugin.FileList**)((byte*)list + 4);
+        HPCPlugin.FileList* current = *(HPCPlugin.FileList**)list;
+        while (current != last) {
+            dcs(current, 0u);
+            current = (HPCPlugin.FileList*)((byte*)current + FileListEntrySize);
+        }
+        *(HPCPlugin.FileList**)((byte*)list + 4) = *(HPCPlugin.FileList**)list;
+    }
+
+    internal static unsafe HPCPlugin.FileList* FileListAt(std.hm* list, uint position) {
+        // There is no range check, so position must be below FileListCount. Because counts stay
+        // within MaxFileListCount, position * 48 fits in 32 bits.
+        return (HPCPlugin.FileList*)(*(byte**)list + position * (uint)FileListEntrySize);
+    }
+
+    internal static unsafe uint FileListCount(std.hm* list) {
+        // Byte distance from first to last, divided by 48. This is 0 for an empty or
+        // never-allocated list.
+        return (uint)((*(byte**)((byte*)list + 4) - *(byte**)list) / FileListEntrySize);
+    }
+
+    internal static unsafe void FileListDestroy(std.hm* list) {
+        FileListTidy(list);
+    }
+
+    /// <summary>
+    /// A list is three pointers: +0 first element, +4 one past the last element, +8 end of the
+    /// allocated storage. All null means empty with no storage.
+    /// </summary>
+    internal static unsafe std.hm* FileListConstruct(std.hm* list) {
+        *(HPCPlugin.FileList**)list = null;
+        *(HPCPlugin.FileList**)((byte*)list + 4) = null;
+        *(HPCPlugin.FileList**)((byte*)list + 8) = null;
+        return list;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool IteratorNotEqual(std.bn* iterator, std.bn* other) {
+        return *(char**)iterator != *(char**)other;
+    }
+
+    internal static unsafe std.bn* IteratorIncrement(std.bn* iterator) {
+        *(char**)iterator = *(char**)iterator + 1;
+        return iterator;
+    }
+
+    /// <summary>
+    /// The length excludes the terminator. An empty text gives 0 and skips the scan.
+    /// </summary>
+    internal static unsafe std.bp* AssignString(std.bp* str, char* text) {
+        uint length;
+        if (*text == '\0') {
+            length = 0u;
+        } else {
+            char* end = text;
+            do {
+                end++;
+            } while (*end != '\0');
+            length = (uint)(end - text);
+        }
+        return cox(str, text, length);
+    }
+
+    /// <summary>
+    /// Returns 0 without touching str when no module holds the id.
+    /// </summary>
+    internal static unsafe int LoadString(ATL.hn* str, uint id) {
+        HINSTANCE__* instance = dcy(id, 0);
+        if (instance == null) {
+            return 0;
+        }
+        return dah(str, instance, id);
+    }
+
+    internal static unsafe void DestroyString(ATL.hn* str) {
+        day((ATL.ho*)str);
+    }
+
+    internal static unsafe ATL.hn* ConstructString(ATL.hn* str) {
+        ATL.IAtlStringMgr* manager = ddz();
+        daz((ATL.ho*)str, manager);
+        return str;
+    }
+
+    internal static unsafe char* GetStringPointer(ATL.ho* str) {
+        return *(char**)str;
+    }
+
+    internal static unsafe HPCPlugin.FileList** GetEndRef(std.hp* value) {
+        return (HPCPlugin.FileList**)((byte*)value + 8);
+    }
+
+    internal static unsafe HPCPlugin.FileList** GetLastRef(std.hp* value) {
+        return (HPCPlugin.FileList**)((byte*)value + 4);
+    }
+
+    internal static unsafe HPCPlugin.FileList** GetLastConstRef(std.hp* value) {
+        return (HPCPlugin.FileList**)((byte*)value + 4);
+    }
+
+    internal static unsafe HPCPlugin.FileList** GetFirstRef(std.hp* value) {
+        return (HPCPlugin.FileList**)value;
+    }
+
+    internal static unsafe HPCPlugin.FileList** GetFirstConstRef(std.hp* value) {
+        return (HPCPlugin.FileList**)value;
+    }
+
+    internal static unsafe std.hq* GetAllocator(std.hp* value) {
+        return (std.hq*)value;
+    }
+
+    internal static unsafe void DestroyVectorValue(std.hp* value) {
+    }
+
+    internal static unsafe std.hp* ConstructVectorValue(std.hp* value) {
+        *(HPCPlugin.FileList**)value = null;
+        *(HPCPlugin.FileList**)((byte*)value + 4) = null;
+        *(HPCPlugin.FileList**)((byte*)value + 8) = null;
+        return value;
+    }
+
+    internal static unsafe void OrphanRange(std.hm* list, HPCPlugin.FileList* first, HPCPlugin.FileList* last) {
+    }
+
+    /// <summary>
+    /// Destroys the live entries, then frees the whole allocation using the capacity from +8, not
+    /// the size. It nulls all three pointers, so a second call finds null and does nothing.
+    /// </summary>
+    internal static unsafe void FileListTidy(std.hm* list) {
+        HPCPlugin.FileList* first = *(HPCPlugin.FileList**)list;
+        if (first != null) {
+            HPCPlugin.FileList* last = *(HPCPlugin.FileList**)((byte*)list + 4);
+            HPCPlugin.FileList* current = first;
+            while (current != last) {
+                dcs(current, 0u);
+                current = (HPCPlugin.FileList*)((byte*)current + FileListEntrySize);
+            }
+            first = *(HPCPlugin.FileList**)list;
+            chi((void*)first, (uint)((*(byte**)((byte*)list + 8) - (byte*)first) / FileListEntrySize), (uint)FileListEntrySize);
+            *(HPCPlugin.FileList**)list = null;
+            *(HPCPlugin.FileList**)((byte*)list + 4) = null;
+            *(HPCPlugin.FileList**)((byte*)list + 8) = null;
+        }
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool IsInside(std.hm* list, HPCPlugin.FileList* pointer) {
+        // Half-open test: the first entry counts as inside, the one-past-last pointer does not.
+        return pointer < *(HPCPlugin.FileList**)((byte*)list + 4) && *(HPCPlugin.FileList**)list <= pointer;
+    }
+
+    internal static unsafe void DestroyRange(std.hm* list, HPCPlugin.FileList* first, HPCPlugin.FileList* last) {
+        HPCPlugin.FileList* current = first;
+        while (current != last) {
+            dcs(current, 0u);
+            current = (HPCPlugin.FileList*)((byte*)current + FileListEntrySize);
+        }
+    }
+
+    internal static unsafe ATL.IAtlStringMgr* GetStringManager() {
+        return ddz();
+    }
+
+    internal static unsafe HINSTANCE__* FindStringResourceHandle(uint id) {
+        return dcy(id, 0);
+    }
+
+    internal static unsafe std.hq* GetPairAllocator(std.hu* pair) {
+        return (std.hq*)pair;
+    }
+
+    internal static unsafe void Deallocate(std.hq* allocator, HPCPlugin.FileList* pointer, uint count) {
+        chi((void*)pointer, count, (uint)FileListEntrySize);
+    }
+
+    internal static unsafe std.hv* GetVectorData(std.hp* value) {
+        return (std.hv*)value;
+    }
+
+    internal static unsafe std.hv* GetVectorDataConst(std.hp* value) {
+        return (std.hv*)value;
+    }
+
+    /// <summary>
+    /// Capacity grows by half, or to the requested count when that is larger. Example: capacity 10
+    /// gives 15, and with count 20 it gives 20. If capacity plus half would pass MaxFileListCount,
+    /// growth becomes 0 and the count is used instead.
+    /// </summary>
+    internal static unsafe uint CalculateGrowth(std.hm* list, uint count) {
+        uint capacity = (uint)((*(byte**)((byte*)list + 8) - *(byte**)list) / FileListEntrySize);
+        uint half = capacity >> 1;
+        uint growth;
+        if (MaxFileListCount - half < capacity) {
+            growth = 0u;
+        } else {
+            growth = half + capacity;
+        }
+        if (growth < count) {
+            growth = count;
+        }
+        return growth;
+    }
+
+    internal static unsafe uint MaxSize(std.hm* list) {
+        return MaxFileListCount;
+    }
+
+    internal static unsafe uint UnusedCapacity(std.hm* list) {
+        // Counts the free slots between the last element and the end of storage.
+        return (uint)((*(byte**)((byte*)list + 8) - *(byte**)((byte*)list + 4)) / FileListEntrySize);
+    }
+
+    internal static unsafe std.hv* GetPairVectorData(std.hu* pair) {
+        return (std.hv*)pair;
+    }
+
+    internal static unsafe std.hv* GetPairVectorDataConst(std.hu* pair) {
+        return (std.hv*)pair;
+    }
+
+    internal static unsafe uint AllocatorMaxSize(std.hq* allocator, std._Nil nil) {
+        return MaxFileListCount;
+    }
+
+    internal static unsafe HPCPlugin.FileList* Allocate(std.hq* allocator, uint count) {
+        return (HPCPlugin.FileList*)cgv(count, (uint)FileListEntrySize, true);
+    }
+
+    internal static unsafe HPCPlugin.FileList** GetEndConstRef(std.hp* value) {
+        return (HPCPlugin.FileList**)((byte*)value + 8);
+    }
+
+    internal static unsafe std.hq* GetAllocatorConst(std.hp* value) {
+        return (std.hq*)value;
+    }
+
+    internal static unsafe uint FileListCapacity(std.hm* list) {
+        return (uint)((*(byte**)((byte*)list + 8) - *(byte**)list) / FileListEntrySize);
+    }
+
+    internal static unsafe void WrapDeallocate(std.hw* allocator, HPCPlugin.FileList* pointer, uint count) {
+        chi((void*)pointer, count, (uint)FileListEntrySize);
+    }
+
+    internal static unsafe std.hq* GetPairAllocatorConst(std.hu* pair) {
+        return (std.hq*)pair;
+    }
+
+    internal static unsafe uint WrapMaxSizeStatic(std.hw* allocator) {
+        return MaxFileListCount;
+    }
+
+    internal static unsafe HPCPlugin.FileList* WrapAllocate(std.hw* allocator, uint count) {
+        return (HPCPlugin.FileList*)cgv(count, (uint)FileListEntrySize, true);
+    }
+
+    internal static unsafe uint WrapMaxSize(std.hw* allocator) {
+        return MaxFileListCount;
+    }
+
+    internal static unsafe HPCPlugin.FileList* Unfancy(HPCPlugin.FileList* value) {
+        return value;
+    }
+
+    internal static unsafe HPCPlugin.FileList* UnfancyPointer(HPCPlugin.FileList* pointer) {
+        return pointer;
+    }
+
+    /// <summary>
+    /// A null destination is skipped. If cyz throws, the finally calls the two-argument delete on
+    /// the slot before the exception continues. On success nothing is released.
+    /// </summary>
+    internal static unsafe void ConstructElement(std.hq* allocator, HPCPlugin.FileList* pointer, HPCPlugin.FileList* source) {
+        if (pointer == null) {
+            return;
+        }
+        bool constructed = false;
+        try {
+            cyz(pointer, source);
+            constructed = true;
+        } finally {
+            if (!constructed) {
+                delete((void*)pointer, (void*)pointer);
+            }
+        }
+    }
+
+    internal static unsafe void ConstructElementCopy(std.hq* allocator, HPCPlugin.FileList* pointer, HPCPlugin.FileList* source) {
+        if (pointer == null) {
+            return;
+        }
+        bool constructed = false;
+        try {
+            cyz(pointer, source);
+            constructed = true;
+        } finally {
+            if (!constructed) {
+                delete((void*)pointer, (void*)pointer);
+            }
+        }
+    }
+
+    internal static unsafe std.hu* ConstructCompressedPair(std.hu* pair, std._Zero_then_variadic_args_t tag) {
+        *(HPCPlugin.FileList**)pair = null;
+        *(HPCPlugin.FileList**)((byte*)pair + 4) = null;
+        *(HPCPlugin.FileList**)((byte*)pair + 8) = null;
+        return pair;
+    }
+
+    internal static unsafe void DestroyRangeWithAllocator(HPCPlugin.FileList* first, HPCPlugin.FileList* last, std.hq* allocator) {
+        HPCPlugin.FileList* current = first;
+        while (current != last) {
+            dcs(current, 0u);
+            current = (HPCPlugin.FileList*)((byte*)current + FileListEntrySize);
+        }
+    }
+
+    internal static unsafe HPCPlugin.FileList* UninitializedMove(std.hm* list, HPCPlugin.FileList* first, HPCPlugin.FileList* last, HPCPlugin.FileList* destination) {
+        return dcf(first, last, destination, (std.hq*)list);
+    }
+
+    internal static unsafe std.hv* ConstructVectorData(std.hv* data) {
+        *(HPCPlugin.FileList**)data = null;
+        *(HPCPlugin.FileList**)((byte*)data + 4) = null;
+        *(HPCPlugin.FileList**)((byte*)data + 8) = null;
+        return data;
+    }
+
+    internal static unsafe std.hq* ConstructAllocator(std.hq* allocator) {
+        return allocator;
+    }
+
+    internal static unsafe std.hw* ConstructWrapAllocator(std.hw* allocator) {
+        return allocator;
+    }
+
+    internal static unsafe HPCPlugin.FileList* Forward(HPCPlugin.FileList* argument) {
+        return argument;
+    }
+
+    internal static unsafe void WrapConstructElementStatic(std.hw* allocator, HPCPlugin.FileList* pointer, HPCPlugin.FileList* source) {
+        if (pointer == null) {
+            return;
+        }
+        bool constructed = false;
+        try {
+            cyz(pointer, source);
+            constructed = true;
+        } finally {
+            if (!constructed) {
+                delete((void*)pointer, (void*)pointer);
+            }
+        }
+    }
+
+    internal static unsafe HPCPlugin.FileList* ForwardCopy(HPCPlugin.FileList* argument) {
+        return argument;
+    }
+
+    internal static unsafe void WrapConstructElementCopyStatic(std.hw* allocator, HPCPlugin.FileList* pointer, HPCPlugin.FileList* source) {
+        if (pointer == null) {
+            return;
+        }
+        bool constructed = false;
+        try {
+            cyz(pointer, source);
+            constructed = true;
+        } finally {
+            if (!constructed) {
+                delete((void*)pointer, (void*)pointer);
+            }
+        }
+    }
+
+    internal static unsafe void DestroyRangeTagged(HPCPlugin.FileList* first, HPCPlugin.FileList* last, std.hq* allocator, std.ax tag) {
+        while (first != last) {
+            dcs(first, 0u);
+            first = (HPCPlugin.FileList*)((byte*)first + FileListEntrySize);
+        }
+    }
+
+    internal static unsafe void WrapConstructElement(std.hw* allocator, HPCPlugin.FileList* pointer, HPCPlugin.FileList* source) {
+        if (pointer == null) {
+            return;
+        }
+        bool constructed = false;
+        try {
+            cyz(pointer, source);
+            constructed = true;
+        } finally {
+            if (!constructed) {
+                delete((void*)pointer, (void*)pointer);
+            }
+        }
+    }
+
+    internal static unsafe void WrapConstructElementCopy(std.hw* allocator, HPCPlugin.FileList* pointer, HPCPlugin.FileList* source) {
+        if (pointer == null) {
+            return;
+        }
+        bool constructed = false;
+        try {
+            cyz(pointer, source);
+            constructed = true;
+        } finally {
+            if (!constructed) {
+                delete((void*)pointer, (void*)pointer);
+            }
+        }
+    }
+
+    internal static unsafe void DestroyElement(std.hq* allocator, HPCPlugin.FileList* pointer) {
+        dcs(pointer, 0u);
+    }
+
+    internal static unsafe HPCPlugin.FileList* ForwardSource(HPCPlugin.FileList* source) {
+        return source;
+    }
+
+    internal static unsafe HPCPlugin.FileList** AssignPointer(HPCPlugin.FileList** destination, HPCPlugin.FileList* source) {
+        *destination = source;
+        return destination;
+    }
+
+    internal static unsafe void WrapDestroyElementStatic(std.hw* allocator, HPCPlugin.FileList* pointer) {
+        dcs(pointer, 0u);
+    }
+
+    internal static unsafe HPCPlugin.FileList* ForwardArgument(HPCPlugin.FileList* argument) {
+        return argument;
+    }
+
+    internal static unsafe void WrapDestroyElement(std.hw* allocator, HPCPlugin.FileList* pointer) {
+        dcs(pointer, 0u);
+    }
+
+    internal static unsafe void MoveConstructElement(std.hq* allocator, HPCPlugin.FileList* pointer, HPCPlugin.FileList* source) {
+        if (pointer != null) {
+            eje(pointer, source);
+        }
+    }
+
+    internal static unsafe HPCPlugin.FileList* ForwardItem(HPCPlugin.FileList* argument) {
+        return argument;
+    }
+
+    internal static unsafe void WrapMoveConstructElementStatic(std.hw* allocator, HPCPlugin.FileList* pointer, HPCPlugin.FileList* source) {
+        if (pointer != null) {
+            eje(pointer, source);
+        }
+    }
+
+    internal static unsafe void WrapMoveConstructElement(std.hw* allocator, HPCPlugin.FileList* pointer, HPCPlugin.FileList* source) {
+        if (pointer != null) {
+            eje(pointer, source);
+        }
+    }
+
+    internal static unsafe ATL.ATLSTRINGRESOURCEIMAGE* GetStringResourceImage(HINSTANCE__* instance, uint id, ushort language) {
+        // String resources are stored under type 6 in blocks of 16, with block id = id / 16 + 1.
+        // Example: id 35 is in block 3.
+        HRSRC__* resource = FindResourceExW(instance, 6, (ushort)((id >> 4) + 1u), language);
+        if (resource == null) {
+            return null;
+        }
+        return dfb(instance, resource, id);
+    }
+
+    internal static unsafe void* HeapAllocate(ATL.CWin32Heap* heap, uint size) {
+        return HeapAlloc(*(void**)((byte*)heap + 4), 0u, size);
+    }
+
+    /// <summary>
+    /// A null pointer is skipped, so releasing null is allowed. The heap handle is read from +4.
+    /// </summary>
+    internal static unsafe void HeapRelease(ATL.CWin32Heap* heap, void* pointer) {
+        if (pointer != null) {
+            HeapFree(*(void**)((byte*)heap + 4), 0u, pointer);
+        }
+    }
+
+    internal static unsafe uint HeapGetSize(ATL.CWin32Heap* heap, void* pointer) {
+        return HeapSize(*(void**)((byte*)heap + 4), 0u, pointer);
+    }
+
+    /// <summary>
+    /// A reference count of 2 makes PrepareWrite treat the empty string as shared. Any write then
+    /// goes through GrowBuffer, so this empty data is never written. Both lengths are 0, and the
+    /// zeros at +16 sit where the characters start, giving empty text.
+    /// </summary>
+    internal static unsafe ATL.CNilStringData* ConstructNilStringData(ATL.CNilStringData* data) {
+        *(ATL.IAtlStringMgr**)data = null;
+        *(int*)((byte*)data + 12) = 2;
+        *(int*)((byte*)data + 4) = 0;
+        *(int*)((byte*)data + 8) = 0;
+        *(short*)((byte*)data + 16) = 0;
+        *(short*)((byte*)data + 18) = 0;
+        return data;
+    }
+
+    internal static unsafe void SetStringManager(ATL.CNilStringData* data, ATL.IAtlStringMgr* manager) {
+        *(ATL.IAtlStringMgr**)data = manager;
+    }
+
+    /// <summary>
+    /// The product is formed in 64 bits, so overflow is caught before truncation, and on overflow
+    /// *result is left untouched. Example: 65536 * 65536 = 4294967296 fails.
+    /// </summary>
+    internal static unsafe int AtlMultiply(uint* result, uint left, uint right) {
+        ulong product = (ulong)left * (ulong)right;
+        if (product > 4294967295ul) {
+            return ArithmeticOverflowResult;
+        }
+        *result = (uint)product;
+        return 0;
+    }
+
+    /// <summary>
+    /// Checks the headroom before adding so the sum cannot wrap. *result is only written on
+    /// success.
+    /// </summary>
+    internal static unsafe int AtlAdd(uint* result, uint left, uint right) {
+        if (uint.MaxValue - left < right) {
+            return ArithmeticOverflowResult;
+        }
+        *result = left + right;
+        return 0;
+    }
+
+    /// <summary>
+    /// alignment must be a power of two. Example: n 13 with alignment 8 gives 16, and n 16 stays
+    /// 16.
+    /// </summary>
+    internal static int AlignUp(int n, uint alignment) {
+        return (int)alignment + n - 1 & ~((int)alignment - 1);
+    }
+
+    internal static unsafe int AtlMultiplySize(uint* result, uint left, uint right) {
+        ulong product = (ulong)left * (ulong)right;
+        if (product > 4294967295ul) {
+            return ArithmeticOverflowResult;
+        }
+        *result = (uint)product;
+        return 0;
+    }
+
+    internal static unsafe int AtlAddSize(uint* result, uint left, uint right) {
+        if (uint.MaxValue - left < right) {
+            return ArithmeticOverflowResult;
+        }
+        *result = left + right;
+        return 0;
+    }
+
+    internal static unsafe ATL.IAtlStringMgr* GetStringManagerInterface(ATL.CAtlStringMgr* manager) {
+        return (ATL.IAtlStringMgr*)manager;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool InitializeStringManager() {
+        ddz();
+        return true;
+    }
+
+    /// <summary>
+    /// Unlike InitializeStringManager, this also sets aui.
+    /// </summary>
+    internal static unsafe void EnsureStringManager() {
+        ddz();
+        aui = true;
+    }
+
+    /// <summary>
+    /// Lengths are counted in wide characters and doubled to bytes for the copy.
+    /// </summary>
+    internal static unsafe void CopyCharacters(char* destination, uint destinationLength, char* source, int count) {
+        dfh((void*)destination, destinationLength << 1, (void*)source, (uint)(count << 1));
+    }
+
+    internal static unsafe ATL.CStringData* GetStringData(ATL.ho* str) {
+        // The 16-byte header sits directly before the first character. AttachStringData applies
+        // the same offset in reverse.
+        return (ATL.CStringData*)(*(byte**)str - 16);
+    }
+
+    /// <summary>
+    /// -2147024882 is the E_OUTOFMEMORY HRESULT.
+    /// </summary>
+    internal static void ThrowOutOfMemory() {
+        cet(-2147024882);
+    }
+
+    internal static unsafe void AttachStringData(ATL.ho* str, ATL.CStringData* data) {
+        *(char**)str = (char*)((byte*)data + 16);
+    }
+
+    /// <summary>
+    /// Offsets into the string header are +4 current length, +8 allocated length and +12 reference
+    /// count. The request is never shrunk below the current length, so growing keeps the existing
+    /// text.
+    /// </summary>
+    internal static unsafe void GrowBuffer(ATL.ho* str, int length) {
+        ATL.CStringData* data = (ATL.CStringData*)(*(byte**)str - 16);
+        int dataLength = *(int*)((byte*)data + 4);
+        if (dataLength > length) {
+            length = dataLength;
+        }
+        // A shared buffer takes the dee path instead of being resized in place, so other holders
+        // keep their text.
+        if (*(int*)((byte*)data + 12) > 1) {
+            dee(str, length);
+        } else {
+            int allocLength = *(int*)((byte*)data + 8);
+            if (allocLength < length) {
+                // Growth is 1.5 times the old allocation, or a flat 1048576 more beyond 1073741824
+                // characters, and never below the request. Example: allocated 100 with a request
+                // of 120 gives 150, and a request of 200 gives 200.
+                int newLength = allocLength;
+                if (newLength > 1073741824) {
+                    newLength = newLength + 1048576;
+                } else {
+                    newLength = newLength / 2 + newLength;
+                }
+                if (newLength < length) {
+                    newLength = length;
+                }
+                dei(str, newLength);
+            }
+        }
+    }
+
+    internal static unsafe char* PrepareWrite(ATL.ho* str, int length) {
+        // A negative length is rejected with E_INVALIDARG before the header is read.
+        if (length < 0) {
+            cet(-2147024809);
+        }
+        ATL.CStringData* data = (ATL.CStringData*)(*(byte**)str - 16);
+        // Negative when the buffer is shared (reference count above 1) or its allocated length is
+        // below length. Only then does GrowBuffer run, so a sole-owner buffer that is already big
+        // enough is written in place.
+        if ((1 - *(int*)((byte*)data + 12) | *(int*)((byte*)data + 8) - length) < 0) {
+            GrowBuffer(str, length);
+        }
+        return *(char**)str;
+    }
+
+    internal static unsafe char* GetBuffer(ATL.ho* str, int minBufferLength) {
+        return PrepareWrite(str, minBufferLength);
+    }
+
+    internal static unsafe std.bp* AssignString(std.bp* str, std.bp* right) {
+        return cox(str, right, 0u, uint.MaxValue);
+    }
+
+    internal static unsafe int CreateDirectory(char* lpPathName, _SECURITY_ATTRIBUTES* lpSecurityAttributes) {
+        return CreateDirectoryW(lpPathName, lpSecurityAttributes);
+    }
+
+    internal static unsafe int AtlAddInt(int* result, int left, int right) {
+        if (int.MaxValue - left < right) {
+            return ArithmeticOverflowResult;
+        }
+        *result = left + right;
+        return 0;
+    }
+
+    internal static unsafe void PropagateAllocator(std.bt* left, std.bt* right, std.ax tag) {
+    }
+
+    internal static unsafe void PropagateAllocator(std.bt* left, std.bt* right) {
+    }
+
+    internal static unsafe void FreeContainerProxy(std.bs* container, std.bt* allocator) {
+    }
+
+    internal static unsafe std.bp* AssignWideString(std.bp* str, std.bp* right) {
+        return cgn(str, right, 0u, uint.MaxValue);
+    }
+
+    /// <summary>
+    /// Assigning a string to itself is skipped.
+    /// </summary>
+    internal static unsafe std.bp* CopyAssignString(std.bp* str, std.bp* right) {
+        if (str != right) {
+            cgn(str, right, 0u, uint.MaxValue);
+        }
+        return str;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool GetDirectorFlag(CProgressDlgDirector* director) {
+        return *(byte*)((byte*)director + 16) != 0;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool StringEquals(ATL.gr* str, char* text) {
+        return eev(str, text) == 0;
+    }
+
+    internal static unsafe ATL.ATLSTRINGRESOURCEIMAGE* GetStringResourceImage(HINSTANCE__* instance, uint id) {
+        // FindResourceW takes the name before the type, the reverse of FindResourceExW, so 6 comes
+        // last here.
+        HRSRC__* resource = FindResourceW(instance, (ushort)((id >> 4) + 1u), 6);
+        if (resource == null) {
+            return null;
+        }
+        return dfb(instance, resource, id);
+    }
+
+    /// <summary>
+    /// Uses the given length as is and does not scan the text.
+    /// </summary>
+    internal static unsafe int GetStringLength(char* source, int length) {
+        return length;
+    }
+
+    /// <summary>
+    /// A null pointer counts as length 0 instead of being read.
+    /// </summary>
+    internal static unsafe int SafeStringLength(char* str) {
+        if (str == null) {
+            return 0;
+        }
+        char* end = str;
+        while (*end != '\0') {
+            end++;
+        }
+        return (int)(end - str);
+    }
+
+    internal static unsafe int GetStringLength(char* source) {
+        if (source == null) {
+            return 0;
+        }
+        char* end = source;
+        while (*end != '\0') {
+            end++;
+        }
+        return (int)(end - source);
+    }
+
+    /// <summary>
+    /// CRT error codes: 0 and 80 (STRUNCATE) are returned unchanged, 12 (ENOMEM) throws a memory
+    /// exception, and 22, 34 and anything else throw an invalid-argument exception. The code after
+    /// each throw runs only if the throw returns.
+    /// </summary>
+    internal static int AfxCrtErrorCheck(int error) {
+        switch (error) {
+        case 0:
+        case 80:
+            return error;
+        case 12:
+            AfxThrowMemoryException();
+            AfxThrowInvalidArgException();
+            return error;
+        case 22:
+        case 34:
+            AfxThrowInvalidArgException();
+            return error;
+        default:
+            AfxThrowInvalidArgException();
+            return 0;
+        }
+    }
+}
