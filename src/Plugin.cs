@@ -1,0 +1,87 @@
+using System.Runtime.InteropServices;
+
+internal partial class Module1 {
+    /// <summary>
+    /// The upload position: SharePointCallback stores it and the progress dialog shows it at each
+    /// timer tick.
+    /// </summary>
+    internal static int g_TimerPos;
+    /// <summary>
+    /// Set once the module has made its default string manager.
+    /// </summary>
+    internal static bool aui;
+    /// <summary>
+    /// What this plug-in is to the host: a destination that the scanned files are sent to.
+    /// </summary>
+    internal static HPCPlugin.HPCPluginTypeTag afm = HPCPlugin.HPCPluginTypeTag.HPC_PLUGIN_DESTINATION;
+    /// <summary>
+    /// The host's working directory, as SetWorkingDirectory hands it over.
+    /// </summary>
+    internal static unsafe std.bp* s_workingDirectory;
+    internal static unsafe CPlugin* s_theApp;
+    private static unsafe ATL.hn* s_pluginName;
+
+    /// <summary>
+    /// The module's start, as the DLL's static initialisers and DllMain run it when the host loads
+    /// it: CImage's statics, the exit callback, the string manager, then the app object and its
+    /// InitInstance. The app object is destroyed at exit.
+    /// </summary>
+    static unsafe Module1() {
+        dvk();
+        dus();
+        duz();
+        s_theApp = (CPlugin*)ConstructWinApp((CWinApp*)@new((uint)sizeof(CPlugin)));
+        dpv(s_theApp);
+        _atexit_m(&DestroyApp);
+    }
+
+    private static unsafe void DestroyApp() {
+        dps(s_theApp);
+    }
+
+    /// <summary>
+    /// An empty std::wstring: size 0 at +16, and the inline buffer's capacity of 7 at +20.
+    /// </summary>
+    internal static unsafe std.bp* ConstructEmptyString(std.bp* str) {
+        *(char*)str = '\0';
+        *(uint*)((byte*)str + 16) = 0u;
+        *(uint*)((byte*)str + 20) = 7u;
+        return str;
+    }
+
+    /// <summary>
+    /// The plug-in's constructor. Every byte starts at zero (id +4, file type +20, remember flag
+    /// +272), and the four settings strings at +176, +200, +224 and +248 start empty.
+    /// </summary>
+    internal static unsafe HPCPlugin.CHPCSharePoint365* cyx(HPCPlugin.CHPCSharePoint365* plugin) {
+        for (int i = 0; i < 0x114; i++) {
+            ((byte*)plugin)[i] = 0;
+        }
+        for (int offset = 176; offset <= 248; offset += 24) {
+            ConstructEmptyString((std.bp*)((byte*)plugin + offset));
+        }
+        return plugin;
+    }
+
+    /// <summary>
+    /// The display name, loaded once from the plug-in's string table.
+    /// </summary>
+    internal static unsafe char* GetPluginName() {
+        if (s_pluginName == null) {
+            ATL.hn* name = ConstructString((ATL.hn*)@new(4u));
+            LoadString(name, IDS_PLUGIN_NAME);
+            s_pluginName = name;
+        }
+        return GetStringPointer((ATL.ho*)s_pluginName);
+    }
+
+    /// <summary>
+    /// Keeps a copy of the host's working directory.
+    /// </summary>
+    internal static unsafe void dwn(char* directory) {
+        if (s_workingDirectory == null) {
+            s_workingDirectory = ConstructEmptyString((std.bp*)@new(24u));
+        }
+        AssignString(s_workingDirectory, directory);
+    }
+}

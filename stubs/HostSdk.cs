@@ -1,0 +1,62 @@
+// Stand-in for the capture host's plug-in SDK: the interface the host calls the plug-in through,
+// the plug-in type tag, the host's file types and its file-list entry. Called members only.
+using System.Runtime.InteropServices;
+
+internal enum CHR_ENUM_FILE_TYPE { HR_FILE_LAST = 1 }
+
+namespace HPCPlugin
+{
+    internal enum HPCPluginTypeTag { HPC_PLUGIN_DESTINATION = 1 }
+    /// <summary>The plug-in interface: the table of the plug-in's methods +0.</summary>
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CPluginAPI { }
+    /// <summary>One file of the list: its path +0 and its name +24, each a std::wstring.</summary>
+    [StructLayout(LayoutKind.Sequential, Size = 48)] internal struct FileList { }
+}
+
+internal partial class Module1
+{
+    /// <summary>FileList copy constructor: both strings start empty and take the source's text.</summary>
+    internal static unsafe HPCPlugin.FileList* cyz(HPCPlugin.FileList* dst, HPCPlugin.FileList* src)
+    {
+        for (int offset = 0; offset < 48; offset += 24)
+        {
+            std.bp* str = (std.bp*)((byte*)dst + offset);
+            *(char*)str = '\0';
+            *(uint*)((byte*)str + 16) = 0;
+            *(uint*)((byte*)str + 20) = 7;
+            cox(str, (std.bp*)((byte*)src + offset), 0, uint.MaxValue);
+        }
+        return dst;
+    }
+
+    /// <summary>FileList move constructor: takes both strings as they are, src keeps two empty ones.</summary>
+    internal static unsafe HPCPlugin.FileList* eje(HPCPlugin.FileList* dst, HPCPlugin.FileList* src)
+    {
+        System.Buffer.MemoryCopy(src, dst, 48, 48);
+        for (int offset = 0; offset < 48; offset += 24)
+        {
+            std.bp* str = (std.bp*)((byte*)src + offset);
+            *(char*)str = '\0';
+            *(uint*)((byte*)str + 16) = 0;
+            *(uint*)((byte*)str + 20) = 7;
+        }
+        return dst;
+    }
+
+    /// <summary>FileList scalar deleting destructor: frees heap strings; bit 0 of flags frees the entry.</summary>
+    internal static unsafe void dcs(HPCPlugin.FileList* entry, uint flags)
+    {
+        for (int offset = 0; offset < 48; offset += 24)
+        {
+            uint capacity = *(uint*)((byte*)entry + offset + 20);
+            if (capacity > 7)
+            {
+                chi(*(void**)((byte*)entry + offset), capacity + 1, 2);
+            }
+        }
+        if ((flags & 1) != 0)
+        {
+            delete(entry, 48);
+        }
+    }
+}
