@@ -40,16 +40,6 @@ internal partial class Module1 {
     }
 
     /// <summary>
-    /// An empty std::wstring: size 0 at +16, and the inline buffer's capacity of 7 at +20.
-    /// </summary>
-    internal static unsafe std.bp* ConstructEmptyString(std.bp* str) {
-        *(char*)str = '\0';
-        *(uint*)((byte*)str + 16) = 0u;
-        *(uint*)((byte*)str + 20) = 7u;
-        return str;
-    }
-
-    /// <summary>
     /// The plug-in's constructor. Every byte starts at zero (id +4, file type +20, remember flag
     /// +272), and the four settings strings at +176, +200, +224 and +248 start empty.
     /// </summary>

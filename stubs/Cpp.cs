@@ -132,6 +132,15 @@ internal partial class Module1
         return dest;
     }
 
+    /// <summary>std::wstring's constructor: empty, size 0 at +16 and the inline buffer's capacity 7 at +20.</summary>
+    internal static unsafe std.bp* ConstructEmptyString(std.bp* str)
+    {
+        *(char*)str = '\0';
+        *(uint*)((byte*)str + 16) = 0u;
+        *(uint*)((byte*)str + 20) = 7u;
+        return str;
+    }
+
     /// <summary>
     /// std::wstring::assign(text, count): in the buffer when count fits the capacity, else in a new
     /// heap buffer of capacity count | 7 (at least one and a half times the old one).

@@ -20,11 +20,7 @@ internal partial class Module1
     {
         for (int offset = 0; offset < 48; offset += 24)
         {
-            std.bp* str = (std.bp*)((byte*)dst + offset);
-            *(char*)str = '\0';
-            *(uint*)((byte*)str + 16) = 0;
-            *(uint*)((byte*)str + 20) = 7;
-            cox(str, (std.bp*)((byte*)src + offset), 0, uint.MaxValue);
+            cox(ConstructEmptyString((std.bp*)((byte*)dst + offset)), (std.bp*)((byte*)src + offset), 0, uint.MaxValue);
         }
         return dst;
     }
@@ -35,10 +31,7 @@ internal partial class Module1
         System.Buffer.MemoryCopy(src, dst, 48, 48);
         for (int offset = 0; offset < 48; offset += 24)
         {
-            std.bp* str = (std.bp*)((byte*)src + offset);
-            *(char*)str = '\0';
-            *(uint*)((byte*)str + 16) = 0;
-            *(uint*)((byte*)str + 20) = 7;
+            ConstructEmptyString((std.bp*)((byte*)src + offset));
         }
         return dst;
     }

@@ -1,7 +1,10 @@
 // Stand-in for MFC: the classes the plug-in names, with the fields it reads at their offsets, and
 // the members it calls. A message for a window whose CWnd is one of the plug-in's classes reaches
 // that class's handler through its message map, the way MFC routes it. Called members only.
+using System;
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
+using System.Threading;
 
 [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CObject { }
 [StructLayout(LayoutKind.Sequential, Size = 84)] internal struct CWnd { }
@@ -111,9 +114,9 @@ internal unsafe partial class Module1
         return null;
     }
 
-    [System.ThreadStatic] private static HWND__* s_currentWindow;
-    [System.ThreadStatic] private static uint s_currentMessage, s_currentWParam;
-    [System.ThreadStatic] private static int s_currentLParam;
+    [ThreadStatic] private static HWND__* s_currentWindow;
+    [ThreadStatic] private static uint s_currentMessage, s_currentWParam;
+    [ThreadStatic] private static int s_currentLParam;
 
     /// <summary>
     /// MFC's window procedure: a window whose CWnd is one of the plug-in's classes gets WM_COMMAND
@@ -339,7 +342,7 @@ internal unsafe partial class Module1
         return window.Object != null ? window.Object : window.TemporaryObject;
     }
 
-    private static readonly System.Collections.Generic.Dictionary<System.IntPtr, System.IntPtr> s_temporaryGdiObjects = new System.Collections.Generic.Dictionary<System.IntPtr, System.IntPtr>();
+    private static readonly Dictionary<IntPtr, IntPtr> s_temporaryGdiObjects = new Dictionary<IntPtr, IntPtr>();
 
     /// <summary>CDC::SelectGdiObject: selects the object and answers the one selected before as a temporary CGdiObject.</summary>
     internal static CGdiObject* efp(HDC__* hdc, void* handle)
@@ -351,10 +354,10 @@ internal unsafe partial class Module1
         }
         lock (s_temporaryGdiObjects)
         {
-            System.IntPtr wrapper;
-            if (!s_temporaryGdiObjects.TryGetValue((System.IntPtr)previous, out wrapper))
+            IntPtr wrapper;
+            if (!s_temporaryGdiObjects.TryGetValue((IntPtr)previous, out wrapper))
             {
-                wrapper = s_temporaryGdiObjects[(System.IntPtr)previous] = Marshal.AllocHGlobal(8);
+                wrapper = s_temporaryGdiObjects[(IntPtr)previous] = Marshal.AllocHGlobal(8);
                 efq((CGdiObject*)wrapper, previous);
             }
             return (CGdiObject*)wrapper;
@@ -470,8 +473,8 @@ internal unsafe partial class Module1
     {
         byte* current = *(byte**)((byte*)archive + 28);
         uint available = (uint)(*(byte**)((byte*)archive + 32) - current);
-        uint copied = System.Math.Min(count, available);
-        System.Buffer.MemoryCopy(current, buffer, count, copied);
+        uint copied = Math.Min(count, available);
+        Buffer.MemoryCopy(current, buffer, count, copied);
         *(byte**)((byte*)archive + 28) = current + copied;
         return copied;
     }
@@ -482,7 +485,7 @@ internal unsafe partial class Module1
         while (plex != null)
         {
             CPlex* next = *(CPlex**)plex;
-            Marshal.FreeHGlobal((System.IntPtr)plex);
+            Marshal.FreeHGlobal((IntPtr)plex);
             plex = next;
         }
     }
@@ -529,24 +532,24 @@ internal unsafe partial class Module1
             AFX_MODULE_STATE* state = (AFX_MODULE_STATE*)Marshal.AllocHGlobal(16);
             *(void**)state = null;
             *(void**)((byte*)state + 4) = null;
-            *(System.IntPtr*)((byte*)state + 8) = NewHandle();
+            *(IntPtr*)((byte*)state + 8) = NewHandle();
             s_moduleState = state;
         }
         return s_moduleState;
     }
 
-    private static readonly System.Collections.Generic.Dictionary<string, System.IntPtr> s_runtimeClasses = new System.Collections.Generic.Dictionary<string, System.IntPtr>();
+    private static readonly Dictionary<string, IntPtr> s_runtimeClasses = new Dictionary<string, IntPtr>();
 
     /// <summary>A CRuntimeClass: its name (ANSI) +0 and object size +4.</summary>
     private static CRuntimeClass* RuntimeClass(string name, int size)
     {
         lock (s_runtimeClasses)
         {
-            System.IntPtr runtimeClass;
+            IntPtr runtimeClass;
             if (!s_runtimeClasses.TryGetValue(name, out runtimeClass))
             {
                 runtimeClass = s_runtimeClasses[name] = Marshal.AllocHGlobal(24);
-                *(System.IntPtr*)runtimeClass = Marshal.StringToHGlobalAnsi(name);
+                *(IntPtr*)runtimeClass = Marshal.StringToHGlobalAnsi(name);
                 *(int*)((byte*)runtimeClass + 4) = size;
             }
             return (CRuntimeClass*)runtimeClass;

@@ -1,7 +1,10 @@
 // Stand-in for the Windows API (user32, gdi32, kernel32, oleaut32) that the plug-in calls: a table of
 // windows by handle, a message queue per thread, timers, drawing surfaces on libgdiplus, and the
 // kernel objects (critical sections, heaps, threads) the code uses. Called members only.
+using System;
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
+using System.Threading;
 
 [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct HWND__ { }
 [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct HDC__ { }
@@ -32,9 +35,9 @@ internal unsafe partial class Module1
         internal bool Invalid, ToolTips;
         internal int? DialogResult;
         /// <summary>Messages being handled by the window's CWnd; the same message sent again meanwhile goes to the class's procedure.</summary>
-        internal readonly System.Collections.Generic.HashSet<uint> Busy = new System.Collections.Generic.HashSet<uint>();
+        internal readonly HashSet<uint> Busy = new HashSet<uint>();
         /// <summary>A standard control's state, by the message that sets it.</summary>
-        internal readonly System.Collections.Generic.Dictionary<uint, int> State = new System.Collections.Generic.Dictionary<uint, int>();
+        internal readonly Dictionary<uint, int> State = new Dictionary<uint, int>();
         internal void* Surface;
     }
 
@@ -53,7 +56,7 @@ internal unsafe partial class Module1
     {
         internal Window Window;
         internal void* Graphics;
-        internal readonly System.Collections.Generic.Dictionary<int, System.IntPtr> Selected = new System.Collections.Generic.Dictionary<int, System.IntPtr>();
+        internal readonly Dictionary<int, IntPtr> Selected = new Dictionary<int, IntPtr>();
         internal uint BrushColor = 0xFFFFFF;
         internal CDC* Temporary;
     }
@@ -63,25 +66,25 @@ internal unsafe partial class Module1
         internal HWND__* Window;
         internal uint Id, Interval;
         internal int ThreadId;
-        internal System.DateTime Due;
+        internal DateTime Due;
     }
 
     internal const int GdiBitmap = 7, GdiBrush = 2, GdiPen = 1, GdiFont = 6;
     internal static readonly object s_user = new object();
-    internal static readonly System.Collections.Generic.Dictionary<System.IntPtr, Window> s_windows = new System.Collections.Generic.Dictionary<System.IntPtr, Window>();
-    internal static readonly System.Collections.Generic.Dictionary<System.IntPtr, GdiObject> s_gdiObjects = new System.Collections.Generic.Dictionary<System.IntPtr, GdiObject>();
-    internal static readonly System.Collections.Generic.Dictionary<System.IntPtr, DeviceContext> s_dcs = new System.Collections.Generic.Dictionary<System.IntPtr, DeviceContext>();
-    internal static readonly System.Collections.Generic.Dictionary<System.IntPtr, System.Threading.Thread> s_threads = new System.Collections.Generic.Dictionary<System.IntPtr, System.Threading.Thread>();
-    internal static readonly System.Collections.Generic.Dictionary<int, System.Collections.Generic.Queue<tagMSG>> s_queues = new System.Collections.Generic.Dictionary<int, System.Collections.Generic.Queue<tagMSG>>();
-    internal static readonly System.Collections.Generic.List<Timer> s_timers = new System.Collections.Generic.List<Timer>();
-    internal static readonly System.Collections.Generic.Dictionary<System.IntPtr, uint> s_heapBlocks = new System.Collections.Generic.Dictionary<System.IntPtr, uint>();
+    internal static readonly Dictionary<IntPtr, Window> s_windows = new Dictionary<IntPtr, Window>();
+    internal static readonly Dictionary<IntPtr, GdiObject> s_gdiObjects = new Dictionary<IntPtr, GdiObject>();
+    internal static readonly Dictionary<IntPtr, DeviceContext> s_dcs = new Dictionary<IntPtr, DeviceContext>();
+    internal static readonly Dictionary<IntPtr, Thread> s_threads = new Dictionary<IntPtr, Thread>();
+    internal static readonly Dictionary<int, Queue<tagMSG>> s_queues = new Dictionary<int, Queue<tagMSG>>();
+    internal static readonly List<Timer> s_timers = new List<Timer>();
+    internal static readonly Dictionary<IntPtr, uint> s_heapBlocks = new Dictionary<IntPtr, uint>();
     private static int s_nextHandle = 0x1000;
     private static HWND__* s_foreground, s_focus, s_capture;
-    [System.ThreadStatic] private static uint s_lastError;
+    [ThreadStatic] private static uint s_lastError;
 
-    internal static System.IntPtr NewHandle()
+    internal static IntPtr NewHandle()
     {
-        return (System.IntPtr)System.Threading.Interlocked.Add(ref s_nextHandle, 4);
+        return (IntPtr)Interlocked.Add(ref s_nextHandle, 4);
     }
 
     internal static Window FindWindow(HWND__* hwnd)
@@ -89,17 +92,17 @@ internal unsafe partial class Module1
         lock (s_user)
         {
             Window window;
-            return s_windows.TryGetValue((System.IntPtr)hwnd, out window) ? window : null;
+            return s_windows.TryGetValue((IntPtr)hwnd, out window) ? window : null;
         }
     }
 
     /// <summary>Makes a window of the given class; its client area is width by height.</summary>
     internal static HWND__* CreateWindowExW(int exStyle, string className, int style, int width, int height, HWND__* parent, int id)
     {
-        System.IntPtr handle = NewHandle();
+        IntPtr handle = NewHandle();
         lock (s_user)
         {
-            s_windows[handle] = new Window { Class = className, Style = style, ExStyle = exStyle, Width = width, Height = height, Parent = parent, Id = id, ThreadId = System.Threading.Thread.CurrentThread.ManagedThreadId };
+            s_windows[handle] = new Window { Class = className, Style = style, ExStyle = exStyle, Width = width, Height = height, Parent = parent, Id = id, ThreadId = Thread.CurrentThread.ManagedThreadId };
         }
         return (HWND__*)handle;
     }
@@ -114,14 +117,14 @@ internal unsafe partial class Module1
             {
                 return 0;
             }
-            foreach (System.Collections.Generic.KeyValuePair<System.IntPtr, Window> child in new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<System.IntPtr, Window>>(s_windows))
+            foreach (KeyValuePair<IntPtr, Window> child in new List<KeyValuePair<IntPtr, Window>>(s_windows))
             {
                 if (child.Value.Parent == hwnd)
                 {
                     DestroyWindow((HWND__*)child.Key);
                 }
             }
-            s_windows.Remove((System.IntPtr)hwnd);
+            s_windows.Remove((IntPtr)hwnd);
             s_timers.RemoveAll(t => t.Window == hwnd);
             if (window.Object != null)
             {
@@ -139,7 +142,7 @@ internal unsafe partial class Module1
     {
         lock (s_user)
         {
-            foreach (System.Collections.Generic.KeyValuePair<System.IntPtr, Window> child in s_windows)
+            foreach (KeyValuePair<IntPtr, Window> child in s_windows)
             {
                 if (child.Value.Parent == dialog && child.Value.Id == id)
                 {
@@ -328,17 +331,17 @@ internal unsafe partial class Module1
         lock (s_user)
         {
             Queue(window.ThreadId).Enqueue(msg);
-            System.Threading.Monitor.PulseAll(s_user);
+            Monitor.PulseAll(s_user);
         }
         return 1;
     }
 
-    private static System.Collections.Generic.Queue<tagMSG> Queue(int threadId)
+    private static Queue<tagMSG> Queue(int threadId)
     {
-        System.Collections.Generic.Queue<tagMSG> queue;
+        Queue<tagMSG> queue;
         if (!s_queues.TryGetValue(threadId, out queue))
         {
-            queue = s_queues[threadId] = new System.Collections.Generic.Queue<tagMSG>();
+            queue = s_queues[threadId] = new Queue<tagMSG>();
         }
         return queue;
     }
@@ -353,7 +356,7 @@ internal unsafe partial class Module1
         lock (s_user)
         {
             KillTimer(hwnd, id);
-            s_timers.Add(new Timer { Window = hwnd, Id = id, Interval = interval, ThreadId = window.ThreadId, Due = System.DateTime.UtcNow.AddMilliseconds(interval) });
+            s_timers.Add(new Timer { Window = hwnd, Id = id, Interval = interval, ThreadId = window.ThreadId, Due = DateTime.UtcNow.AddMilliseconds(interval) });
         }
         return id;
     }
@@ -372,19 +375,19 @@ internal unsafe partial class Module1
     /// </summary>
     internal static bool PeekMessage(tagMSG* msg, int waitMilliseconds)
     {
-        int thread = System.Threading.Thread.CurrentThread.ManagedThreadId;
-        System.DateTime until = System.DateTime.UtcNow.AddMilliseconds(waitMilliseconds);
+        int thread = Thread.CurrentThread.ManagedThreadId;
+        DateTime until = DateTime.UtcNow.AddMilliseconds(waitMilliseconds);
         lock (s_user)
         {
             while (true)
             {
-                System.Collections.Generic.Queue<tagMSG> queue = Queue(thread);
+                Queue<tagMSG> queue = Queue(thread);
                 if (queue.Count > 0)
                 {
                     *msg = queue.Dequeue();
                     return true;
                 }
-                System.DateTime now = System.DateTime.UtcNow;
+                DateTime now = DateTime.UtcNow;
                 foreach (Timer timer in s_timers)
                 {
                     if (timer.ThreadId == thread && timer.Due <= now)
@@ -402,7 +405,7 @@ internal unsafe partial class Module1
                 {
                     return false;
                 }
-                System.Threading.Monitor.Wait(s_user, System.TimeSpan.FromMilliseconds(System.Math.Min(10, (until - now).TotalMilliseconds)));
+                Monitor.Wait(s_user, TimeSpan.FromMilliseconds(Math.Min(10, (until - now).TotalMilliseconds)));
             }
         }
     }
@@ -475,7 +478,7 @@ internal unsafe partial class Module1
     [DllImport("gdiplus")] private static extern Gdiplus.Status GdipGetGenericFontFamilySansSerif(void** family);
     [DllImport("gdiplus")] private static extern Gdiplus.Status GdipCreateFont(void* family, float size, int style, Gdiplus.Unit unit, void** font);
     [DllImport("gdiplus")] private static extern Gdiplus.Status GdipDrawString(void* graphics, char* text, int length, void* font, float* layout, void* format, void* brush);
-    [DllImport("gdiplus", CharSet = CharSet.Unicode)] private static extern Gdiplus.Status GdipSaveImageToFile(void* image, string file, ref System.Guid encoder, void* parameters);
+    [DllImport("gdiplus", CharSet = CharSet.Unicode)] private static extern Gdiplus.Status GdipSaveImageToFile(void* image, string file, ref Guid encoder, void* parameters);
 
     private static uint Argb(uint colorref)
     {
@@ -487,7 +490,7 @@ internal unsafe partial class Module1
         InitGDIPlus();
         void* bitmap;
         void* graphics;
-        GdipCreateBitmapFromScan0(System.Math.Max(width, 1), System.Math.Max(height, 1), 0, 0x26200A, null, &bitmap);
+        GdipCreateBitmapFromScan0(Math.Max(width, 1), Math.Max(height, 1), 0, 0x26200A, null, &bitmap);
         GdipGetImageGraphicsContext(bitmap, &graphics);
         GdipGraphicsClear(graphics, 0xFFFFFFFFu);
         GdipDeleteGraphics((Gdiplus.GpGraphics*)graphics);
@@ -499,7 +502,7 @@ internal unsafe partial class Module1
         lock (s_user)
         {
             DeviceContext dc;
-            return s_dcs.TryGetValue((System.IntPtr)hdc, out dc) ? dc : null;
+            return s_dcs.TryGetValue((IntPtr)hdc, out dc) ? dc : null;
         }
     }
 
@@ -512,7 +515,7 @@ internal unsafe partial class Module1
             GdipGetImageGraphicsContext(surface, &graphics);
             dc.Graphics = graphics;
         }
-        System.IntPtr handle = NewHandle();
+        IntPtr handle = NewHandle();
         lock (s_user)
         {
             s_dcs[handle] = dc;
@@ -557,11 +560,11 @@ internal unsafe partial class Module1
         }
         if (dc.Temporary != null)
         {
-            Marshal.FreeHGlobal((System.IntPtr)dc.Temporary);
+            Marshal.FreeHGlobal((IntPtr)dc.Temporary);
         }
         lock (s_user)
         {
-            s_dcs.Remove((System.IntPtr)hdc);
+            s_dcs.Remove((IntPtr)hdc);
         }
         return 1;
     }
@@ -571,13 +574,13 @@ internal unsafe partial class Module1
         lock (s_user)
         {
             GdiObject gdiObject;
-            return s_gdiObjects.TryGetValue((System.IntPtr)handle, out gdiObject) ? gdiObject : null;
+            return s_gdiObjects.TryGetValue((IntPtr)handle, out gdiObject) ? gdiObject : null;
         }
     }
 
     private static void* NewObject(GdiObject gdiObject)
     {
-        System.IntPtr handle = NewHandle();
+        IntPtr handle = NewHandle();
         lock (s_user)
         {
             s_gdiObjects[handle] = gdiObject;
@@ -593,11 +596,11 @@ internal unsafe partial class Module1
     internal static HFONT__* CreateFontIndirectW(tagLOGFONTW* logFont)
     {
         byte[] copy = new byte[92];
-        Marshal.Copy((System.IntPtr)logFont, copy, 0, 92);
+        Marshal.Copy((IntPtr)logFont, copy, 0, 92);
         return (HFONT__*)NewObject(new GdiObject { Kind = GdiFont, LogFont = copy });
     }
 
-    private static readonly System.Collections.Generic.Dictionary<int, System.IntPtr> s_stockObjects = new System.Collections.Generic.Dictionary<int, System.IntPtr>();
+    private static readonly Dictionary<int, IntPtr> s_stockObjects = new Dictionary<int, IntPtr>();
 
     /// <summary>
     /// Brushes 0 to 5 (white, light gray, gray, dark gray, black, null), pens 6 to 8 (white, black,
@@ -607,14 +610,14 @@ internal unsafe partial class Module1
     {
         lock (s_user)
         {
-            System.IntPtr handle;
+            IntPtr handle;
             if (!s_stockObjects.TryGetValue(index, out handle))
             {
                 uint[] colors = { 0xFFFFFF, 0xC0C0C0, 0x808080, 0x404040, 0, uint.MaxValue, 0xFFFFFF, 0, uint.MaxValue };
                 GdiObject stock = index <= 5 || index == 18 ? new GdiObject { Kind = GdiBrush, Color = index == 18 ? 0xFF000000u : colors[index] }
                     : index <= 8 ? new GdiObject { Kind = GdiPen, Color = colors[index] }
                     : new GdiObject { Kind = GdiFont, LogFont = new byte[92] };
-                handle = s_stockObjects[index] = (System.IntPtr)NewObject(stock);
+                handle = s_stockObjects[index] = (IntPtr)NewObject(stock);
             }
             return (void*)handle;
         }
@@ -629,9 +632,9 @@ internal unsafe partial class Module1
         {
             return null;
         }
-        System.IntPtr previous;
+        IntPtr previous;
         dc.Selected.TryGetValue(gdiObject.Kind, out previous);
-        dc.Selected[gdiObject.Kind] = (System.IntPtr)handle;
+        dc.Selected[gdiObject.Kind] = (IntPtr)handle;
         if (gdiObject.Kind == GdiBitmap)
         {
             if (dc.Graphics != null)
@@ -647,7 +650,7 @@ internal unsafe partial class Module1
 
     private static GdiObject Selected(DeviceContext dc, int kind)
     {
-        System.IntPtr handle;
+        IntPtr handle;
         return dc.Selected.TryGetValue(kind, out handle) ? FindObject((void*)handle) : null;
     }
 
@@ -782,7 +785,7 @@ internal unsafe partial class Module1
     private static int TextHeight(DeviceContext dc)
     {
         GdiObject font = Selected(dc, GdiFont);
-        int height = font == null ? 0 : System.Math.Abs(System.BitConverter.ToInt32(font.LogFont, 0));
+        int height = font == null ? 0 : Math.Abs(BitConverter.ToInt32(font.LogFont, 0));
         return height == 0 ? 16 : height;
     }
 
@@ -796,7 +799,7 @@ internal unsafe partial class Module1
         }
         int height = TextHeight(dc);
         GdiObject font = Selected(dc, GdiFont);
-        int weight = font == null ? 0 : System.BitConverter.ToInt32(font.LogFont, 16);
+        int weight = font == null ? 0 : BitConverter.ToInt32(font.LogFont, 16);
         int* m = (int*)metrics;
         for (int i = 0; i < 15; i++)
         {
@@ -824,17 +827,17 @@ internal unsafe partial class Module1
         {
             return needed;
         }
-        int written = System.Math.Min(size, needed);
+        int written = Math.Min(size, needed);
         byte[] image = gdiObject.LogFont ?? new byte[24];
         if (gdiObject.Kind == GdiBitmap)
         {
-            System.BitConverter.GetBytes(gdiObject.Width).CopyTo(image, 4);
-            System.BitConverter.GetBytes(gdiObject.Height).CopyTo(image, 8);
-            System.BitConverter.GetBytes(gdiObject.Width * 4).CopyTo(image, 12);
+            BitConverter.GetBytes(gdiObject.Width).CopyTo(image, 4);
+            BitConverter.GetBytes(gdiObject.Height).CopyTo(image, 8);
+            BitConverter.GetBytes(gdiObject.Width * 4).CopyTo(image, 12);
             image[16] = 1;
             image[18] = 32;
         }
-        Marshal.Copy(image, 0, (System.IntPtr)buffer, written);
+        Marshal.Copy(image, 0, (IntPtr)buffer, written);
         return written;
     }
 
@@ -855,7 +858,7 @@ internal unsafe partial class Module1
     internal static bool SaveWindowSurface(HWND__* hwnd, string path)
     {
         Window window = FindWindow(hwnd);
-        System.Guid png = new System.Guid("557CF406-1A04-11D3-9A73-0000F81EF32E");
+        Guid png = new Guid("557CF406-1A04-11D3-9A73-0000F81EF32E");
         return window != null && window.Surface != null && GdipSaveImageToFile(window.Surface, path, ref png, null) == Gdiplus.Status.Ok;
     }
 }
@@ -869,7 +872,7 @@ internal unsafe partial class Module1
     /// <summary>The section's first 4 bytes hold the handle of the lock object behind it.</summary>
     internal static int InitializeCriticalSectionAndSpinCount(_RTL_CRITICAL_SECTION* section, uint spinCount)
     {
-        *(System.IntPtr*)section = GCHandle.ToIntPtr(GCHandle.Alloc(new object()));
+        *(IntPtr*)section = GCHandle.ToIntPtr(GCHandle.Alloc(new object()));
         return 1;
     }
 
@@ -881,32 +884,32 @@ internal unsafe partial class Module1
 
     internal static void EnterCriticalSection(_RTL_CRITICAL_SECTION* section)
     {
-        System.Threading.Monitor.Enter(GCHandle.FromIntPtr(*(System.IntPtr*)section).Target);
+        Monitor.Enter(GCHandle.FromIntPtr(*(IntPtr*)section).Target);
     }
 
     internal static void LeaveCriticalSection(_RTL_CRITICAL_SECTION* section)
     {
-        System.Threading.Monitor.Exit(GCHandle.FromIntPtr(*(System.IntPtr*)section).Target);
+        Monitor.Exit(GCHandle.FromIntPtr(*(IntPtr*)section).Target);
     }
 
     internal static void DeleteCriticalSection(_RTL_CRITICAL_SECTION* section)
     {
-        if (*(System.IntPtr*)section != System.IntPtr.Zero)
+        if (*(IntPtr*)section != IntPtr.Zero)
         {
-            GCHandle.FromIntPtr(*(System.IntPtr*)section).Free();
-            *(System.IntPtr*)section = System.IntPtr.Zero;
+            GCHandle.FromIntPtr(*(IntPtr*)section).Free();
+            *(IntPtr*)section = IntPtr.Zero;
         }
     }
 
     internal static int InterlockedIncrement(int* addend)
     {
-        return System.Threading.Interlocked.Increment(ref *addend);
+        return Interlocked.Increment(ref *addend);
     }
 
     /// <summary>Every heap handle is the one process heap here; HEAP_ZERO_MEMORY (8) zeroes the block.</summary>
     internal static void* HeapAlloc(void* heap, uint flags, uint size)
     {
-        System.IntPtr block = Marshal.AllocHGlobal((int)System.Math.Max(size, 1u));
+        IntPtr block = Marshal.AllocHGlobal((int)Math.Max(size, 1u));
         for (uint i = 0; (flags & 8u) != 0 && i < size; i++)
         {
             ((byte*)block)[i] = 0;
@@ -922,12 +925,12 @@ internal unsafe partial class Module1
     {
         lock (s_heapBlocks)
         {
-            if (!s_heapBlocks.Remove((System.IntPtr)block))
+            if (!s_heapBlocks.Remove((IntPtr)block))
             {
                 return 0;
             }
         }
-        Marshal.FreeHGlobal((System.IntPtr)block);
+        Marshal.FreeHGlobal((IntPtr)block);
         return 1;
     }
 
@@ -937,7 +940,7 @@ internal unsafe partial class Module1
         lock (s_heapBlocks)
         {
             uint size;
-            return s_heapBlocks.TryGetValue((System.IntPtr)block, out size) ? size : uint.MaxValue;
+            return s_heapBlocks.TryGetValue((IntPtr)block, out size) ? size : uint.MaxValue;
         }
     }
 
@@ -968,8 +971,8 @@ internal unsafe partial class Module1
     /// <summary>CREATE_SUSPENDED (4) leaves the thread waiting for ResumeThread.</summary>
     internal static void* CreateThread(delegate*<void*, uint> start, void* parameter, uint flags)
     {
-        System.Threading.Thread thread = new System.Threading.Thread(() => start(parameter)) { IsBackground = true };
-        System.IntPtr handle = NewHandle();
+        Thread thread = new Thread(() => start(parameter)) { IsBackground = true };
+        IntPtr handle = NewHandle();
         lock (s_threads)
         {
             s_threads[handle] = thread;
@@ -981,25 +984,25 @@ internal unsafe partial class Module1
         return (void*)handle;
     }
 
-    private static System.Threading.Thread FindThread(void* handle)
+    private static Thread FindThread(void* handle)
     {
         lock (s_threads)
         {
-            System.Threading.Thread thread;
-            return s_threads.TryGetValue((System.IntPtr)handle, out thread) ? thread : null;
+            Thread thread;
+            return s_threads.TryGetValue((IntPtr)handle, out thread) ? thread : null;
         }
     }
 
     /// <summary>Returns the earlier suspend count: 1 for a suspended thread, which then runs, else 0; uint.MaxValue for no thread.</summary>
     internal static uint ResumeThread(void* handle)
     {
-        System.Threading.Thread thread = FindThread(handle);
+        Thread thread = FindThread(handle);
         if (thread == null)
         {
             s_lastError = 6;
             return uint.MaxValue;
         }
-        if (thread.ThreadState != System.Threading.ThreadState.Unstarted && thread.ThreadState != (System.Threading.ThreadState.Unstarted | System.Threading.ThreadState.Background))
+        if (thread.ThreadState != ThreadState.Unstarted && thread.ThreadState != (ThreadState.Unstarted | ThreadState.Background))
         {
             return 0;
         }
@@ -1010,7 +1013,7 @@ internal unsafe partial class Module1
     /// <summary>WAIT_OBJECT_0 (0) once the thread has ended, WAIT_TIMEOUT (258), or WAIT_FAILED for no thread.</summary>
     internal static uint WaitForSingleObject(void* handle, uint milliseconds)
     {
-        System.Threading.Thread thread = FindThread(handle);
+        Thread thread = FindThread(handle);
         if (thread == null)
         {
             s_lastError = 6;
@@ -1023,7 +1026,7 @@ internal unsafe partial class Module1
     {
         lock (s_threads)
         {
-            if (s_threads.Remove((System.IntPtr)handle))
+            if (s_threads.Remove((IntPtr)handle))
             {
                 return 1;
             }
@@ -1034,10 +1037,10 @@ internal unsafe partial class Module1
 
     internal static void Sleep(uint milliseconds)
     {
-        System.Threading.Thread.Sleep((int)milliseconds);
+        Thread.Sleep((int)milliseconds);
     }
 
-    private static readonly System.Collections.Generic.Dictionary<uint, System.IntPtr> s_stringBlocks = new System.Collections.Generic.Dictionary<uint, System.IntPtr>();
+    private static readonly Dictionary<uint, IntPtr> s_stringBlocks = new Dictionary<uint, IntPtr>();
 
     /// <summary>
     /// The plug-in module's string table (type 6) in blocks of 16 strings, each a length and its
@@ -1052,10 +1055,10 @@ internal unsafe partial class Module1
         }
         lock (s_stringBlocks)
         {
-            System.IntPtr block;
+            IntPtr block;
             if (!s_stringBlocks.TryGetValue(name, out block))
             {
-                System.Collections.Generic.List<char> image = new System.Collections.Generic.List<char>();
+                List<char> image = new List<char>();
                 bool any = false;
                 for (uint id = (uint)(name - 1) * 16; id < (uint)name * 16; id++)
                 {
