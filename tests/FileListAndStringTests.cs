@@ -13,9 +13,7 @@ public unsafe class FileListAndStringTests
     /// <summary>An empty std::wstring (inline buffer, capacity 7) assigned text.</summary>
     private static std.bp* Init(std.bp* str, string text)
     {
-        *(char*)str = '\0';
-        *(uint*)((byte*)str + 16) = 0;
-        *(uint*)((byte*)str + 20) = 7;
+        Module1.ConstructEmptyString(str);
         fixed (char* chars = text)
         {
             Module1.AssignString(str, chars);
@@ -27,7 +25,7 @@ public unsafe class FileListAndStringTests
 
     private static uint Capacity(std.bp* str) => *(uint*)((byte*)str + 20);
 
-    private static string Text(std.bp* str) => new string(Capacity(str) > 7 ? *(char**)str : (char*)str, 0, *(int*)((byte*)str + 16));
+    private static string Text(std.bp* str) => PluginTests.Text(str);
 
     private static FileList* Entry(string path, string name)
     {
