@@ -19,11 +19,7 @@ internal partial class Module1 {
     }
 
     internal static unsafe CProgressDlg* ConstructProgressDlg(CProgressDlg* dialog) {
-        for (int i = 0; i < sizeof(CProgressDlg); i++) {
-            ((byte*)dialog)[i] = 0;
-        }
-        *(void***)dialog = s_progressDlgTable;
-        return dialog;
+        return ConstructWindowObject(dialog, s_progressDlgTable);
     }
 
     /// <summary>

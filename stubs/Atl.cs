@@ -105,6 +105,21 @@ internal partial class Module1
     }
 
     /// <summary>
+    /// The bytes of string data for length characters, as CAtlStringMgr sizes them: the header and
+    /// the length plus the terminator rounded up to 8 characters (chars); past 32 bits, out of memory.
+    /// </summary>
+    private static unsafe uint StringDataBytes(int length, out int chars)
+    {
+        chars = AlignUp(length + 1, 8);
+        uint bytes, total = 0;
+        if (AtlMultiply(&bytes, (uint)chars, 2) < 0 || AtlAdd(&total, 16, bytes) < 0)
+        {
+            ThrowOutOfMemory();
+        }
+        return total;
+    }
+
+    /// <summary>
     /// CSimpleStringT::Fork: new data for length characters (allocated as CAtlStringMgr does: the
     /// length plus the terminator rounded up to 8), the old text and data length copied over, the
     /// shared data released.
@@ -113,13 +128,12 @@ internal partial class Module1
     {
         byte* old = (byte*)GetStringData(str);
         int oldLength = *(int*)(old + 4);
-        int chars = AlignUp(length + 1, 8);
-        uint bytes, total = 0;
-        if (length < 0 || AtlMultiply(&bytes, (uint)chars, 2) < 0 || AtlAdd(&total, 16, bytes) < 0)
+        if (length < 0)
         {
             ThrowOutOfMemory();
         }
-        byte* data = (byte*)Marshal.AllocHGlobal((int)total);
+        int chars;
+        byte* data = (byte*)Marshal.AllocHGlobal((int)StringDataBytes(length, out chars));
         *(ATL.IAtlStringMgr**)data = *(ATL.IAtlStringMgr**)old;
         *(int*)(data + 4) = oldLength;
         *(int*)(data + 8) = chars - 1;
@@ -134,13 +148,12 @@ internal partial class Module1
     internal static unsafe void dei(ATL.ho* str, int length)
     {
         byte* old = (byte*)GetStringData(str);
-        int chars = AlignUp(length + 1, 8);
-        uint bytes, total = 0;
-        if (*(int*)(old + 8) >= length || length <= 0 || AtlMultiply(&bytes, (uint)chars, 2) < 0 || AtlAdd(&total, 16, bytes) < 0)
+        if (*(int*)(old + 8) >= length || length <= 0)
         {
             ThrowOutOfMemory();
         }
-        byte* data = (byte*)Marshal.ReAllocHGlobal((System.IntPtr)old, (System.IntPtr)(int)total);
+        int chars;
+        byte* data = (byte*)Marshal.ReAllocHGlobal((System.IntPtr)old, (System.IntPtr)(int)StringDataBytes(length, out chars));
         *(int*)(data + 8) = chars - 1;
         AttachStringData(str, (ATL.CStringData*)data);
     }

@@ -203,7 +203,7 @@ internal unsafe partial class Module1
             ((delegate*<CWnd*, void>)entry[5])(window);
             return 1;
         }
-        Window record = FindWindow(*(HWND__**)((byte*)window + 32));
+        Window record = FindWindow(dpn(window));
         if (record != null && record.Class == "#32770" && (wParam == 1u || wParam == 2u))
         {
             edn((CDialog*)window, (int)wParam);
@@ -249,7 +249,7 @@ internal unsafe partial class Module1
     /// </summary>
     internal static int RunModalLoop(CDialog* dialog)
     {
-        Window window = FindWindow(*(HWND__**)((byte*)dialog + 32));
+        Window window = FindWindow(dpn((CWnd*)dialog));
         void* preTranslate = (*(void***)dialog)[VtPreTranslateMessage];
         tagMSG msg;
         int* m = (int*)&msg;
@@ -274,7 +274,7 @@ internal unsafe partial class Module1
     /// <summary>EndDialog: the modal loop ends with this result.</summary>
     internal static void edn(CDialog* dialog, int result)
     {
-        Window window = FindWindow(*(HWND__**)((byte*)dialog + 32));
+        Window window = FindWindow(dpn((CWnd*)dialog));
         if (window != null)
         {
             window.DialogResult = result;
@@ -290,12 +290,12 @@ internal unsafe partial class Module1
     /// <summary>Binds the control `id` of the dialog to the CWnd once, calling its PreSubclassWindow.</summary>
     internal static void DDX_Control(CDataExchange* exchange, int id, CWnd* control)
     {
-        if (*(HWND__**)((byte*)control + 32) != null)
+        if (dpn(control) != null)
         {
             return;
         }
         CWnd* dialog = *(CWnd**)((byte*)exchange + 4);
-        HWND__* hwnd = GetDlgItem(*(HWND__**)((byte*)dialog + 32), id);
+        HWND__* hwnd = GetDlgItem(dpn(dialog), id);
         if (hwnd == null)
         {
             AfxThrowInvalidArgException();
@@ -390,19 +390,19 @@ internal unsafe partial class Module1
     /// <summary>CWnd::EnableWindow.</summary>
     internal static int eff(CWnd* window, int enable)
     {
-        return EnableWindow(*(HWND__**)((byte*)window + 32), enable);
+        return EnableWindow(dpn(window), enable);
     }
 
     /// <summary>CWnd::GetStyle.</summary>
     internal static uint efw(CWnd* window)
     {
-        return (uint)GetWindowLongW(*(HWND__**)((byte*)window + 32), -16);
+        return (uint)GetWindowLongW(dpn(window), -16);
     }
 
     /// <summary>CWnd::ModifyStyle: nonzero when the style changed.</summary>
     internal static int egi(CWnd* window, uint remove, uint add, uint flags)
     {
-        Window record = FindWindow(*(HWND__**)((byte*)window + 32));
+        Window record = FindWindow(dpn(window));
         if (record == null)
         {
             return 0;
@@ -424,7 +424,7 @@ internal unsafe partial class Module1
     /// <summary>CWnd::EnableToolTips: the window shows its tool tips from now on; returns the earlier setting.</summary>
     internal static int efr(CWnd* window, int enable)
     {
-        Window record = FindWindow(*(HWND__**)((byte*)window + 32));
+        Window record = FindWindow(dpn(window));
         if (record == null)
         {
             return 0;

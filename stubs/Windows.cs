@@ -686,6 +686,12 @@ internal unsafe partial class Module1
         GdipDeletePen(pen);
     }
 
+    /// <summary>The bitmap the DC draws on: its window's surface, or the bitmap selected into it.</summary>
+    private static void* Surface(DeviceContext dc)
+    {
+        return dc == null ? null : dc.Window != null ? dc.Window.Surface : Selected(dc, GdiBitmap)?.Surface;
+    }
+
     internal static uint SetDCBrushColor(HDC__* hdc, uint color)
     {
         DeviceContext dc = FindDC(hdc);
@@ -741,7 +747,7 @@ internal unsafe partial class Module1
     {
         DeviceContext dc = FindDC(hdc);
         DeviceContext from = FindDC(source);
-        void* surface = from == null ? null : from.Window != null ? from.Window.Surface : Selected(from, GdiBitmap)?.Surface;
+        void* surface = Surface(from);
         if (dc == null || dc.Graphics == null || surface == null || rop != 0xCC0020u)
         {
             return 0;
@@ -845,7 +851,7 @@ internal unsafe partial class Module1
     internal static uint GetPixel(HDC__* hdc, int x, int y)
     {
         DeviceContext dc = FindDC(hdc);
-        void* surface = dc == null ? null : dc.Window != null ? dc.Window.Surface : Selected(dc, GdiBitmap)?.Surface;
+        void* surface = Surface(dc);
         uint argb;
         if (surface == null || GdipBitmapGetPixel(surface, x, y, &argb) != Gdiplus.Status.Ok)
         {
