@@ -1,5 +1,6 @@
 // The start: the capture host that loads this plug-in can't be had, so this program does its part.
-// It calls the plug-in's exports and the calls the host makes on the plug-in object, drives an
+// It calls the plug-in's exports and, through the CPluginAPI table at +0 of the object that
+// CPluginObjectConstructor returns, the calls the host makes on the plug-in object; it drives an
 // upload's progress as the uploading thread does, and prints what comes back. With a file name as
 // its argument, it also saves a disabled button, painted by the plug-in, as a PNG there.
 using System;
@@ -25,24 +26,25 @@ internal static unsafe class Program
 
     private static void Main(string[] args)
     {
-        HPCPlugin.CHPCSharePoint365* plugin = (HPCPlugin.CHPCSharePoint365*)Module1.CPluginObjectConstructor();
+        HPCPlugin.CPluginAPI* plugin = Module1.CPluginObjectConstructor();
+        void** table = *(void***)plugin;
         Console.WriteLine("plug-in type:     {0}", Module1.GetPluginType());
         Console.WriteLine("configurable:     {0}", Module1.IsConfigurable(1));
         fixed (char* directory = "/tmp/scans")
         {
             Module1.SetWorkingDirectory(directory);
         }
-        Module1.SetPluginId(plugin, 7);
-        Console.WriteLine("id:               {0}", Module1.GetPluginId(plugin));
-        Console.WriteLine("name:             {0}", new string(Module1.GetPluginNameFor(plugin)));
-        Console.WriteLine("file type:        {0}", Module1.GetFileType(plugin));
+        ((delegate*<HPCPlugin.CPluginAPI*, ushort, void>)table[Module1.ApiSetPluginId])(plugin, 7);
+        Console.WriteLine("id:               {0}", ((delegate*<HPCPlugin.CPluginAPI*, ushort>)table[Module1.ApiGetPluginId])(plugin));
+        Console.WriteLine("name:             {0}", new string(((delegate*<HPCPlugin.CPluginAPI*, char*>)table[Module1.ApiGetPluginNameFor])(plugin)));
+        Console.WriteLine("file type:        {0}", ((delegate*<HPCPlugin.CPluginAPI*, CHR_ENUM_FILE_TYPE>)table[Module1.ApiGetFileType])(plugin));
         std.bp* strings = stackalloc std.bp[4];
         bool remember;
         for (int i = 0; i < 4; i++)
         {
             Module1.ConstructEmptyString(strings + i);
         }
-        Module1.GetPackageInfo(plugin, strings, strings + 1, strings + 2, strings + 3, &remember);
+        ((delegate*<HPCPlugin.CPluginAPI*, std.bp*, std.bp*, std.bp*, std.bp*, bool*, void>)table[Module1.ApiGetPackageInfo])(plugin, strings, strings + 1, strings + 2, strings + 3, &remember);
         Console.WriteLine("package info:     url '{0}', user '{1}', password '{2}', destination '{3}', remember {4}",
             Text(strings), Text(strings + 1), Text(strings + 2), Text(strings + 3), remember);
 

@@ -19,6 +19,11 @@ internal partial class Module1 {
     /// </summary>
     internal static unsafe std.bp* s_workingDirectory;
     internal static unsafe CPlugin* s_theApp;
+    /// <summary>
+    /// The plug-in's CPluginAPI table, at +0 of each plug-in: the interface's own two members,
+    /// then the five that the plug-in overrides.
+    /// </summary>
+    private static readonly unsafe void** s_pluginTable = PluginVtable();
     private static unsafe ATL.hn* s_pluginName;
 
     /// <summary>
@@ -39,14 +44,28 @@ internal partial class Module1 {
         dps(s_theApp);
     }
 
+    private static unsafe void** PluginVtable() {
+        void** table = (void**)Marshal.AllocHGlobal(7 * sizeof(void*));
+        table[ApiDfp] = (delegate*<HPCPlugin.CPluginAPI*, uint, bool>)&dfp;
+        table[ApiDfq] = (delegate*<HPCPlugin.CPluginAPI*, uint, void>)&dfq;
+        table[ApiSetPluginId] = (delegate*<HPCPlugin.CHPCSharePoint365*, ushort, void>)&SetPluginId;
+        table[ApiGetPluginId] = (delegate*<HPCPlugin.CHPCSharePoint365*, ushort>)&GetPluginId;
+        table[ApiGetPluginNameFor] = (delegate*<HPCPlugin.CHPCSharePoint365*, char*>)&GetPluginNameFor;
+        table[ApiGetFileType] = (delegate*<HPCPlugin.CHPCSharePoint365*, CHR_ENUM_FILE_TYPE>)&GetFileType;
+        table[ApiGetPackageInfo] = (delegate*<HPCPlugin.CHPCSharePoint365*, std.bp*, std.bp*, std.bp*, std.bp*, bool*, void>)&GetPackageInfo;
+        return table;
+    }
+
     /// <summary>
     /// The plug-in's constructor. Every byte starts at zero (id +4, file type +20, remember flag
-    /// +272), and the four settings strings at +176, +200, +224 and +248 start empty.
+    /// +272), the plug-in's table goes at +0, and the four settings strings at +176, +200, +224
+    /// and +248 start empty.
     /// </summary>
     internal static unsafe HPCPlugin.CHPCSharePoint365* cyx(HPCPlugin.CHPCSharePoint365* plugin) {
         for (int i = 0; i < 0x114; i++) {
             ((byte*)plugin)[i] = 0;
         }
+        *(void***)plugin = s_pluginTable;
         for (int offset = 176; offset <= 248; offset += 24) {
             ConstructEmptyString((std.bp*)((byte*)plugin + offset));
         }

@@ -15,6 +15,9 @@ namespace HPCPlugin
 
 internal partial class Module1
 {
+    /// <summary>The slots of the table at +0 of a CPluginAPI: its own dfp and dfq, then the five that a plug-in overrides.</summary>
+    internal const int ApiDfp = 0, ApiDfq = 1, ApiSetPluginId = 2, ApiGetPluginId = 3, ApiGetPluginNameFor = 4, ApiGetFileType = 5, ApiGetPackageInfo = 6;
+
     /// <summary>FileList copy constructor: both strings start empty and take the source's text.</summary>
     internal static unsafe HPCPlugin.FileList* cyz(HPCPlugin.FileList* dst, HPCPlugin.FileList* src)
     {

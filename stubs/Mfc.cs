@@ -263,14 +263,6 @@ internal unsafe partial class Module1
         return window.DialogResult.Value;
     }
 
-    internal static int DoModal(CDialog* dialog, uint templateId)
-    {
-        HWND__* hwnd = CreateDialogFromTemplate(dialog, templateId);
-        int result = RunModalLoop(dialog);
-        DestroyWindow(hwnd);
-        return result;
-    }
-
     /// <summary>EndDialog: the modal loop ends with this result.</summary>
     internal static void edn(CDialog* dialog, int result)
     {

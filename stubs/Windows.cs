@@ -450,11 +450,6 @@ internal unsafe partial class Module1
     {
         return s_lastError;
     }
-
-    internal static void SetLastError(uint error)
-    {
-        s_lastError = error;
-    }
 }
 
 /// <summary>gdi32: device contexts draw on libgdiplus bitmaps, one per window and one per bitmap object.</summary>
@@ -472,8 +467,6 @@ internal unsafe partial class Module1
     [DllImport("gdiplus")] private static extern Gdiplus.Status GdipDrawRectangleI(void* graphics, void* pen, int x, int y, int width, int height);
     [DllImport("gdiplus")] private static extern Gdiplus.Status GdipDrawImageRectRectI(void* graphics, void* image, int x, int y, int width, int height, int sx, int sy, int sw, int sh, Gdiplus.Unit unit, void* attributes, void* callback, void* data);
     [DllImport("gdiplus")] private static extern Gdiplus.Status GdipBitmapGetPixel(void* bitmap, int x, int y, uint* color);
-    [DllImport("gdiplus")] private static extern Gdiplus.Status GdipGetImageWidth(void* image, int* width);
-    [DllImport("gdiplus")] private static extern Gdiplus.Status GdipGetImageHeight(void* image, int* height);
     [DllImport("gdiplus")] private static extern Gdiplus.Status GdipDisposeImage(void* image);
     [DllImport("gdiplus")] private static extern Gdiplus.Status GdipGetGenericFontFamilySansSerif(void** family);
     [DllImport("gdiplus")] private static extern Gdiplus.Status GdipCreateFont(void* family, float size, int style, Gdiplus.Unit unit, void** font);

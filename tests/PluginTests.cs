@@ -41,11 +41,12 @@ public unsafe class PluginTests
     [Fact]
     public void ThePluginAnswersItsIdentityAndSettings()
     {
-        CHPCSharePoint365* plugin = (CHPCSharePoint365*)Module1.CPluginObjectConstructor();
-        Module1.SetPluginId(plugin, 513);
-        Assert.Equal(513, Module1.GetPluginId(plugin));
-        Assert.Equal("SharePoint 365", new string(Module1.GetPluginNameFor(plugin)));
-        Assert.Equal(CHR_ENUM_FILE_TYPE.HR_FILE_LAST, Module1.GetFileType(plugin));
+        CPluginAPI* plugin = Module1.CPluginObjectConstructor();
+        void** table = *(void***)plugin;
+        ((delegate*<CPluginAPI*, ushort, void>)table[Module1.ApiSetPluginId])(plugin, 513);
+        Assert.Equal(513, ((delegate*<CPluginAPI*, ushort>)table[Module1.ApiGetPluginId])(plugin));
+        Assert.Equal("SharePoint 365", new string(((delegate*<CPluginAPI*, char*>)table[Module1.ApiGetPluginNameFor])(plugin)));
+        Assert.Equal(CHR_ENUM_FILE_TYPE.HR_FILE_LAST, ((delegate*<CPluginAPI*, CHR_ENUM_FILE_TYPE>)table[Module1.ApiGetFileType])(plugin));
         Assert.Equal(CHR_ENUM_FILE_TYPE.HR_FILE_LAST, *(CHR_ENUM_FILE_TYPE*)((byte*)plugin + 20));
         CHPCSharePoint365Dlg* dialog = stackalloc CHPCSharePoint365Dlg[1];
         Module1.SetDialogLanguage(dialog, 0x0407);
@@ -55,14 +56,15 @@ public unsafe class PluginTests
     [Fact]
     public void PackageInfoIsEmptyForANewPluginAndThenWhatWasStored()
     {
-        CHPCSharePoint365* plugin = (CHPCSharePoint365*)Module1.CPluginObjectConstructor();
+        CPluginAPI* plugin = Module1.CPluginObjectConstructor();
+        var getPackageInfo = (delegate*<CPluginAPI*, std.bp*, std.bp*, std.bp*, std.bp*, bool*, void>)(*(void***)plugin)[Module1.ApiGetPackageInfo];
         std.bp* strings = stackalloc std.bp[4];
         bool remember = true;
         for (int i = 0; i < 4; i++)
         {
             Module1.ConstructEmptyString(strings + i);
         }
-        Module1.GetPackageInfo(plugin, strings, strings + 1, strings + 2, strings + 3, &remember);
+        getPackageInfo(plugin, strings, strings + 1, strings + 2, strings + 3, &remember);
         Assert.Equal(new[] { "", "", "", "" }, new[] { Text(strings), Text(strings + 1), Text(strings + 2), Text(strings + 3) });
         Assert.False(remember);
 
@@ -75,7 +77,7 @@ public unsafe class PluginTests
             }
         }
         *(bool*)((byte*)plugin + 272) = true;
-        Module1.GetPackageInfo(plugin, strings, strings + 1, strings + 2, strings + 3, &remember);
+        getPackageInfo(plugin, strings, strings + 1, strings + 2, strings + 3, &remember);
         Assert.Equal(stored, new[] { Text(strings), Text(strings + 1), Text(strings + 2), Text(strings + 3) });
         Assert.True(remember);
     }
