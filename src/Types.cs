@@ -3,8 +3,8 @@ using System.Runtime.InteropServices;
 namespace HPCPlugin
 {
     /// <summary>
-    /// The plug-in: its CPluginAPI table +0, id +4, file type +20, url +176, user name +200, password +224 and destination
-    /// +248 (std::wstring each), remember flag +272.
+    /// The plug-in: its CPluginAPI table +0, id +4, file type +20, url +176, user name +200,
+    /// password +224 and destination +248 (std::wstring each), remember flag +272.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Size = 0x114)] internal struct CHPCSharePoint365 { }
 }
