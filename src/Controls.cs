@@ -85,7 +85,8 @@ internal partial class Module1 {
     }
 
     /// <summary>
-    /// Makes one of the plug-in's window objects: zeroed, with its class's table at +0.
+    /// Makes one of the plug-in's objects (its window objects and the plug-in itself): zeroed, with
+    /// its class's table at +0.
     /// </summary>
     internal static unsafe T* ConstructWindowObject<T>(T* window, void** table) where T : unmanaged {
         for (int i = 0; i < sizeof(T); i++) {

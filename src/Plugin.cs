@@ -62,10 +62,7 @@ internal partial class Module1 {
     /// and +248 start empty.
     /// </summary>
     internal static unsafe HPCPlugin.CHPCSharePoint365* cyx(HPCPlugin.CHPCSharePoint365* plugin) {
-        for (int i = 0; i < 0x114; i++) {
-            ((byte*)plugin)[i] = 0;
-        }
-        *(void***)plugin = s_pluginTable;
+        ConstructWindowObject(plugin, s_pluginTable);
         for (int offset = 176; offset <= 248; offset += 24) {
             ConstructEmptyString((std.bp*)((byte*)plugin + offset));
         }
