@@ -77,8 +77,8 @@ using Gdiplus;
 			// characters.
 			nSrcLength = b + 1;
 		}
-        // A negative destination or source length becomes a very large uint here, so wmemcpy_s
-        // sees it as an oversized count.
+        // A negative source length becomes a very large uint here, so wmemcpy_s sees it as an
+        // oversized count; a negative destination length becomes a very large buffer size.
         switch (wmemcpy_s(pszDest, (uint)nDestLength, pszSrc, (uint)nSrcLength))
         {
             case 0:
@@ -633,7 +633,7 @@ using Gdiplus;
 		{
 			b = 16;
 		}
-		// 8192 is 0x2000 (DLGC_BUTTON). It is combined with 32 (DLGC_DEFPUSHBUTTON) or 16
+		// 8192 is 0x2000 (DLGC_BUTTON). It is combined with 16 (DLGC_DEFPUSHBUTTON) or 32
 		// (DLGC_UNDEFPUSHBUTTON), depending on the field at offset 224.
 		return (uint)(b | 8192);
 	}

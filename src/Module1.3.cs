@@ -165,7 +165,7 @@ internal partial class Module1
 
     /// <summary>
     /// Redraws the button right away through a temporary window DC after the enable change; the DC
-    /// is always released, and the earlier enabled state is returned.
+    /// is always released, and the earlier state is returned (nonzero if it was disabled).
     /// </summary>
     internal static unsafe Int32 dnq(COneHPImgButton* button, Int32 bEnable)
     {

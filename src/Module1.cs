@@ -900,7 +900,7 @@ internal partial class Module1 {
     }
 
     internal static unsafe int AtlAddInt(int* result, int left, int right) {
-        if (int.MaxValue - left < right) {
+        if (right > 0 ? left > int.MaxValue - right : left < int.MinValue - right) {
             return ArithmeticOverflowResult;
         }
         *result = left + right;

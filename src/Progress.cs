@@ -65,11 +65,15 @@ internal partial class Module1 {
 
     /// <summary>
     /// Starts the progress dialog in a thread of its own and returns once its window exists: the
-    /// thread handle is then at +0, the dialog's window at +4 and the dialog at +8.
+    /// thread handle is then at +0, the dialog's window at +4 and the dialog at +8. The upload
+    /// starts at 0, and the thread object does not delete itself (m_bAutoDelete +40), so the
+    /// handle stays the director's until drq closes it.
     /// </summary>
     internal static unsafe void StartProgressDialog(CProgressDlgDirector* director) {
+        g_TimerPos = 0;
         CWinThread* thread = AfxBeginThread(&ProgressThread, (byte*)director + 4, 0, 0u, 4u, null);
         *(void**)director = *(void**)((byte*)thread + 44);
+        *(int*)((byte*)thread + 40) = 0;
         drv(thread);
         while (*(void**)((byte*)director + 4) == null) {
             Sleep(1u);

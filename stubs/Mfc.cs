@@ -452,11 +452,23 @@ internal unsafe partial class Module1
         return 1;
     }
 
-    /// <summary>AfxBeginThread: a CWinThread whose thread handle is at +44.</summary>
+    /// <summary>
+    /// AfxBeginThread: a CWinThread with m_bAutoDelete (+40) set and its thread handle at +44. When
+    /// the thread ends, an object that still deletes itself closes its handle and is freed, as
+    /// AfxEndThread does.
+    /// </summary>
     internal static CWinThread* AfxBeginThread(delegate*<void*, uint> start, void* parameter, int priority, uint stackSize, uint flags, _SECURITY_ATTRIBUTES* securityAttributes)
     {
         CWinThread* thread = (CWinThread*)Marshal.AllocHGlobal(64);
-        *(void**)((byte*)thread + 44) = CreateThread(start, parameter, flags);
+        *(int*)((byte*)thread + 40) = 1;
+        *(void**)((byte*)thread + 44) = CreateThread(start, parameter, flags, () =>
+        {
+            if (*(int*)((byte*)thread + 40) != 0)
+            {
+                CloseHandle(*(void**)((byte*)thread + 44));
+                Marshal.FreeHGlobal((IntPtr)thread);
+            }
+        });
         return thread;
     }
 

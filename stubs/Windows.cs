@@ -292,14 +292,10 @@ internal unsafe partial class Module1
     /// <summary>Delivers at once, on the calling thread, to the window's CWnd (as MFC routes it) or to its class's procedure.</summary>
     internal static int SendMessageW(HWND__* hwnd, uint message, uint wParam, int lParam)
     {
-        Window window = FindWindow(hwnd);
-        if (window == null)
-        {
-            return 0;
-        }
         lock (s_user)
         {
-            return AfxWndProc(hwnd, window, message, wParam, lParam);
+            Window window = FindWindow(hwnd);
+            return window == null ? 0 : AfxWndProc(hwnd, window, message, wParam, lParam);
         }
     }
 
@@ -417,10 +413,10 @@ internal unsafe partial class Module1
         window.State.TryGetValue(message, out previous);
         switch (message)
         {
-        case 1026u: // PBM_SETPOS
+        case 1026u: // PBM_SETPOS: kept within the bar's range, 0 to 100
         case 1033u: // PBM_SETBARCOLOR
         case 48u: // WM_SETFONT
-            window.State[message] = message == 1033u ? lParam : (int)wParam;
+            window.State[message] = message == 1033u ? lParam : message == 1026u ? Math.Max(0, Math.Min(100, (int)wParam)) : (int)wParam;
             return previous;
         case 1034u: // PBM_SETMARQUEE: on or off, and the interval in 1035
             window.State[message] = (int)wParam;
@@ -947,12 +943,12 @@ internal unsafe partial class Module1
     internal static int CreateDirectoryW(char* path, _SECURITY_ATTRIBUTES* securityAttributes)
     {
         string name = new string(path);
-        string parent = System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(name));
         if (System.IO.Directory.Exists(name) || System.IO.File.Exists(name))
         {
             s_lastError = 183;
             return 0;
         }
+        string parent = System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(name).TrimEnd('/', '\\'));
         if (parent != null && !System.IO.Directory.Exists(parent))
         {
             s_lastError = 3;
@@ -967,10 +963,10 @@ internal unsafe partial class Module1
         throw new NativeException("SEH", (int)code);
     }
 
-    /// <summary>CREATE_SUSPENDED (4) leaves the thread waiting for ResumeThread.</summary>
-    internal static void* CreateThread(delegate*<void*, uint> start, void* parameter, uint flags)
+    /// <summary>CREATE_SUSPENDED (4) leaves the thread waiting for ResumeThread; ended runs when start has returned.</summary>
+    internal static void* CreateThread(delegate*<void*, uint> start, void* parameter, uint flags, Action ended)
     {
-        Thread thread = new Thread(() => start(parameter)) { IsBackground = true };
+        Thread thread = new Thread(() => { start(parameter); ended(); }) { IsBackground = true };
         IntPtr handle = NewHandle();
         lock (s_threads)
         {

@@ -139,6 +139,10 @@ public unsafe class GdiplusTests
         Assert.Equal(7, sum);
         Assert.Equal(0, Module1.AtlAddInt(&sum, int.MaxValue - 1, 1));
         Assert.Equal(int.MaxValue, sum);
+        Assert.Equal(0, Module1.AtlAddInt(&sum, -1, 5));
+        Assert.Equal(4, sum);
+        Assert.Equal(overflow, Module1.AtlAddInt(&sum, int.MinValue, -1));
+        Assert.Equal(4, sum);
         Assert.Equal(16, Module1.AlignUp(16, 8));
         Assert.Equal(24, Module1.AlignUp(17, 8));
     }

@@ -47,6 +47,37 @@ public unsafe class ProgressTests
     }
 
     [Fact]
+    public void ANewUploadStartsAtZeroAndADialogTheUserClosedLeavesItsThreadToTheDirector()
+    {
+        Module1.SharePointCallback(0u, 80u);
+        CProgressDlgDirector* director = Module1.drm((CProgressDlgDirector*)Module1.@new(20u));
+        Module1.StartProgressDialog(director);
+        CProgressDlg* dialog = *(CProgressDlg**)((byte*)director + 8);
+        void* handle = *(void**)director;
+        Thread thread = Module1.s_threads[(System.IntPtr)handle];
+        Module1.drs(director, 55);
+        for (int i = 0; i < 100 && State(Bar(dialog), PBM_SETPOS) == 55; i++)
+        {
+            Thread.Sleep(20);
+        }
+        Assert.Equal(0, State(Bar(dialog), PBM_SETPOS));
+        Module1.SharePointCallback(0u, 250u);
+        for (int i = 0; i < 100 && State(Bar(dialog), PBM_SETPOS) == 0; i++)
+        {
+            Thread.Sleep(20);
+        }
+        Assert.Equal(100, State(Bar(dialog), PBM_SETPOS));
+
+        Module1.PostMessageW(*(HWND__**)((byte*)director + 4), 0x10u, 0u, 0);
+        Assert.True(thread.Join(2000));
+        Assert.True(Module1.GetDirectorFlag(director));
+        Assert.Equal(0u, Module1.WaitForSingleObject(handle, 0u));
+        Module1.drq(director);
+        Assert.True(*(void**)director == null);
+        Assert.Equal(0, Module1.CloseHandle(handle));
+    }
+
+    [Fact]
     public void TheDialogCarriesOutItsCommandsAndPassesOthersOn()
     {
         CProgressDlg* dialog = Module1.ConstructProgressDlg((CProgressDlg*)Module1.@new(596u));

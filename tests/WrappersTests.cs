@@ -39,7 +39,11 @@ public unsafe class WrappersTests
             Assert.Equal(0, Module1.CreateDirectory(name, null));
             Assert.Equal(183u, Module1.GetLastError());
         }
-        System.IO.Directory.Delete(path);
+        fixed (char* name = path + "/sub/")
+        {
+            Assert.Equal(1, Module1.CreateDirectory(name, null));
+        }
+        System.IO.Directory.Delete(path, true);
     }
 
     [Fact]
