@@ -414,9 +414,11 @@ internal unsafe partial class Module1
         switch (message)
         {
         case 1026u: // PBM_SETPOS: kept within the bar's range, 0 to 100
+            window.State[message] = Math.Max(0, Math.Min(100, (int)wParam));
+            return previous;
         case 1033u: // PBM_SETBARCOLOR
         case 48u: // WM_SETFONT
-            window.State[message] = message == 1033u ? lParam : message == 1026u ? Math.Max(0, Math.Min(100, (int)wParam)) : (int)wParam;
+            window.State[message] = message == 1033u ? lParam : (int)wParam;
             return previous;
         case 1034u: // PBM_SETMARQUEE: on or off, and the interval in 1035
             window.State[message] = (int)wParam;
