@@ -7,7 +7,7 @@ using System;
 
 internal static unsafe class Program
 {
-    private static string Text(std.bp* str)
+    private static string Text(std.wstring* str)
     {
         char* characters = *(uint*)((byte*)str + 20) > 7 ? *(char**)str : (char*)str;
         return new string(characters, 0, *(int*)((byte*)str + 16));
@@ -38,17 +38,17 @@ internal static unsafe class Program
         Console.WriteLine("id:               {0}", ((delegate*<HPCPlugin.CPluginAPI*, ushort>)table[Module1.ApiGetPluginId])(plugin));
         Console.WriteLine("name:             {0}", new string(((delegate*<HPCPlugin.CPluginAPI*, char*>)table[Module1.ApiGetPluginNameFor])(plugin)));
         Console.WriteLine("file type:        {0}", ((delegate*<HPCPlugin.CPluginAPI*, CHR_ENUM_FILE_TYPE>)table[Module1.ApiGetFileType])(plugin));
-        std.bp* strings = stackalloc std.bp[4];
+        std.wstring* strings = stackalloc std.wstring[4];
         bool remember;
         for (int i = 0; i < 4; i++)
         {
             Module1.ConstructEmptyString(strings + i);
         }
-        ((delegate*<HPCPlugin.CPluginAPI*, std.bp*, std.bp*, std.bp*, std.bp*, bool*, void>)table[Module1.ApiGetPackageInfo])(plugin, strings, strings + 1, strings + 2, strings + 3, &remember);
+        ((delegate*<HPCPlugin.CPluginAPI*, std.wstring*, std.wstring*, std.wstring*, std.wstring*, bool*, void>)table[Module1.ApiGetPackageInfo])(plugin, strings, strings + 1, strings + 2, strings + 3, &remember);
         Console.WriteLine("package info:     url '{0}', user '{1}', password '{2}', destination '{3}', remember {4}",
             Text(strings), Text(strings + 1), Text(strings + 2), Text(strings + 3), remember);
 
-        CProgressDlgDirector* director = Module1.drm((CProgressDlgDirector*)Module1.@new(20u));
+        CProgressDlgDirector* director = Module1.ConstructProgressDlgDirector((CProgressDlgDirector*)Module1.@new(20u));
         Module1.StartProgressDialog(director);
         PrintBar("started", director);
         foreach (uint position in new uint[] { 10, 35 })
@@ -57,18 +57,18 @@ internal static unsafe class Program
             System.Threading.Thread.Sleep(250);
             PrintBar("callback " + position + ", a tick later", director);
         }
-        Module1.drs(director, 60);
-        PrintBar("drs 60", director);
-        Module1.drt(director, true);
+        Module1.ProgressDlgDirectorSetPercent(director, 60);
+        PrintBar("director SetPercent 60", director);
+        Module1.ProgressDlgDirectorSetMarquee(director, true);
         System.Threading.Thread.Sleep(100);
-        PrintBar("drt on", director);
-        Module1.drt(director, false);
+        PrintBar("director SetMarquee on", director);
+        Module1.ProgressDlgDirectorSetMarquee(director, false);
         System.Threading.Thread.Sleep(100);
-        PrintBar("drt off", director);
-        Module1.drs(director, 100);
-        PrintBar("drs 100", director);
-        Module1.drq(director);
-        PrintBar("drq", director);
+        PrintBar("director SetMarquee off", director);
+        Module1.ProgressDlgDirectorSetPercent(director, 100);
+        PrintBar("director SetPercent 100", director);
+        Module1.ProgressDlgDirectorClose(director);
+        PrintBar("director Close", director);
         Console.WriteLine("director cleared: {0}", *(void**)director == null && *(void**)((byte*)director + 4) == null);
 
         if (args.Length > 0)
@@ -80,7 +80,7 @@ internal static unsafe class Program
             int* exchange = stackalloc int[3] { 0, (int)dialog, 0 };
             COneHPButton* button = Module1.ConstructWindowObject((COneHPButton*)Module1.@new(228u), Module1.s_buttonTable);
             Module1.DDX_Control((CDataExchange*)exchange, 1, (CWnd*)button);
-            Module1.dig(button, 0);
+            Module1.ButtonEnableWindow(button, 0);
             Console.WriteLine("disabled button saved: {0}", Module1.SaveWindowSurface(hwnd, args[0]));
         }
     }

@@ -20,67 +20,67 @@ internal partial class Module1 {
     private const uint DisabledColor = 0xCCCCCCu;
 
     private static readonly unsafe AFX_MSGMAP* s_buttonMap = AfxMessageMap(
-        AfxEntry(WM_MOUSELEAVE, 0u, 0u, AfxSig.AfxSig_lwl, (void*)(delegate*<COneHPButton*, uint, int, int>)&dik),
-        AfxEntry(WM_GETDLGCODE, 0u, 0u, AfxSig.AfxSig_u_v, (void*)(delegate*<COneHPButton*, uint>)&dim));
+        AfxEntry(WM_MOUSELEAVE, 0u, 0u, AfxSig.AfxSig_lwl, (void*)(delegate*<COneHPButton*, uint, int, int>)&ButtonOnMouseLeave),
+        AfxEntry(WM_GETDLGCODE, 0u, 0u, AfxSig.AfxSig_u_v, (void*)(delegate*<COneHPButton*, uint>)&ButtonOnGetDlgCode));
     private static readonly unsafe AFX_MSGMAP* s_checkBoxMap = AfxMessageMap(
-        AfxEntry(WM_MOUSELEAVE, 0u, 0u, AfxSig.AfxSig_lwl, (void*)(delegate*<COneHPCheckBox*, uint, int, int>)&djx),
-        AfxEntry(BM_SETCHECK, 0u, 0u, AfxSig.AfxSig_lwl, (void*)(delegate*<COneHPCheckBox*, uint, int, int>)&dka),
-        AfxEntry(BM_GETCHECK, 0u, 0u, AfxSig.AfxSig_lwl, (void*)(delegate*<COneHPCheckBox*, uint, int, int>)&dkb),
-        AfxEntry(WM_ERASEBKGND, 0u, 0u, AfxSig.AfxSig_bD, (void*)(delegate*<COneHPCheckBox*, CDC*, int>)&djz));
+        AfxEntry(WM_MOUSELEAVE, 0u, 0u, AfxSig.AfxSig_lwl, (void*)(delegate*<COneHPCheckBox*, uint, int, int>)&CheckBoxOnMouseLeave),
+        AfxEntry(BM_SETCHECK, 0u, 0u, AfxSig.AfxSig_lwl, (void*)(delegate*<COneHPCheckBox*, uint, int, int>)&CheckBoxOnSetCheck),
+        AfxEntry(BM_GETCHECK, 0u, 0u, AfxSig.AfxSig_lwl, (void*)(delegate*<COneHPCheckBox*, uint, int, int>)&CheckBoxOnGetCheck),
+        AfxEntry(WM_ERASEBKGND, 0u, 0u, AfxSig.AfxSig_bD, (void*)(delegate*<COneHPCheckBox*, CDC*, int>)&CheckBoxOnEraseBkgnd));
     private static readonly unsafe AFX_MSGMAP* s_comboBoxMap = AfxMessageMap(
-        AfxEntry(WM_CTLCOLOR, 0u, 0u, AfxSig.AfxSig_hDWw, (void*)(delegate*<COneHPComboBox*, CDC*, CWnd*, uint, HBRUSH__*>)&dkz),
-        AfxEntry(WM_ERASEBKGND, 0u, 0u, AfxSig.AfxSig_bD, (void*)(delegate*<COneHPComboBox*, CDC*, int>)&dlb),
-        AfxEntry(WM_MOUSELEAVE, 0u, 0u, AfxSig.AfxSig_lwl, (void*)(delegate*<COneHPComboBox*, uint, int, int>)&dld),
-        AfxEntry(WM_MEASUREITEM, 0u, 0u, AfxSig.AfxSig_vMEASUREITEM, (void*)(delegate*<COneHPComboBox*, tagMEASUREITEMSTRUCT*, void>)&dle));
+        AfxEntry(WM_CTLCOLOR, 0u, 0u, AfxSig.AfxSig_hDWw, (void*)(delegate*<COneHPComboBox*, CDC*, CWnd*, uint, HBRUSH__*>)&ComboBoxOnCtlColor),
+        AfxEntry(WM_ERASEBKGND, 0u, 0u, AfxSig.AfxSig_bD, (void*)(delegate*<COneHPComboBox*, CDC*, int>)&ComboBoxOnEraseBkgnd),
+        AfxEntry(WM_MOUSELEAVE, 0u, 0u, AfxSig.AfxSig_lwl, (void*)(delegate*<COneHPComboBox*, uint, int, int>)&ComboBoxOnMouseLeave),
+        AfxEntry(WM_MEASUREITEM, 0u, 0u, AfxSig.AfxSig_vMEASUREITEM, (void*)(delegate*<COneHPComboBox*, tagMEASUREITEMSTRUCT*, void>)&ComboBoxMeasureItem));
     private static readonly unsafe AFX_MSGMAP* s_editMap = AfxMessageMap(
-        AfxEntry(WM_MOUSELEAVE, 0u, 0u, AfxSig.AfxSig_lwl, (void*)(delegate*<COneHPEdit*, uint, int, int>)&dnc));
+        AfxEntry(WM_MOUSELEAVE, 0u, 0u, AfxSig.AfxSig_lwl, (void*)(delegate*<COneHPEdit*, uint, int, int>)&EditOnMouseLeave));
     private static readonly unsafe AFX_MSGMAP* s_imgButtonMap = AfxMessageMap(
-        AfxEntry(WM_MOUSELEAVE, 0u, 0u, AfxSig.AfxSig_lwl, (void*)(delegate*<COneHPImgButton*, uint, int, int>)&dnv),
-        AfxEntry(WM_ERASEBKGND, 0u, 0u, AfxSig.AfxSig_bD, (void*)(delegate*<COneHPImgButton*, CDC*, int>)&dnx));
+        AfxEntry(WM_MOUSELEAVE, 0u, 0u, AfxSig.AfxSig_lwl, (void*)(delegate*<COneHPImgButton*, uint, int, int>)&ImgButtonOnMouseLeave),
+        AfxEntry(WM_ERASEBKGND, 0u, 0u, AfxSig.AfxSig_bD, (void*)(delegate*<COneHPImgButton*, CDC*, int>)&ImgButtonOnEraseBkgnd));
     private static readonly unsafe AFX_MSGMAP* s_labelMap = AfxMessageMap();
     private static readonly unsafe AFX_MSGMAP* s_messageDlgMap = AfxMessageMap(
-        AfxEntry(WM_COMMAND, BN_CLICKED, 1u, AfxSig.AfxSig_vv, (void*)(delegate*<COneHpMessageDlg*, void>)&dow),
-        AfxEntry(WM_COMMAND, BN_CLICKED, (uint)IDC_MESSAGE_BUTTON2, AfxSig.AfxSig_vv, (void*)(delegate*<COneHpMessageDlg*, void>)&dph),
-        AfxEntry(WM_COMMAND, BN_CLICKED, 2u, AfxSig.AfxSig_vv, (void*)(delegate*<COneHpMessageDlg*, void>)&dpa),
-        AfxEntry(WM_CLOSE, 0u, 0u, AfxSig.AfxSig_vv, (void*)(delegate*<COneHpMessageDlg*, void>)&dpc),
-        AfxEntry(WM_LBUTTONUP, 0u, 0u, AfxSig.AfxSig_vwp, (void*)(delegate*<COneHpMessageDlg*, uint, CPoint, void>)&dpg));
+        AfxEntry(WM_COMMAND, BN_CLICKED, 1u, AfxSig.AfxSig_vv, (void*)(delegate*<COneHpMessageDlg*, void>)&MessageDlgOnBnClickedOk),
+        AfxEntry(WM_COMMAND, BN_CLICKED, (uint)IDC_MESSAGE_BUTTON2, AfxSig.AfxSig_vv, (void*)(delegate*<COneHpMessageDlg*, void>)&MessageDlgOnBnClickedButton2),
+        AfxEntry(WM_COMMAND, BN_CLICKED, 2u, AfxSig.AfxSig_vv, (void*)(delegate*<COneHpMessageDlg*, void>)&MessageDlgOnBnClickedCancel),
+        AfxEntry(WM_CLOSE, 0u, 0u, AfxSig.AfxSig_vv, (void*)(delegate*<COneHpMessageDlg*, void>)&MessageDlgOnClose),
+        AfxEntry(WM_LBUTTONUP, 0u, 0u, AfxSig.AfxSig_vwp, (void*)(delegate*<COneHpMessageDlg*, uint, CPoint, void>)&MessageDlgOnLButtonUp));
 
     /// <summary>
     /// Each class's table (+0 of its objects): its message map, and the members it overrides.
     /// </summary>
-    internal static readonly unsafe void** s_buttonTable = AfxVtable((void*)(delegate*<COneHPButton*, AFX_MSGMAP*>)&did, null, null, null, null, null);
-    internal static readonly unsafe void** s_checkBoxTable = AfxVtable((void*)(delegate*<COneHPCheckBox*, AFX_MSGMAP*>)&djn, null, null, null, null, null);
-    internal static readonly unsafe void** s_comboBoxTable = AfxVtable((void*)(delegate*<COneHPComboBox*, AFX_MSGMAP*>)&dkq, null, null, null, (void*)(delegate*<COneHPComboBox*, void>)&dks, null);
-    internal static readonly unsafe void** s_editTable = AfxVtable((void*)(delegate*<COneHPEdit*, AFX_MSGMAP*>)&dmr, null, null, null, (void*)(delegate*<COneHPEdit*, void>)&dmt, null);
-    internal static readonly unsafe void** s_imgButtonTable = AfxVtable((void*)(delegate*<COneHPImgButton*, AFX_MSGMAP*>)&dnn, null, null, null, null, null);
-    internal static readonly unsafe void** s_labelTable = AfxVtable((void*)(delegate*<COneHPLabel*, AFX_MSGMAP*>)&doe, null, null, null, null, null);
-    internal static readonly unsafe void** s_messageDlgTable = AfxVtable((void*)(delegate*<COneHpMessageDlg*, AFX_MSGMAP*>)&dot, null, (void*)(delegate*<COneHpMessageDlg*, CDataExchange*, void>)&dos, (void*)(delegate*<COneHpMessageDlg*, tagMSG*, int>)&dpi, null, null);
+    internal static readonly unsafe void** s_buttonTable = AfxVtable((void*)(delegate*<COneHPButton*, AFX_MSGMAP*>)&ButtonGetMessageMap, null, null, null, null, null);
+    internal static readonly unsafe void** s_checkBoxTable = AfxVtable((void*)(delegate*<COneHPCheckBox*, AFX_MSGMAP*>)&CheckBoxGetMessageMap, null, null, null, null, null);
+    internal static readonly unsafe void** s_comboBoxTable = AfxVtable((void*)(delegate*<COneHPComboBox*, AFX_MSGMAP*>)&ComboBoxGetMessageMap, null, null, null, (void*)(delegate*<COneHPComboBox*, void>)&ComboBoxPreSubclassWindow, null);
+    internal static readonly unsafe void** s_editTable = AfxVtable((void*)(delegate*<COneHPEdit*, AFX_MSGMAP*>)&EditGetMessageMap, null, null, null, (void*)(delegate*<COneHPEdit*, void>)&EditPreSubclassWindow, null);
+    internal static readonly unsafe void** s_imgButtonTable = AfxVtable((void*)(delegate*<COneHPImgButton*, AFX_MSGMAP*>)&ImgButtonGetMessageMap, null, null, null, null, null);
+    internal static readonly unsafe void** s_labelTable = AfxVtable((void*)(delegate*<COneHPLabel*, AFX_MSGMAP*>)&LabelGetMessageMap, null, null, null, null, null);
+    internal static readonly unsafe void** s_messageDlgTable = AfxVtable((void*)(delegate*<COneHpMessageDlg*, AFX_MSGMAP*>)&MessageDlgGetMessageMap, null, (void*)(delegate*<COneHpMessageDlg*, CDataExchange*, void>)&MessageDlgDoDataExchange, (void*)(delegate*<COneHpMessageDlg*, tagMSG*, int>)&MessageDlgPreTranslateMessage, null, null);
 
-    internal static unsafe AFX_MSGMAP* die() {
+    internal static unsafe AFX_MSGMAP* ButtonGetThisMessageMap() {
         return s_buttonMap;
     }
 
-    internal static unsafe AFX_MSGMAP* djo() {
+    internal static unsafe AFX_MSGMAP* CheckBoxGetThisMessageMap() {
         return s_checkBoxMap;
     }
 
-    internal static unsafe AFX_MSGMAP* dkr() {
+    internal static unsafe AFX_MSGMAP* ComboBoxGetThisMessageMap() {
         return s_comboBoxMap;
     }
 
-    internal static unsafe AFX_MSGMAP* dms() {
+    internal static unsafe AFX_MSGMAP* EditGetThisMessageMap() {
         return s_editMap;
     }
 
-    internal static unsafe AFX_MSGMAP* dno() {
+    internal static unsafe AFX_MSGMAP* ImgButtonGetThisMessageMap() {
         return s_imgButtonMap;
     }
 
-    internal static unsafe AFX_MSGMAP* dof() {
+    internal static unsafe AFX_MSGMAP* LabelGetThisMessageMap() {
         return s_labelMap;
     }
 
-    internal static unsafe AFX_MSGMAP* dou() {
+    internal static unsafe AFX_MSGMAP* MessageDlgGetThisMessageMap() {
         return s_messageDlgMap;
     }
 
@@ -102,22 +102,22 @@ internal partial class Module1 {
     /// </summary>
     private static unsafe void PaintButton(CWnd* button, CDC* pDC, bool hover) {
         CRect rect;
-        dke(button, (tagRECT*)&rect);
-        bool enabled = (efw(button) & 0x08000000u) == 0u;
-        doj(pDC, !enabled ? DisabledColor : hover ? HoverColor : FaceColor);
-        efp(dlw(pDC), GetStockObject(18));
-        dli(pDC, dll(&rect));
-        if (GetFocus() == dpn(button)) {
-            dio(&rect, 3, 3);
-            dki(pDC, dll(&rect));
+        CWndGetClientRect(button, (tagRECT*)&rect);
+        bool enabled = (CWndGetStyle(button) & 0x08000000u) == 0u;
+        CDCSetDCBrushColor(pDC, !enabled ? DisabledColor : hover ? HoverColor : FaceColor);
+        CDCSelectGdiObject(GetSafeHdc(pDC), GetStockObject(18));
+        CDCRectangle(pDC, CRectToRectPointer(&rect));
+        if (GetFocus() == GetSafeHwnd(button)) {
+            DeflateRect(&rect, 3, 3);
+            CDCDrawFocusRect(pDC, CRectToRectPointer(&rect));
         }
     }
 
-    internal static unsafe void dii(COneHPButton* button, CDC* pDC) {
+    internal static unsafe void ButtonPaint(COneHPButton* button, CDC* pDC) {
         PaintButton((CWnd*)button, pDC, *(int*)((byte*)button + 216) != 0);
     }
 
-    internal static unsafe void dnt(COneHPImgButton* button, CDC* pDC) {
+    internal static unsafe void ImgButtonPaint(COneHPImgButton* button, CDC* pDC) {
         PaintButton((CWnd*)button, pDC, *(int*)((byte*)button + 128) != 0);
     }
 
@@ -125,19 +125,19 @@ internal partial class Module1 {
     /// A check box: a 13-pixel square at the left, white (grey when disabled), framed in the face
     /// colour while hovered, and filled in the face colour when checked.
     /// </summary>
-    internal static unsafe void dju(COneHPCheckBox* checkBox, CDC* pDC) {
+    internal static unsafe void CheckBoxPaint(COneHPCheckBox* checkBox, CDC* pDC) {
         CRect client;
-        dke((CWnd*)checkBox, (tagRECT*)&client);
-        bool enabled = (efw((CWnd*)checkBox) & 0x08000000u) == 0u;
-        int top = (dlr(&client) - 13) / 2;
-        doj(pDC, *(int*)((byte*)checkBox + 180) != 0 && enabled ? FaceColor : 0u);
-        efp(dlw(pDC), GetStockObject(18));
-        dln(pDC, 0, top, 13, 13, 0xF00021u);
-        doj(pDC, enabled ? 0xFFFFFFu : DisabledColor);
-        dln(pDC, 1, top + 1, 11, 11, 0xF00021u);
+        CWndGetClientRect((CWnd*)checkBox, (tagRECT*)&client);
+        bool enabled = (CWndGetStyle((CWnd*)checkBox) & 0x08000000u) == 0u;
+        int top = (CRectHeight(&client) - 13) / 2;
+        CDCSetDCBrushColor(pDC, *(int*)((byte*)checkBox + 180) != 0 && enabled ? FaceColor : 0u);
+        CDCSelectGdiObject(GetSafeHdc(pDC), GetStockObject(18));
+        CDCPatBlt(pDC, 0, top, 13, 13, 0xF00021u);
+        CDCSetDCBrushColor(pDC, enabled ? 0xFFFFFFu : DisabledColor);
+        CDCPatBlt(pDC, 1, top + 1, 11, 11, 0xF00021u);
         if (*(byte*)((byte*)checkBox + 184) != 0) {
-            doj(pDC, enabled ? FaceColor : 0x808080u);
-            dln(pDC, 3, top + 3, 7, 7, 0xF00021u);
+            CDCSetDCBrushColor(pDC, enabled ? FaceColor : 0x808080u);
+            CDCPatBlt(pDC, 3, top + 3, 7, 7, 0xF00021u);
         }
     }
 }

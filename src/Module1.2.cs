@@ -13,7 +13,7 @@ using Gdiplus;
 	/// MFC exception: 0 and 80 return quietly, 12 throws a memory exception, and 22, 34 or any
 	/// other code throws an invalid-argument exception.
 	/// </summary>
-	internal static void dfe(char* _S1, uint _N1, char* _S2, uint _N)
+	internal static void CheckedWmemcpy(char* _S1, uint _N1, char* _S2, uint _N)
 	{
 		switch (wmemcpy_s(_S1, _N1, _S2, _N))
 		{
@@ -48,7 +48,7 @@ using Gdiplus;
 	/// An nSrcLength of -1 means the source is zero-terminated. Its length is then counted here and
 	/// the terminator is copied as well.
 	/// </summary>
-	internal static void dff(char* pszDest, int nDestLength, char* pszSrc, int nSrcLength)
+	internal static void ConvertToBaseType(char* pszDest, int nDestLength, char* pszSrc, int nSrcLength)
 	{
 		// A null source with -1 gives a length of 1 (0 plus the terminator), so wmemcpy_s still
 		// receives the null source and reports an error code.
@@ -109,7 +109,7 @@ using Gdiplus;
     }
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static bool dfg(CStringData* a)
+	internal static bool IsShared(CStringData* a)
 	{
 		sbyte b;
 		// True when the int at offset 12 of the string data is above 1, which means the buffer is
@@ -125,7 +125,7 @@ using Gdiplus;
 		return unchecked((byte)b) != 0;
 	}
 
-	internal static void* dfi(CStringData* a)
+	internal static void* CStringDataData(CStringData* a)
 	{
 		// The characters start 16 bytes past the header.
 		return (void*)((long)a + 16L);
@@ -141,17 +141,17 @@ using Gdiplus;
 	{
 	}
 
-	internal static ce* dfr(ce* a)
+	internal static allocator_UnknownElement* ConstructVectorWrapAllocator(allocator_UnknownElement* a)
 	{
 		return a;
 	}
 
-	internal static bz* dfs(bz* a)
+	internal static _Wrap_alloc_UnknownElement* ConstructVectorAllocator(_Wrap_alloc_UnknownElement* a)
 	{
 		return a;
 	}
 
-	internal static cb* dft(cb* a)
+	internal static _Vector_val_UnknownElement* ConstructVectorPointers(_Vector_val_UnknownElement* a)
 	{
 		*(int*)((void*)a) = 0;
 		*(int*)((long)a + 4L) = 0;
@@ -159,7 +159,7 @@ using Gdiplus;
 		return a;
 	}
 
-	internal static cc* dfu(cc* a, _Zero_then_variadic_args_t A_0)
+	internal static _Compressed_pair_UnknownElement* ConstructVectorPair(_Compressed_pair_UnknownElement* a, _Zero_then_variadic_args_t A_0)
 	{
 		*(int*)((void*)a) = 0;
 		*(int*)((long)a + 4L) = 0;
@@ -167,7 +167,7 @@ using Gdiplus;
 		return a;
 	}
 
-	internal static bw* dfv(bw* a)
+	internal static _Vector_alloc_UnknownElement* ConstructVectorStorage(_Vector_alloc_UnknownElement* a)
 	{
 		*(int*)((void*)a) = 0;
 		*(int*)((long)a + 4L) = 0;
@@ -175,7 +175,7 @@ using Gdiplus;
 		return a;
 	}
 
-	internal static bq* dfw(bq* a)
+	internal static vector_UnknownElement* ConstructVector(vector_UnknownElement* a)
 	{
 		*(int*)((void*)a) = 0;
 		*(int*)((long)a + 4L) = 0;
@@ -183,9 +183,9 @@ using Gdiplus;
 		return a;
 	}
 
-	internal static void dfy(bq* a)
+	internal static void DestroyVector(vector_UnknownElement* a)
 	{
-		dfx(a);
+		VectorTidy(a);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -209,7 +209,7 @@ using Gdiplus;
 	/// Undoes the mirroring transform only when the flag at offset 0 is non-zero. A failure status
 	/// is stored at offset 4 of the Graphics object and is not thrown.
 	/// </summary>
-	internal static void dgc(AdjustForRTL* a)
+	internal static void DestroyAdjustForRTL(AdjustForRTL* a)
 	{
 		if (*(int*)((void*)a) != 0)
 		{
@@ -223,12 +223,12 @@ using Gdiplus;
 		}
 	}
 
-	internal static void dgf(ig* a)
+	internal static void DestroyUniquePtr(unique_ptr* a)
 	{
 		AdjustForRTL* b = *(AdjustForRTL**)((void*)a);
 		if (b != null)
 		{
-			dgn(b, 1U);
+			DeleteAdjustForRTL(b, 1U);
 		}
 	}
 
@@ -236,7 +236,7 @@ using Gdiplus;
 	/// Move assignment. _Right is cleared before the old object is destroyed, so that destroying it
 	/// cannot reach the pointer being moved in. Self-assignment does nothing.
 	/// </summary>
-	internal static ig* dgg(ig* a, ig* _Right)
+	internal static unique_ptr* UniquePtrMoveAssign(unique_ptr* a, unique_ptr* _Right)
 	{
 		if (a != _Right)
 		{
@@ -247,34 +247,34 @@ using Gdiplus;
 			*(AdjustForRTL**)((void*)a) = c;
 			if (b != null)
 			{
-				dgn(b, 1U);
+				DeleteAdjustForRTL(b, 1U);
 			}
 		}
 		return a;
 	}
 
-	internal static ig* dgh(ig* a)
+	internal static unique_ptr* ConstructUniquePtr(unique_ptr* a)
 	{
 		*(int*)((void*)a) = 0;
 		return a;
 	}
 
-	internal static ii* dgi(ih* a)
+	internal static default_delete* UniquePtrGetDeleter(_Unique_ptr_base* a)
 	{
-		return (ii*)(a);
+		return (default_delete*)(a);
 	}
 
 	/// <summary>
 	/// Installs _Ptr before destroying the previous object, which makes the slot hold the new
 	/// pointer even while the old one is being torn down.
 	/// </summary>
-	internal static void dgj(ig* a, AdjustForRTL* _Ptr)
+	internal static void UniquePtrReset(unique_ptr* a, AdjustForRTL* _Ptr)
 	{
 		AdjustForRTL* b = *(AdjustForRTL**)((void*)a);
 		*(AdjustForRTL**)((void*)a) = _Ptr;
 		if (b != null)
 		{
-			dgn(b, 1U);
+			DeleteAdjustForRTL(b, 1U);
 		}
 	}
 
@@ -282,23 +282,23 @@ using Gdiplus;
 	/// Gives up ownership: the caller receives the pointer, and the slot is cleared so it will not
 	/// delete the object a second time.
 	/// </summary>
-	internal static AdjustForRTL* dgk(ig* a)
+	internal static AdjustForRTL* UniquePtrRelease(unique_ptr* a)
 	{
 		AdjustForRTL* b = *(AdjustForRTL**)((void*)a);
 		*(int*)((void*)a) = 0;
 		return b;
 	}
 
-	internal static AdjustForRTL* dgl(ig* a)
+	internal static AdjustForRTL* UniquePtrGet(unique_ptr* a)
 	{
 		return *(AdjustForRTL**)((void*)a);
 	}
 
-	internal static void dgm(ii* a, AdjustForRTL* _Ptr)
+	internal static void DefaultDeleteInvoke(default_delete* a, AdjustForRTL* _Ptr)
 	{
 		if (_Ptr != null)
 		{
-			dgn(_Ptr, 1U);
+			DeleteAdjustForRTL(_Ptr, 1U);
 		}
 	}
 
@@ -306,7 +306,7 @@ using Gdiplus;
 	/// Resets the world transform when the flag is set. Bit 0 of A_0 also frees the 8-byte object,
 	/// and a zero A_0 only resets the transform.
 	/// </summary>
-	internal static void* dgn(AdjustForRTL* a, uint A_0)
+	internal static void* DeleteAdjustForRTL(AdjustForRTL* a, uint A_0)
 	{
 		if (*(int*)((void*)a) != 0)
 		{
@@ -325,65 +325,65 @@ using Gdiplus;
 		return a;
 	}
 
-	internal static ii* dgo(ij* a)
+	internal static default_delete* GetPairDeleter(_Compressed_pair_AdjustForRTL* a)
 	{
-		return (ii*)(a);
+		return (default_delete*)(a);
 	}
 
-	internal static AdjustForRTL** dgp(ih* a)
-	{
-		return (AdjustForRTL**)(a);
-	}
-
-	internal static AdjustForRTL** ejf(ih* a)
+	internal static AdjustForRTL** GetUniquePtrPointer(_Unique_ptr_base* a)
 	{
 		return (AdjustForRTL**)(a);
 	}
 
-	internal static AdjustForRTL** dgq(ij* a)
+	internal static AdjustForRTL** GetUniquePtrPointerConst(_Unique_ptr_base* a)
 	{
 		return (AdjustForRTL**)(a);
 	}
 
-	internal static AdjustForRTL** ejg(ij* a)
+	internal static AdjustForRTL** GetPairPointer(_Compressed_pair_AdjustForRTL* a)
 	{
 		return (AdjustForRTL**)(a);
 	}
 
-	internal static ii* dgs(ii* _Arg)
+	internal static AdjustForRTL** GetPairPointerConst(_Compressed_pair_AdjustForRTL* a)
+	{
+		return (AdjustForRTL**)(a);
+	}
+
+	internal static default_delete* ForwardDeleter(default_delete* _Arg)
 	{
 		return _Arg;
 	}
 
-	internal static ih* dgt(ih* a, AdjustForRTL* _Ptr)
+	internal static _Unique_ptr_base* ConstructUniquePtrBase(_Unique_ptr_base* a, AdjustForRTL* _Ptr)
 	{
 		*(AdjustForRTL**)((void*)a) = _Ptr;
 		return a;
 	}
 
-	internal static ig* dgh(ig* a, AdjustForRTL* _Ptr)
+	internal static unique_ptr* ConstructUniquePtr(unique_ptr* a, AdjustForRTL* _Ptr)
 	{
 		*(AdjustForRTL**)((void*)a) = _Ptr;
 		return a;
 	}
 
-	internal static HWND__** dgu(HWND__** _Arg)
+	internal static HWND__** ForwardWindowHandle(HWND__** _Arg)
 	{
 		return _Arg;
 	}
 
-	internal static Gdiplus.Graphics** dgv(Gdiplus.Graphics** _Arg)
+	internal static Gdiplus.Graphics** ForwardGraphics(Gdiplus.Graphics** _Arg)
 	{
 		return _Arg;
 	}
 
-	internal static ij* dgw(ij* a, _Zero_then_variadic_args_t __unnamed000, AdjustForRTL** b)
+	internal static _Compressed_pair_AdjustForRTL* ConstructUniquePtrPair(_Compressed_pair_AdjustForRTL* a, _Zero_then_variadic_args_t __unnamed000, AdjustForRTL** b)
 	{
 		*(int*)((void*)a) = *(int*)((void*)b);
 		return a;
 	}
 
-	internal static AdjustForRTL** dgx(AdjustForRTL** _Arg)
+	internal static AdjustForRTL** ForwardAdjustForRTL(AdjustForRTL** _Arg)
 	{
 		return _Arg;
 	}
@@ -393,7 +393,7 @@ using Gdiplus;
 		return GetObjectW(h, c, pv);
 	}
 
-	internal static Status ctt(Graphics* a, Image* image, int x, int y, int width, int height)
+	internal static Status DrawImage(Graphics* a, Image* image, int x, int y, int width, int height)
 	{
 		Status b;
 		GpImage* c;
@@ -421,7 +421,7 @@ using Gdiplus;
 		return g;
 	}
 
-	internal static Status ctt(Graphics* a, Image* image, Rect* rect)
+	internal static Status DrawImage(Graphics* a, Image* image, Rect* rect)
 	{
 		Status b;
 		int h;
@@ -456,18 +456,18 @@ using Gdiplus;
 		return g;
 	}
 
-	internal static byte dha(Color* a)
+	internal static byte GetAlpha(Color* a)
 	{
 		// The byte at offset 3 of an ARGB value is alpha.
 		return *(byte*)((long)a + 3L);
 	}
 
-	internal static byte dhb(Color* a)
+	internal static byte GetA(Color* a)
 	{
 		return *(byte*)((long)a + 3L);
 	}
 
-	internal static Status dhc(Bitmap* a, int x, int y, Color* color)
+	internal static Status SetPixel(Bitmap* a, int x, int y, Color* color)
 	{
 		uint g = *(uint*)((void*)color);
 		var b = GdipBitmapSetPixel(*(GpBitmap**)((long)a + 4L), x, y, g);
@@ -484,37 +484,37 @@ using Gdiplus;
 		return c;
 	}
 
-	internal static byte dhd(Color* a)
+	internal static byte GetRed(Color* a)
 	{
 		return unchecked((byte)(*(short*)((long)a + 2L)));
 	}
 
-	internal static byte dhe(Color* a)
+	internal static byte GetGreen(Color* a)
 	{
 		return unchecked((byte)(*(int*)((void*)a) >> 8));
 	}
 
-	internal static byte dhf(Color* a)
+	internal static byte GetBlue(Color* a)
 	{
 		return unchecked((byte)(*(int*)((void*)a)));
 	}
 
-	internal static byte dhg(Color* a)
+	internal static byte GetR(Color* a)
 	{
 		return unchecked((byte)(*(short*)((long)a + 2L)));
 	}
 
-	internal static byte dhh(Color* a)
+	internal static byte GetG(Color* a)
 	{
 		return unchecked((byte)(*(int*)((void*)a) >> 8));
 	}
 
-	internal static byte dhi(Color* a)
+	internal static byte GetB(Color* a)
 	{
 		return unchecked((byte)(*(int*)((void*)a)));
 	}
 
-	internal static uint dhj(Color* a)
+	internal static uint ToCOLORREF(Color* a)
 	{
 		uint b = *(uint*)((void*)a);
 		// Builds a COLORREF (0x00BBGGRR) from ARGB by swapping the red and blue bytes. For
@@ -522,12 +522,12 @@ using Gdiplus;
 		return (((byte)(b >> 8) | (uint)((uint)(byte)b << 8)) << 8 | (byte)(b >> 16));
 	}
 
-	internal static void dhk(Color* a, uint argb)
+	internal static void SetColorValue(Color* a, uint argb)
 	{
 		*(int*)((void*)a) = (int)argb;
 	}
 
-	internal static Color* cue(Color* a)
+	internal static Color* ConstructColor(Color* a)
 	{
 		*(int*)((void*)a) = -16777216;
 		return a;
@@ -538,12 +538,12 @@ using Gdiplus;
 		return *(HINSTANCE__**)((long)AfxGetModuleState() + 8L);
 	}
 
-	internal static void dht(Image* a, GpImage* nativeImage)
+	internal static void SetNativeImage(Image* a, GpImage* nativeImage)
 	{
 		*(GpImage**)((long)a + 4L) = nativeImage;
 	}
 
-	internal static Status dhu(Graphics* a)
+	internal static Status ResetTransform(Graphics* a)
 	{
 		var b = GdipResetWorldTransform(*(GpGraphics**)((void*)a));
 		Status c;
@@ -559,7 +559,7 @@ using Gdiplus;
 		return c;
 	}
 
-	internal static Status dhv(Graphics* a, float sx, float sy, MatrixOrder order)
+	internal static Status ScaleTransform(Graphics* a, float sx, float sy, MatrixOrder order)
 	{
 		var b = GdipScaleWorldTransform(*(GpGraphics**)((void*)a), sx, sy, order);
 		Status c;
@@ -575,7 +575,7 @@ using Gdiplus;
 		return c;
 	}
 
-	internal static Status dhw(Graphics* a, float dx, float dy, MatrixOrder order)
+	internal static Status TranslateTransform(Graphics* a, float dx, float dy, MatrixOrder order)
 	{
 		var b = GdipTranslateWorldTransform(*(GpGraphics**)((void*)a), dx, dy, order);
 		Status c;
@@ -591,38 +591,38 @@ using Gdiplus;
 		return c;
 	}
 
-	internal static CRuntimeClass* dhx()
+	internal static CRuntimeClass* ButtonGetBaseClass()
 	{
-		return efg();
+		return CButtonGetThisClass();
 	}
 
-	internal static AFX_MSGMAP* did(COneHPButton* a)
+	internal static AFX_MSGMAP* ButtonGetMessageMap(COneHPButton* a)
 	{
-		return die();
+		return ButtonGetThisMessageMap();
 	}
 
 	/// <summary>
 	/// After enabling or disabling, the button is repainted at once through its own DC, and that DC
 	/// is released after the paint.
 	/// </summary>
-	internal static int dig(COneHPButton* a, int bEnable)
+	internal static int ButtonEnableWindow(COneHPButton* a, int bEnable)
 	{
 		int c;
-		c = eff((CWnd*)a, bEnable);
-		CDC* pDC = efe(GetDC(*(HWND__**)((long)a + 32L)));
-		dii(a, pDC);
+		c = CWndEnableWindow((CWnd*)a, bEnable);
+		CDC* pDC = CDCFromHandle(GetDC(*(HWND__**)((long)a + 32L)));
+		ButtonPaint(a, pDC);
 		ReleaseDC(*(HWND__**)((long)a + 32L), *(HDC__**)((long)pDC + 4L));
 		return c;
 	}
 
-	internal static int dik(COneHPButton* a, uint wparam, int lparam)
+	internal static int ButtonOnMouseLeave(COneHPButton* a, uint wparam, int lparam)
 	{
 		*(int*)((long)a + 216L) = 0;
 		InvalidateRect(*(HWND__**)((long)a + 32L), null, 0);
 		return 0;
 	}
 
-	internal static uint dim(COneHPButton* a)
+	internal static uint ButtonOnGetDlgCode(COneHPButton* a)
 	{
 		int b;
 		if (*(int*)((long)a + 224L) == 0)
@@ -638,12 +638,12 @@ using Gdiplus;
 		return (uint)(b | 8192);
 	}
 
-	internal static void dio(CRect* a, int x, int y)
+	internal static void DeflateRect(CRect* a, int x, int y)
 	{
 		InflateRect((tagRECT*)a, -x, -y);
 	}
 
-	internal static void dip(CWnd* a, int bErase)
+	internal static void Invalidate(CWnd* a, int bErase)
 	{
 		InvalidateRect(*(HWND__**)((long)a + 32L), null, bErase);
 	}
@@ -652,7 +652,7 @@ using Gdiplus;
 	/// Grows a GDI+ Rect by dx and dy on every side. The width and height gain twice those amounts,
 	/// so dx = 2 turns {10, 10, 50, 20} into {8, 10, 54, 20}.
 	/// </summary>
-	internal static void diq(Rect* a, int dx, int dy)
+	internal static void Inflate(Rect* a, int dx, int dy)
 	{
         *(int*)((void*)a) -= dx;
         *(int*)((long)a + 4L) -= dy;
@@ -660,12 +660,12 @@ using Gdiplus;
         *(int*)((long)a + 12L) += dy << 1;
     }
 
-	internal static CWnd* dir()
+	internal static CWnd* CWndGetFocus()
 	{
-		return edm(GetFocus());
+		return CWndFromHandle(GetFocus());
 	}
 
-	internal static RectF* diu(RectF* a, float x, float y, float width, float height)
+	internal static RectF* ConstructRectF(RectF* a, float x, float y, float width, float height)
 	{
 		*(float*)((void*)a) = x;
 		*(float*)((long)a + 4L) = y;
@@ -674,41 +674,41 @@ using Gdiplus;
 		return a;
 	}
 
-	internal static PointF* div(PointF* a, float x, float y)
+	internal static PointF* ConstructPointF(PointF* a, float x, float y)
 	{
 		*(float*)((void*)a) = x;
 		*(float*)((long)a + 4L) = y;
 		return a;
 	}
 
-	internal static void diw(StringFormat* a)
+	internal static void DestroyStringFormat(StringFormat* a)
 	{
 		GdipDeleteStringFormat(*(GpStringFormat**)((void*)a));
 	}
 
-	internal static StringFormat* dix(StringFormat* a, int formatFlags, ushort language)
+	internal static StringFormat* ConstructStringFormat(StringFormat* a, int formatFlags, ushort language)
 	{
 		*(int*)((void*)a) = 0;
 		*(int*)((long)a + 4L) = (int)GdipCreateStringFormat(formatFlags, language, (GpStringFormat**)a);
 		return a;
 	}
 
-	internal static void diy(Font* a)
+	internal static void DestroyFont(Font* a)
 	{
 		GdipDeleteFont(*(GpFont**)((void*)a));
 	}
 
-	internal static void diz(Font* a, GpFont* Font)
+	internal static void SetNativeFont(Font* a, GpFont* Font)
 	{
 		*(GpFont**)((void*)a) = Font;
 	}
 
-	internal static void djb(FontFamily* a)
+	internal static void DestroyFontFamily(FontFamily* a)
 	{
 		GdipDeleteFontFamily(*(GpFontFamily**)((void*)a));
 	}
 
-	internal static FontFamily* djc(FontFamily* a, char* name, FontCollection* fontCollection)
+	internal static FontFamily* ConstructFontFamily(FontFamily* a, char* name, FontCollection* fontCollection)
 	{
 		GpFontCollection* b;
 		*(int*)((void*)a) = 0;
@@ -724,33 +724,33 @@ using Gdiplus;
 		return a;
 	}
 
-	internal static int djd(CWnd* a, CDC* pDC)
+	internal static int CWndReleaseDC(CWnd* a, CDC* pDC)
 	{
 		return ReleaseDC(*(HWND__**)((long)a + 32L), *(HDC__**)((long)pDC + 4L));
 	}
 
-	internal static CDC* dje(CWnd* a)
+	internal static CDC* CWndGetDC(CWnd* a)
 	{
-		return efe(GetDC(*(HWND__**)((long)a + 32L)));
+		return CDCFromHandle(GetDC(*(HWND__**)((long)a + 32L)));
 	}
 
-	internal static int djf(Rect* a)
+	internal static int GetRight(Rect* a)
 	{
         return *(int*)((long)a + 8L) + *(int*)((void*)a);
     }
 
-	internal static int djg(Rect* a)
+	internal static int GetBottom(Rect* a)
 	{
         return *(int*)((long)a + 12L) + *(int*)((long)a + 4L);
     }
 
-	internal static Color* cue(Color* a, byte r, byte g, byte b)
+	internal static Color* ConstructColor(Color* a, byte r, byte g, byte b)
 	{
 		*(int*)((void*)a) = ((((r | unchecked((int)0xFFFFFF00)) << 8) | g) << 8) | b;
 		return a;
 	}
 
-	internal static Status ctt(Graphics* a, Image* image, Point* destPoints, int count)
+	internal static Status DrawImage(Graphics* a, Image* image, Point* destPoints, int count)
 	{
 		// GDI+ accepts only 3 points (a parallelogram) or 4 points. Any other count is refused
 		// with InvalidParameter before the native call is made.
@@ -785,7 +785,7 @@ using Gdiplus;
 		return Status.InvalidParameter;
 	}
 
-	internal static Rect* cup(Rect* a)
+	internal static Rect* ConstructEmptyRect(Rect* a)
 	{
         *(int*)((long)a + 12L) = 0;
         *(int*)((long)a + 8L) = 0;
@@ -794,31 +794,31 @@ using Gdiplus;
         return a;
     }
 
-	internal static CRuntimeClass* djh()
+	internal static CRuntimeClass* CheckBoxGetBaseClass()
 	{
-		return efg();
+		return CButtonGetThisClass();
 	}
 
-	internal static AFX_MSGMAP* djn(COneHPCheckBox* a)
+	internal static AFX_MSGMAP* CheckBoxGetMessageMap(COneHPCheckBox* a)
 	{
-		return djo();
+		return CheckBoxGetThisMessageMap();
 	}
 
-	internal static int djq(COneHPCheckBox* a, int bEnable)
+	internal static int CheckBoxEnableWindow(COneHPCheckBox* a, int bEnable)
 	{
 		int c;
-		c = eff((CWnd*)a, bEnable);
-		CDC* pDC = efe(GetDC(*(HWND__**)((long)a + 32L)));
-		dju(a, pDC);
+		c = CWndEnableWindow((CWnd*)a, bEnable);
+		CDC* pDC = CDCFromHandle(GetDC(*(HWND__**)((long)a + 32L)));
+		CheckBoxPaint(a, pDC);
 		ReleaseDC(*(HWND__**)((long)a + 32L), *(HDC__**)((long)pDC + 4L));
 		return c;
 	}
 
-	internal static void djs(COneHPCheckBox* a, int nCheck)
+	internal static void CheckBoxSetCheck(COneHPCheckBox* a, int nCheck)
 	{
 		int c;
 		// 241 is BM_SETCHECK. Any non-zero nCheck, indeterminate included, is cached as a checked
-		// flag of 1 at offset 184, and dkb reads that flag.
+		// flag of 1 at offset 184, and CheckBoxOnGetCheck reads that flag.
 		SendMessageW(*(HWND__**)((long)a + 32L), 241u, (uint)nCheck, 0);
 		int b;
 		if (nCheck == 0)
@@ -834,7 +834,7 @@ using Gdiplus;
 		InvalidateRect(*(HWND__**)((long)a + 32L), null, 0);
 	}
 
-	internal static CRect* djv(COneHPCheckBox* a, CRect* b)
+	internal static CRect* CheckBoxGetContentRect(COneHPCheckBox* a, CRect* b)
 	{
         *(int*)((void*)b) = 0;
         *(int*)((long)b + 4L) = 0;
@@ -855,29 +855,29 @@ using Gdiplus;
         return b;
     }
 
-	internal static int djx(COneHPCheckBox* a, uint wparam, int lparam)
+	internal static int CheckBoxOnMouseLeave(COneHPCheckBox* a, uint wparam, int lparam)
 	{
 		*(int*)((long)a + 180L) = 0;
 		InvalidateRect(*(HWND__**)((long)a + 32L), null, 0);
 		return 0;
 	}
 
-	internal static void djy(COneHPCheckBox* a, tagDRAWITEMSTRUCT* A_0)
+	internal static void CheckBoxDrawItem(COneHPCheckBox* a, tagDRAWITEMSTRUCT* A_0)
 	{
 	}
 
-	internal static int djz(COneHPCheckBox* a, CDC* pDC)
+	internal static int CheckBoxOnEraseBkgnd(COneHPCheckBox* a, CDC* pDC)
 	{
 		return 1;
 	}
 
-	internal static int dka(COneHPCheckBox* a, uint wparam, int lparam)
+	internal static int CheckBoxOnSetCheck(COneHPCheckBox* a, uint wparam, int lparam)
 	{
-		djs(a, unchecked((int)wparam));
+		CheckBoxSetCheck(a, unchecked((int)wparam));
 		return 0;
 	}
 
-	internal static int dkb(COneHPCheckBox* a, uint wparam, int lparam)
+	internal static int CheckBoxOnGetCheck(COneHPCheckBox* a, uint wparam, int lparam)
 	{
 		sbyte b;
 		if (*(byte*)((long)a + 184L) == 0)
@@ -891,23 +891,23 @@ using Gdiplus;
 		return unchecked((byte)b);
 	}
 
-	internal static int dkc(CRect* a)
+	internal static int CRectWidth(CRect* a)
 	{
         return *(int*)((long)a + 8L) - *(int*)((void*)a);
     }
 
-	internal static void dkd(CRect* a, int x)
+	internal static void MoveToX(CRect* a, int x)
 	{
         *(int*)((long)a + 8L) += x - *(int*)((void*)a);
         *(int*)((void*)a) = x;
     }
 
-	internal static void dke(CWnd* a, tagRECT* lpRect)
+	internal static void CWndGetClientRect(CWnd* a, tagRECT* lpRect)
 	{
 		GetClientRect(*(HWND__**)((long)a + 32L), lpRect);
 	}
 
-	internal static Status dkf(Graphics* a, TextRenderingHint newMode)
+	internal static Status SetTextRenderingHint(Graphics* a, TextRenderingHint newMode)
 	{
 		var b = GdipSetTextRenderingHint(*(GpGraphics**)((void*)a), newMode);
 		Status c;
@@ -923,53 +923,53 @@ using Gdiplus;
 		return c;
 	}
 
-	internal static PointF* div(PointF* a)
+	internal static PointF* ConstructPointF(PointF* a)
 	{
 		*(float*)((long)a + 4L) = 0f;
 		*(float*)((void*)a) = 0f;
 		return a;
 	}
 
-	internal static void dkg(Rect* a, int dx, int dy)
+	internal static void Offset(Rect* a, int dx, int dy)
 	{
 		*(int*)((void*)a) += dx;
 		*(int*)((long)a + 4L) += dy;
 	}
 
-	internal static void dkh(Color* a, uint rgb)
+	internal static void SetFromCOLORREF(Color* a, uint rgb)
 	{
 		*(int*)((void*)a) = (((((byte)rgb | unchecked((int)0xFFFFFF00)) << 8) | (byte)((uint)(ushort)rgb >> 8)) << 8) | (byte)(rgb >> 16);
 	}
 
-	internal static void dki(CDC* a, tagRECT* lpRect)
+	internal static void CDCDrawFocusRect(CDC* a, tagRECT* lpRect)
 	{
 		DrawFocusRect(*(HDC__**)((long)a + 4L), lpRect);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static bool dkj(COneHPComboBox* a)
+	internal static bool ComboBoxHasNoUppercaseStyle(COneHPComboBox* a)
 	{
-		// True when bit 13 of the value returned by efw is clear.
-		return (byte)(~(efw((CWnd*)a) >> 13) & 1u) != 0;
+		// True when bit 13 of the value returned by CWndGetStyle is clear.
+		return (byte)(~(CWndGetStyle((CWnd*)a) >> 13) & 1u) != 0;
 	}
 
-	internal static CRuntimeClass* dkk()
+	internal static CRuntimeClass* ComboBoxGetBaseClass()
 	{
-		return efv();
+		return CComboBoxGetThisClass();
 	}
 
-	internal static AFX_MSGMAP* dkq(COneHPComboBox* a)
+	internal static AFX_MSGMAP* ComboBoxGetMessageMap(COneHPComboBox* a)
 	{
-		return dkr();
+		return ComboBoxGetThisMessageMap();
 	}
 
-	internal static void dks(COneHPComboBox* a)
+	internal static void ComboBoxPreSubclassWindow(COneHPComboBox* a)
 	{
-		efu((CWnd*)a);
-		efr((CWnd*)a, 1);
+		CWndPreSubclassWindow((CWnd*)a);
+		CWndEnableToolTips((CWnd*)a, 1);
 	}
 
-	internal static CRect* dkw(COneHPComboBox* a, CRect* b)
+	internal static CRect* ComboBoxGetTextRect(COneHPComboBox* a, CRect* b)
 	{
         *(int*)((void*)b) = 0;
         *(int*)((long)b + 4L) = 0;
@@ -985,7 +985,7 @@ using Gdiplus;
         return b;
     }
 
-	internal static CRect* dkx(COneHPComboBox* a, CRect* b)
+	internal static CRect* ComboBoxGetArrowRect(COneHPComboBox* a, CRect* b)
 	{
         *(int*)((void*)b) = 0;
         *(int*)((long)b + 4L) = 0;
@@ -1001,30 +1001,30 @@ using Gdiplus;
         return b;
     }
 
-	internal static HBRUSH__* dkz(COneHPComboBox* a, CDC* pDC, CWnd* pWnd, uint nCtlColor)
+	internal static HBRUSH__* ComboBoxOnCtlColor(COneHPComboBox* a, CDC* pDC, CWnd* pWnd, uint nCtlColor)
 	{
 		// Stock object 0 is WHITE_BRUSH. A stock brush must never be deleted by the caller.
 		return (HBRUSH__*)GetStockObject(0);
 	}
 
-	internal static int dlb(COneHPComboBox* a, CDC* pDC)
+	internal static int ComboBoxOnEraseBkgnd(COneHPComboBox* a, CDC* pDC)
 	{
 		return 1;
 	}
 
-	internal static int dld(COneHPComboBox* a, uint wparam, int lparam)
+	internal static int ComboBoxOnMouseLeave(COneHPComboBox* a, uint wparam, int lparam)
 	{
 		*(int*)((long)a + 148L) = 0;
 		InvalidateRect(*(HWND__**)((long)a + 32L), null, 0);
 		return 0;
 	}
 
-	internal static void dle(COneHPComboBox* a, tagMEASUREITEMSTRUCT* A_0)
+	internal static void ComboBoxMeasureItem(COneHPComboBox* a, tagMEASUREITEMSTRUCT* A_0)
 	{
 		*(int*)((long)A_0 + 16L) = 20;
 	}
 
-	internal static CGdiObject* dlg(CDC* a, CGdiObject* pObject)
+	internal static CGdiObject* CDCSelectObject(CDC* a, CGdiObject* pObject)
 	{
 		void* b;
 		if (pObject == null)
@@ -1035,10 +1035,10 @@ using Gdiplus;
 		{
 			b = *(void**)((long)pObject + 4L);
 		}
-		return efp(*(HDC__**)((long)a + 4L), b);
+		return CDCSelectGdiObject(*(HDC__**)((long)a + 4L), b);
 	}
 
-	internal static int dlh(CDC* a, int x, int y, int nWidth, int nHeight, CDC* pSrcDC, int xSrc, int ySrc, uint dwRop)
+	internal static int CDCBitBlt(CDC* a, int x, int y, int nWidth, int nHeight, CDC* pSrcDC, int xSrc, int ySrc, uint dwRop)
 	{
 		HDC__* b;
 		if (pSrcDC == null)
@@ -1052,22 +1052,22 @@ using Gdiplus;
 		return BitBlt(*(HDC__**)((long)a + 4L), x, y, nWidth, nHeight, b, xSrc, ySrc, dwRop);
 	}
 
-	internal static int dli(CDC* a, tagRECT* lpRect)
+	internal static int CDCRectangle(CDC* a, tagRECT* lpRect)
 	{
         return Rectangle(*(HDC__**)((long)a + 4L), *(int*)((void*)lpRect),*(int*) ((long)lpRect + 4L),*(int*) ((long)lpRect + 8L),*(int*) ((long)lpRect + 12L));
     }
 
-	internal static tagRECT* dll(CRect* a)
+	internal static tagRECT* CRectToRectPointer(CRect* a)
 	{
 		return (tagRECT*)(a);
 	}
 
-	internal static int dlm(CDC* a, int x, int y, uint nOptions, tagRECT* lpRect, gr* str, int* lpDxWidths)
+	internal static int ExtTextOut(CDC* a, int x, int y, uint nOptions, tagRECT* lpRect, CStringT_MFC* str, int* lpDxWidths)
 	{
-		return ExtTextOutW(*(HDC__**)((long)a + 4L), x, y, nOptions, lpRect, edl((gx*)(str)),(uint) eew((gx*)(str)), lpDxWidths);
+		return ExtTextOutW(*(HDC__**)((long)a + 4L), x, y, nOptions, lpRect, CSimpleStringTGetString((CSimpleStringT_MFC*)(str)),(uint) CSimpleStringTGetLength((CSimpleStringT_MFC*)(str)), lpDxWidths);
 	}
 
-	internal static int dln(CDC* a, int x, int y, int nWidth, int nHeight, uint dwRop)
+	internal static int CDCPatBlt(CDC* a, int x, int y, int nWidth, int nHeight, uint dwRop)
 	{
 		return PatBlt(*(HDC__**)((long)a + 4L), x, y, nWidth, nHeight, dwRop);
 	}
@@ -1077,19 +1077,19 @@ using Gdiplus;
 		return GetTextMetricsW(hdc, lptm);
 	}
 
-	internal static int dlo(CDC* a, tagTEXTMETRICW* lpMetrics)
+	internal static int CDCGetTextMetrics(CDC* a, tagTEXTMETRICW* lpMetrics)
 	{
 		// The handle is read from offset 8 and not offset 4 as in the other CDC helpers. In MFC,
 		// offset 8 is the attribute DC, which is where text metrics come from.
 		return GetTextMetricsW(*(HDC__**)((long)a + 8L), lpMetrics);
 	}
 
-	internal static int dlp(CDC* a, tagTEXTMETRICW* lpMetrics)
+	internal static int CDCGetAttribDCTextMetrics(CDC* a, tagTEXTMETRICW* lpMetrics)
 	{
 		return GetTextMetricsW(*(HDC__**)((long)a + 8L), lpMetrics);
 	}
 
-	internal static int dlq(CComboBox* a)
+	internal static int GetCurSel(CComboBox* a)
 	{
 		// 327 is CB_GETCURSEL, which returns -1 (CB_ERR) when no item is selected.
 		return SendMessageW(*(HWND__**)((long)a + 32L), 327u, 0u, 0);

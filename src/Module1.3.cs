@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 
 internal partial class Module1
 {
-    internal static unsafe CBitmap* dlg(CDC* dc, CBitmap* bitmap)
+    internal static unsafe CBitmap* CDCSelectObject(CDC* dc, CBitmap* bitmap)
     {
         void* bitmapHandle;
         if (bitmap == null)
@@ -15,23 +15,23 @@ internal partial class Module1
             bitmapHandle = (void*)*(UInt32*)((byte*)bitmap + 4);
         }
 
-        return (CBitmap*)efp(*(HDC__**)((byte*)dc + 4), bitmapHandle);
+        return (CBitmap*)CDCSelectGdiObject(*(HDC__**)((byte*)dc + 4), bitmapHandle);
     }
 
     /// <summary>
     /// Height of a rectangle: bottom minus top, so top 10 and bottom 40 give 30.
     /// </summary>
-    internal static unsafe Int32 dlr(CRect* rect)
+    internal static unsafe Int32 CRectHeight(CRect* rect)
     {
         return *(Int32*)((byte*)rect + 12) - *(Int32*)((byte*)rect + 4);
     }
 
-    internal static unsafe Int32 dls(CBitmap* bitmap, CDC* pDC, Int32 nWidth, Int32 nHeight)
+    internal static unsafe Int32 CBitmapCreateCompatibleBitmap(CBitmap* bitmap, CDC* pDC, Int32 nWidth, Int32 nHeight)
     {
-        return efq((CGdiObject*)bitmap, (void*)CreateCompatibleBitmap(*(HDC__**)((byte*)pDC + 4), nWidth, nHeight));
+        return CGdiObjectAttach((CGdiObject*)bitmap, (void*)CreateCompatibleBitmap(*(HDC__**)((byte*)pDC + 4), nWidth, nHeight));
     }
 
-    internal static unsafe HDC__* dlw(CDC* dc)
+    internal static unsafe HDC__* GetSafeHdc(CDC* dc)
     {
         void* dcHandle;
         if (dc == null)
@@ -46,7 +46,7 @@ internal partial class Module1
         return (HDC__*)dcHandle;
     }
 
-    internal static unsafe Int32 dlx(CDC* dc, CDC* pDC)
+    internal static unsafe Int32 CDCCreateCompatibleDC(CDC* dc, CDC* pDC)
     {
         void* sourceHandle;
         if (pDC == null)
@@ -58,14 +58,14 @@ internal partial class Module1
             sourceHandle = (void*)*(UInt32*)((byte*)pDC + 4);
         }
 
-        return efa(dc, CreateCompatibleDC((HDC__*)sourceHandle));
+        return CDCAttach(dc, CreateCompatibleDC((HDC__*)sourceHandle));
     }
 
     /// <summary>
     /// Shrinks the rectangle by the given margins: left and top move in, right and bottom move
     /// back.
     /// </summary>
-    internal static unsafe void dio(CRect* rect, Int32 l, Int32 t, Int32 r, Int32 b)
+    internal static unsafe void DeflateRect(CRect* rect, Int32 l, Int32 t, Int32 r, Int32 b)
     {
         *(Int32*)rect += l;
         *(Int32*)((byte*)rect + 4) += t;
@@ -73,7 +73,7 @@ internal partial class Module1
         *(Int32*)((byte*)rect + 12) -= b;
     }
 
-    internal static unsafe void* dly(CGdiObject* gdiObject)
+    internal static unsafe void* GetSafeHandle(CGdiObject* gdiObject)
     {
         void* handle;
         if (gdiObject == null)
@@ -88,7 +88,7 @@ internal partial class Module1
         return handle;
     }
 
-    internal static unsafe void dlz(CWnd* window, CFont* pFont, Int32 bRedraw)
+    internal static unsafe void SetFont(CWnd* window, CFont* pFont, Int32 bRedraw)
     {
         void* fontHandle;
         if (pFont == null)
@@ -105,40 +105,40 @@ internal partial class Module1
         SendMessageW(*(HWND__**)((byte*)window + 32), 48u, ((UInt32)fontHandle), bRedraw);
     }
 
-    internal static unsafe Int32 dma(CFont* font, tagLOGFONTW* lpLogFont)
+    internal static unsafe Int32 CreateFontIndirect(CFont* font, tagLOGFONTW* lpLogFont)
     {
-        return efq((CGdiObject*)font, (void*)CreateFontIndirectW(lpLogFont));
+        return CGdiObjectAttach((CGdiObject*)font, (void*)CreateFontIndirectW(lpLogFont));
     }
 
-    internal static unsafe CObject* dmb(CObject* aThis)
+    internal static unsafe CObject* ConstructCObject(CObject* aThis)
     {
         return aThis;
     }
 
-    internal static unsafe void dme(CObject* aThis)
+    internal static unsafe void DestroyCObject(CObject* aThis)
     {
     }
 
-    internal static unsafe CRuntimeClass* dml()
+    internal static unsafe CRuntimeClass* EditGetBaseClass()
     {
-        return ega();
+        return CEditGetThisClass();
     }
 
-    internal static unsafe AFX_MSGMAP* dmr(COneHPEdit* aThis)
+    internal static unsafe AFX_MSGMAP* EditGetMessageMap(COneHPEdit* aThis)
     {
-        return dms();
+        return EditGetThisMessageMap();
     }
 
-    internal static unsafe void dmt(COneHPEdit* edit)
+    internal static unsafe void EditPreSubclassWindow(COneHPEdit* edit)
     {
-        efu((CWnd*)edit);
-        efr((CWnd*)edit, 1);
+        CWndPreSubclassWindow((CWnd*)edit);
+        CWndEnableToolTips((CWnd*)edit, 1);
     }
 
     /// <summary>
     /// Clears the hover state and repaints with erase, so the control drops its highlighted look.
     /// </summary>
-    internal static unsafe Int32 dnc(COneHPEdit* edit, UInt32 wParam, Int32 lParam)
+    internal static unsafe Int32 EditOnMouseLeave(COneHPEdit* edit, UInt32 wParam, Int32 lParam)
     {
         UInt32* hoverState;
         hoverState = (UInt32*)((byte*)edit + 176);
@@ -147,41 +147,41 @@ internal partial class Module1
         return 0;
     }
 
-    internal static unsafe void dne(CEdit* edit, tagRECT* lpRect)
+    internal static unsafe void GetRect(CEdit* edit, tagRECT* lpRect)
     {
         // EM_GETRECT fills lpRect with the edit control's formatting rectangle.
         SendMessageW(*(HWND__**)((byte*)edit + 32), 178u, 0u, lpRect);
     }
 
-    internal static unsafe CRuntimeClass* dnh()
+    internal static unsafe CRuntimeClass* ImgButtonGetBaseClass()
     {
-        return efg();
+        return CButtonGetThisClass();
     }
 
-    internal static unsafe AFX_MSGMAP* dnn(COneHPImgButton* aThis)
+    internal static unsafe AFX_MSGMAP* ImgButtonGetMessageMap(COneHPImgButton* aThis)
     {
-        return dno();
+        return ImgButtonGetThisMessageMap();
     }
 
     /// <summary>
     /// Redraws the button right away through a temporary window DC after the enable change; the DC
     /// is always released, and the earlier state is returned (nonzero if it was disabled).
     /// </summary>
-    internal static unsafe Int32 dnq(COneHPImgButton* button, Int32 bEnable)
+    internal static unsafe Int32 ImgButtonEnableWindow(COneHPImgButton* button, Int32 bEnable)
     {
         Int32 previousState;
-        previousState = eff((CWnd*)button, bEnable);
+        previousState = CWndEnableWindow((CWnd*)button, bEnable);
         CDC* dc;
-        dc = efe((HDC__*)GetDC(*(HWND__**)((byte*)button + 32)));
-        dnt(button, dc);
+        dc = CDCFromHandle((HDC__*)GetDC(*(HWND__**)((byte*)button + 32)));
+        ImgButtonPaint(button, dc);
         ReleaseDC(*(HWND__**)((byte*)button + 32), *(HDC__**)((byte*)dc + 4));
         return previousState;
     }
 
     /// <summary>
-    /// Same reset as dnc but for the button, whose state field is at offset 128.
+    /// Same reset as EditOnMouseLeave but for the button, whose state field is at offset 128.
     /// </summary>
-    internal static unsafe Int32 dnv(COneHPImgButton* button, UInt32 wParam, Int32 lParam)
+    internal static unsafe Int32 ImgButtonOnMouseLeave(COneHPImgButton* button, UInt32 wParam, Int32 lParam)
     {
         UInt32* hoverState;
         hoverState = (UInt32*)((byte*)button + 128);
@@ -194,25 +194,25 @@ internal partial class Module1
     /// Returning 1 reports the background as already erased, which suppresses default erasing to
     /// avoid flicker.
     /// </summary>
-    internal static unsafe Int32 dnx(COneHPImgButton* button, CDC* pDC)
+    internal static unsafe Int32 ImgButtonOnEraseBkgnd(COneHPImgButton* button, CDC* pDC)
     {
         return 1;
     }
 
-    internal static unsafe CRuntimeClass* dny()
+    internal static unsafe CRuntimeClass* LabelGetBaseClass()
     {
-        return egd();
+        return CStaticGetThisClass();
     }
 
-    internal static unsafe AFX_MSGMAP* doe(COneHPLabel* aThis)
+    internal static unsafe AFX_MSGMAP* LabelGetMessageMap(COneHPLabel* aThis)
     {
-        return dof();
+        return LabelGetThisMessageMap();
     }
 
     /// <summary>
     /// A CDC with no attached handle throws instead of passing null to SetDCBrushColor.
     /// </summary>
-    internal static unsafe UInt32 doj(CDC* dc, UInt32 crColor)
+    internal static unsafe UInt32 CDCSetDCBrushColor(CDC* dc, UInt32 crColor)
     {
         UInt32 dcHandle;
         dcHandle = *(UInt32*)((byte*)dc + 4);
@@ -224,9 +224,9 @@ internal partial class Module1
         return SetDCBrushColor((HDC__*)dcHandle, crColor);
     }
 
-    internal static unsafe CRuntimeClass* dom()
+    internal static unsafe CRuntimeClass* MessageDlgGetBaseClass()
     {
-        return eeg();
+        return CDialogGetThisClass();
     }
 
     /// <summary>
@@ -256,71 +256,71 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void dos(COneHpMessageDlg* dialog, CDataExchange* pDX)
+    internal static unsafe void MessageDlgDoDataExchange(COneHpMessageDlg* dialog, CDataExchange* pDX)
     {
     }
 
-    internal static unsafe AFX_MSGMAP* dot(COneHpMessageDlg* aThis)
+    internal static unsafe AFX_MSGMAP* MessageDlgGetMessageMap(COneHpMessageDlg* aThis)
     {
-        return dou();
+        return MessageDlgGetThisMessageMap();
     }
 
-    internal static unsafe void dow(COneHpMessageDlg* dialog)
+    internal static unsafe void MessageDlgOnBnClickedOk(COneHpMessageDlg* dialog)
     {
-        edn((CDialog*)dialog, *(Int32*)((byte*)dialog + 416));
+        CDialogEndDialog((CDialog*)dialog, *(Int32*)((byte*)dialog + 416));
     }
 
-    internal static unsafe void dpa(COneHpMessageDlg* dialog)
+    internal static unsafe void MessageDlgOnBnClickedCancel(COneHpMessageDlg* dialog)
     {
-        edn((CDialog*)dialog, *(Int32*)((byte*)dialog + 424));
+        CDialogEndDialog((CDialog*)dialog, *(Int32*)((byte*)dialog + 424));
     }
 
-    internal static unsafe void dpc(COneHpMessageDlg* dialog)
+    internal static unsafe void MessageDlgOnClose(COneHpMessageDlg* dialog)
     {
-        edn((CDialog*)dialog, *(Int32*)((byte*)dialog + 424));
+        CDialogEndDialog((CDialog*)dialog, *(Int32*)((byte*)dialog + 424));
     }
 
     /// <summary>
     /// Clears the drag flag at offset 208 and releases mouse capture when the button goes up.
     /// </summary>
-    internal static unsafe void dpg(COneHpMessageDlg* dialog, UInt32 nFlags, CPoint point)
+    internal static unsafe void MessageDlgOnLButtonUp(COneHpMessageDlg* dialog, UInt32 nFlags, CPoint point)
     {
         *(Byte*)((byte*)dialog + 208) = 0;
         ReleaseCapture();
-        edj((CWnd*)dialog);
+        CWndDefault((CWnd*)dialog);
     }
 
-    internal static unsafe void dph(COneHpMessageDlg* dialog)
+    internal static unsafe void MessageDlgOnBnClickedButton2(COneHpMessageDlg* dialog)
     {
-        edn((CDialog*)dialog, *(Int32*)((byte*)dialog + 420));
+        CDialogEndDialog((CDialog*)dialog, *(Int32*)((byte*)dialog + 420));
     }
 
     /// <summary>
     /// Each message is forwarded to the child window at offset 272 before normal dialog
     /// pre-translation.
     /// </summary>
-    internal static unsafe Int32 dpi(COneHpMessageDlg* dialog, tagMSG* pMsg)
+    internal static unsafe Int32 MessageDlgPreTranslateMessage(COneHpMessageDlg* dialog, tagMSG* pMsg)
     {
         SendMessageW(*(HWND__**)((byte*)dialog + 272), 1031u, 0u, pMsg);
-        return edi((CDialog*)dialog, pMsg);
+        return CDialogPreTranslateMessage((CDialog*)dialog, pMsg);
     }
 
-    internal static unsafe Int32 dpj(CWnd* window, UInt32 message, UInt32 wParam, Int32 lParam)
+    internal static unsafe Int32 SendMessage(CWnd* window, UInt32 message, UInt32 wParam, Int32 lParam)
     {
         return SendMessageW(*(HWND__**)((byte*)window + 32), message, wParam, lParam);
     }
 
-    internal static unsafe Int32 dpk(CWnd* window, UInt32 message, UInt32 wParam, Int32 lParam)
+    internal static unsafe Int32 CWndSendMessage(CWnd* window, UInt32 message, UInt32 wParam, Int32 lParam)
     {
         return SendMessageW(*(HWND__**)((byte*)window + 32), message, wParam, lParam);
     }
 
-    internal static unsafe Int32 dpl(CWnd* aThis)
+    internal static unsafe Int32 CWndIsIconic(CWnd* aThis)
     {
         return IsIconic(*(HWND__**)((byte*)aThis + 32));
     }
 
-    internal static unsafe HWND__* dpn(CWnd* window)
+    internal static unsafe HWND__* GetSafeHwnd(CWnd* window)
     {
         void* windowHandle;
         if (window == null)
@@ -335,31 +335,31 @@ internal partial class Module1
         return (HWND__*)windowHandle;
     }
 
-    internal static unsafe void dps(CPlugin* plugin)
+    internal static unsafe void DestroyPlugin(CPlugin* plugin)
     {
-        egg((CWinApp*)plugin);
+        DestroyCWinApp((CWinApp*)plugin);
     }
 
-    internal static unsafe Int32 dpv(CPlugin* plugin)
+    internal static unsafe Int32 PluginInitInstance(CPlugin* plugin)
     {
-        egf((CWinApp*)plugin);
+        CWinAppInitInstance((CWinApp*)plugin);
         return 1;
     }
 
     /// <summary>
     /// Returns 5000.
     /// </summary>
-    internal static unsafe UInt32 dpw(CWinApp* aThis)
+    internal static unsafe UInt32 GetApplicationRecoveryPingInterval(CWinApp* aThis)
     {
         return 0x1388u;
     }
 
-    internal static unsafe void* dpx(CWinApp* aThis)
+    internal static unsafe void* GetApplicationRecoveryParameter(CWinApp* aThis)
     {
         return null;
     }
 
-    internal static unsafe UInt32 dpy(CWinApp* aThis)
+    internal static unsafe UInt32 GetApplicationRestartFlags(CWinApp* aThis)
     {
         return 0;
     }
@@ -368,63 +368,63 @@ internal partial class Module1
     /// The six accessors below each test one bit of the flag word at offset 172, from 0x20 down to
     /// 1; a nonzero result means the bit is set.
     /// </summary>
-    internal static unsafe Int32 dpz(CWinApp* aThis)
+    internal static unsafe Int32 RestoreAutosavedFilesAtRestart(CWinApp* aThis)
     {
         return *(Int32*)((byte*)aThis + 172) & 0x20;
     }
 
-    internal static unsafe Int32 dqa(CWinApp* aThis)
+    internal static unsafe Int32 ReopenPreviousFilesAtRestart(CWinApp* aThis)
     {
         return *(Int32*)((byte*)aThis + 172) & 0x10;
     }
 
-    internal static unsafe Int32 dqb(CWinApp* aThis)
+    internal static unsafe Int32 SupportsAutosaveAtInterval(CWinApp* aThis)
     {
         return *(Int32*)((byte*)aThis + 172) & 8;
     }
 
-    internal static unsafe Int32 dqc(CWinApp* aThis)
+    internal static unsafe Int32 SupportsAutosaveAtRestart(CWinApp* aThis)
     {
         return *(Int32*)((byte*)aThis + 172) & 4;
     }
 
-    internal static unsafe Int32 dqd(CWinApp* aThis)
+    internal static unsafe Int32 SupportsApplicationRecovery(CWinApp* aThis)
     {
         return *(Int32*)((byte*)aThis + 172) & 2;
     }
 
-    internal static unsafe Int32 dqe(CWinApp* aThis)
+    internal static unsafe Int32 SupportsRestartManager(CWinApp* aThis)
     {
         return *(Int32*)((byte*)aThis + 172) & 1;
     }
 
-    internal static unsafe CRuntimeClass* dqf()
+    internal static unsafe CRuntimeClass* ProgressDlgGetBaseClass()
     {
-        return eeg();
+        return CDialogGetThisClass();
     }
 
-    internal static unsafe void dql(CProgressDlg* dialog, CDataExchange* pDX)
+    internal static unsafe void ProgressDlgDoDataExchange(CProgressDlg* dialog, CDataExchange* pDX)
     {
         DDX_Control(pDX, 1018, (CWnd*)((byte*)dialog + 296));
     }
 
-    internal static unsafe AFX_MSGMAP* dqm(CProgressDlg* aThis)
+    internal static unsafe AFX_MSGMAP* ProgressDlgGetMessageMap(CProgressDlg* aThis)
     {
-        return dqn();
+        return ProgressDlgGetThisMessageMap();
     }
 
     /// <summary>
     /// Every timer tick pushes the shared global g_TimerPos to the bar, whatever the timer id.
     /// </summary>
-    internal static unsafe void dqr(CProgressDlg* dialog, UInt32 nIdEvent)
+    internal static unsafe void ProgressDlgOnTimer(CProgressDlg* dialog, UInt32 nIdEvent)
     {
-        dqv(dialog, g_TimerPos);
+        ProgressDlgSetPos(dialog, g_TimerPos);
     }
 
     /// <summary>
     /// Any nonzero enable turns marquee on; the flag is kept as a single byte at offset 592.
     /// </summary>
-    internal static unsafe void dqw(CProgressDlg* dialog, Int32 enable)
+    internal static unsafe void ProgressDlgSetMarquee(CProgressDlg* dialog, Int32 enable)
     {
         UInt32 flag;
         if (enable == 0)
@@ -443,14 +443,14 @@ internal partial class Module1
             // The style bits are switched before marquee starts (and after it stops in the other
             // branch), so the animation message never reaches a control without the marquee style.
             // 8 is the marquee style bit.
-            egi((CWnd*)((byte*)dialog + 296), 0u, 8u, 0u);
+            CWndModifyStyle((CWnd*)((byte*)dialog + 296), 0u, 8u, 0u);
             // PBM_SETMARQUEE with an animation interval of 75 ms.
             SendMessageW(*(HWND__**)((byte*)dialog + 328), 1034u, 1u, 75);
         }
         else
         {
             SendMessageW(*(HWND__**)((byte*)dialog + 328), 1034u, 0u, 0);
-            egi((CWnd*)((byte*)dialog + 296), 8u, 0u, 0u);
+            CWndModifyStyle((CWnd*)((byte*)dialog + 296), 8u, 0u, 0u);
         }
 
         // The final 0 invalidates without erasing the background.
@@ -459,74 +459,74 @@ internal partial class Module1
 
     /// <summary>
     /// Command handler for the progress dialog. The four private codes close it, set the position
-    /// from lParam, run dqu and switch marquee mode; every other code goes to the base handler.
+    /// from lParam, run ProgressDlgSetBarRed and switch marquee mode; every other code goes to the base handler.
     /// </summary>
-    internal static unsafe Int32 dqz(CProgressDlg* dialog, UInt32 wParam, Int32 lParam)
+    internal static unsafe Int32 ProgressDlgOnCommand(CProgressDlg* dialog, UInt32 wParam, Int32 lParam)
     {
         if (wParam == 4321000)
         {
-            dqt(dialog);
+            ProgressDlgClose(dialog);
             return 1;
         }
         else
         {
             if (wParam == 4321001)
             {
-                dqv(dialog, lParam);
+                ProgressDlgSetPos(dialog, lParam);
                 return 1;
             }
             else
             {
                 if (wParam == 4321002)
                 {
-                    dqu(dialog);
+                    ProgressDlgSetBarRed(dialog);
                     return 1;
                 }
                 else
                 {
                     if (wParam == 4321003)
                     {
-                        dqw(dialog, lParam);
+                        ProgressDlgSetMarquee(dialog, lParam);
                         return 1;
                     }
                     else
                     {
-                        return egq((CWnd*)dialog, wParam, lParam);
+                        return CWndOnCommand((CWnd*)dialog, wParam, lParam);
                     }
                 }
             }
         }
     }
 
-    internal static unsafe Int32 drd(CProgressCtrl* progress, Int32 fMarqueeMode, Int32 nInterval)
+    internal static unsafe Int32 SetMarquee(CProgressCtrl* progress, Int32 fMarqueeMode, Int32 nInterval)
     {
         return SendMessageW(*(HWND__**)((byte*)progress + 32), 1034u, ((UInt32)fMarqueeMode), nInterval);
     }
 
-    internal static unsafe Int32 dre(CProgressCtrl* progress, Int32 nPos)
+    internal static unsafe Int32 SetPos(CProgressCtrl* progress, Int32 nPos)
     {
         return SendMessageW(*(HWND__**)((byte*)progress + 32), 1026u, ((UInt32)nPos), 0);
     }
 
-    internal static unsafe void drf(CSingleLock* singleLock)
+    internal static unsafe void DestroyCSingleLock(CSingleLock* singleLock)
     {
-        egj(singleLock);
+        CSingleLockUnlock(singleLock);
     }
 
-    internal static unsafe Int32 drh(CWnd* window, UInt32 nIDEvent)
+    internal static unsafe Int32 CWndKillTimer(CWnd* window, UInt32 nIDEvent)
     {
         return KillTimer(*(HWND__**)((byte*)window + 32), nIDEvent);
     }
 
-    internal static unsafe UInt32 dri(CProgressCtrl* progress, UInt32 clrBar)
+    internal static unsafe UInt32 SetBarColor(CProgressCtrl* progress, UInt32 clrBar)
     {
         return (UInt32)SendMessageW(*(HWND__**)((byte*)progress + 32), 1033u, 0u, (int)clrBar);
     }
 
-    internal static unsafe CProgressDlgDirector* drm(CProgressDlgDirector* aThis)
+    internal static unsafe CProgressDlgDirector* ConstructProgressDlgDirector(CProgressDlgDirector* aThis)
     {
         *(UInt32*)((byte*)aThis) = 0;
-        dsd((ProgressThreadInfo*)((byte*)aThis + 4));
+        ConstructProgressThreadInfo((ProgressThreadInfo*)((byte*)aThis + 4));
         return aThis;
     }
 
@@ -534,7 +534,7 @@ internal partial class Module1
     /// Tears down the progress dialog only when both the thread handle at offset 0 and the dialog
     /// window at offset 4 are set; otherwise nothing happens.
     /// </summary>
-    internal static unsafe void drq(CProgressDlgDirector* director)
+    internal static unsafe void ProgressDlgDirectorClose(CProgressDlgDirector* director)
     {
         if (*(void**)((byte*)director) != null)
         {
@@ -543,9 +543,9 @@ internal partial class Module1
             if (dialogHandle != 0)
             {
                 // The close command is posted rather than sent so this thread does not block on
-                // the dialog's thread; dru then runs on the thread handle before it is closed.
+                // the dialog's thread; ProgressDlgDirectorWaitForThread then runs on the thread handle before it is closed.
                 PostMessageW(((HWND__*)dialogHandle), 273u, 4321000u, 0);
-                dru(*(void**)director);
+                ProgressDlgDirectorWaitForThread(*(void**)director);
                 CloseHandle(*(void**)director);
                 *(UInt32*)((byte*)director) = 0;
                 *(UInt32*)((byte*)director + 4) = 0;
@@ -559,7 +559,7 @@ internal partial class Module1
     /// Percent updates are sent synchronously, but only while a dialog window exists and the flag
     /// at offset 16 is zero.
     /// </summary>
-    internal static unsafe void drs(CProgressDlgDirector* director, Int32 percent)
+    internal static unsafe void ProgressDlgDirectorSetPercent(CProgressDlgDirector* director, Int32 percent)
     {
         UInt32 dialogHandle;
         dialogHandle = *(UInt32*)((byte*)director + 4);
@@ -573,9 +573,9 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Marquee changes are posted rather than sent, under the same window and flag checks as drs.
+    /// Marquee changes are posted rather than sent, under the same window and flag checks as ProgressDlgDirectorSetPercent.
     /// </summary>
-    internal static unsafe void drt(CProgressDlgDirector* director, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] Boolean enable)
+    internal static unsafe void ProgressDlgDirectorSetMarquee(CProgressDlgDirector* director, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] Boolean enable)
     {
         UInt32 dialogHandle;
         dialogHandle = *(UInt32*)((byte*)director + 4);
@@ -588,12 +588,12 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe UInt32 drv(CWinThread* aThis)
+    internal static unsafe UInt32 CWinThreadResumeThread(CWinThread* aThis)
     {
         return ResumeThread(*(void**)((byte*)aThis + 44));
     }
 
-    internal static unsafe Int32 drw(CCriticalSection* aThis)
+    internal static unsafe Int32 CCriticalSectionInit(CCriticalSection* aThis)
     {
         Int32 result;
         if (InitializeCriticalSectionAndSpinCount((_RTL_CRITICAL_SECTION*)((byte*)aThis + 8), 0u) == 0)
@@ -623,42 +623,42 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe Int32 drz(CCriticalSection* section)
+    internal static unsafe Int32 CCriticalSectionLock(CCriticalSection* section)
     {
         EnterCriticalSection((_RTL_CRITICAL_SECTION*)((byte*)section + 8));
         return 1;
     }
 
-    internal static unsafe Int32 drz(CCriticalSection* aThis, UInt32 dwTimeout)
+    internal static unsafe Int32 CCriticalSectionLock(CCriticalSection* aThis, UInt32 dwTimeout)
     {
         EnterCriticalSection((_RTL_CRITICAL_SECTION*)((byte*)aThis + 8));
         return 1;
     }
 
-    internal static unsafe Int32 dsa(CSyncObject* aThis, Int32 result, Int32* a3)
+    internal static unsafe Int32 CSyncObjectUnlock(CSyncObject* aThis, Int32 result, Int32* a3)
     {
         return 1;
     }
 
-    internal static unsafe Int32 dsb(CCriticalSection* section)
+    internal static unsafe Int32 CCriticalSectionUnlock(CCriticalSection* section)
     {
         LeaveCriticalSection((_RTL_CRITICAL_SECTION*)((byte*)section + 8));
         return 1;
     }
 
-    internal static unsafe void dse(UInt32 dwExceptionCode, UInt32 dwExceptionFlags)
+    internal static unsafe void AtlRaiseException(UInt32 dwExceptionCode, UInt32 dwExceptionFlags)
     {
         RaiseException(dwExceptionCode, dwExceptionFlags, 0u, null);
     }
 
-    internal static unsafe void dsg(ATL.CComCriticalSection* aThis)
+    internal static unsafe void DestroyCComCriticalSection(ATL.CComCriticalSection* aThis)
     {
     }
 
-    internal static unsafe Int32 dsh(ATL.CComCriticalSection* aThis)
+    internal static unsafe Int32 CComCriticalSectionInit(ATL.CComCriticalSection* aThis)
     {
         Int32 result;
-        if (egv((_RTL_CRITICAL_SECTION*)aThis, 0u, 0u) == 0)
+        if (InitializeCriticalSectionEx((_RTL_CRITICAL_SECTION*)aThis, 0u, 0u) == 0)
         {
             UInt32 lastError;
             UInt32 errorCode;
@@ -669,7 +669,7 @@ internal partial class Module1
             }
             else
             {
-                // Same folding as drw: a positive Win32 error keeps its low 16 bits under the
+                // Same folding as CCriticalSectionInit: a positive Win32 error keeps its low 16 bits under the
                 // 0x8007 prefix, so 1450 becomes 0x800705AA.
                 errorCode = lastError & 0xffffu | 0x80070000u;
             }
@@ -684,13 +684,13 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe Int32 dsi(ATL.CComCriticalSection* section)
+    internal static unsafe Int32 CComCriticalSectionTerm(ATL.CComCriticalSection* section)
     {
         DeleteCriticalSection((_RTL_CRITICAL_SECTION*)section);
         return 0;
     }
 
-    internal static unsafe HINSTANCE__* dsj(ATL.CAtlBaseModule* aThis)
+    internal static unsafe HINSTANCE__* GetModuleInstance(ATL.CAtlBaseModule* aThis)
     {
         return *(HINSTANCE__**)((byte*)aThis + 4);
     }
@@ -699,10 +699,10 @@ internal partial class Module1
     /// Copy assignment: the source string is duplicated and the destination takes the new pointer.
     /// </summary>
     [System.Runtime.CompilerServices.SpecialName()]
-    internal static unsafe ATL.CComBSTR* dsn(ATL.CComBSTR* destination, ATL.CComBSTR* source)
+    internal static unsafe ATL.CComBSTR* ConstructCComBSTRCopy(ATL.CComBSTR* destination, ATL.CComBSTR* source)
     {
         Char* copy;
-        copy = dso(source);
+        copy = CComBSTRCopy(source);
         *(Char**)destination = copy;
         // A null copy is only an error when the source was not null; copying a null string
         // correctly gives null without raising E_OUTOFMEMORY.
@@ -710,14 +710,14 @@ internal partial class Module1
         {
             if ((copy == null ? 1 : 0) != 0)
             {
-                cet(-2147024882);
+                AtlThrowImpl(-2147024882);
             }
         }
 
         return destination;
     }
 
-    internal static unsafe Char* dso(ATL.CComBSTR* source)
+    internal static unsafe Char* CComBSTRCopy(ATL.CComBSTR* source)
     {
         UInt32 text;
         text = *(UInt32*)source;
@@ -742,13 +742,13 @@ internal partial class Module1
     }
 
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe Boolean dsp(ATL.CComBSTR* text)
+    internal static unsafe Boolean CComBSTRIsNull(ATL.CComBSTR* text)
     {
         return (*(void**)text == null ? 1 : 0) != 0;
     }
 
     [System.Runtime.CompilerServices.SpecialName()]
-    internal static unsafe ATL.CComVariant* dtw(ATL.CComVariant* destination, ATL.CComVariant* varSrc)
+    internal static unsafe ATL.CComVariant* ConstructCComVariantCopy(ATL.CComVariant* destination, ATL.CComVariant* varSrc)
     {
         *(UInt16*)destination = 0;
         Int32 hresult;
@@ -757,18 +757,18 @@ internal partial class Module1
         {
             *(UInt16*)destination = 10;
             *(Int32*)((byte*)destination + 8) = hresult;
-            cet(hresult);
+            AtlThrowImpl(hresult);
         }
 
         return destination;
     }
 
-    internal static unsafe Int32 dtx(ATL.CComVariant* variant, tagVARIANT* pSrc)
+    internal static unsafe Int32 CComVariantCopy(ATL.CComVariant* variant, tagVARIANT* pSrc)
     {
         return VariantCopy((tagVARIANT*)variant, pSrc);
     }
 
-    internal static unsafe void dty(ATL.CComVariant* variant, tagVARIANT* pSrc)
+    internal static unsafe void CComVariantInternalCopy(ATL.CComVariant* variant, tagVARIANT* pSrc)
     {
         Int32 hresult;
         hresult = VariantCopy((tagVARIANT*)variant, pSrc);
@@ -776,39 +776,39 @@ internal partial class Module1
         {
             *(UInt16*)variant = 10;
             *(Int32*)((byte*)variant + 8) = hresult;
-            cet(hresult);
+            AtlThrowImpl(hresult);
         }
     }
 
     [System.Runtime.CompilerServices.SpecialName()]
-    internal static unsafe ATL.CFileTimeSpan* dtz(ATL.CFileTimeSpan* destination, ATL.CFileTimeSpan* span)
+    internal static unsafe ATL.CFileTimeSpan* ConstructCFileTimeSpanCopy(ATL.CFileTimeSpan* destination, ATL.CFileTimeSpan* span)
     {
         *(Int64*)destination = *(Int64*)span;
         return destination;
     }
 
-    internal static unsafe Int32 dua(CArchive* archive)
+    internal static unsafe Int32 IsStoring(CArchive* archive)
     {
         return (~*(Int32*)((byte*)archive + 24)) & 1;
     }
 
     [System.Runtime.CompilerServices.SpecialName()]
-    internal static unsafe CArchive* dub(CArchive* destination, CArchive* arSrc)
+    internal static unsafe CArchive* ConstructCArchiveCopy(CArchive* destination, CArchive* arSrc)
     {
-        eds((ATL.gr*)((byte*)destination + 20));
+        ConstructCStringT((ATL.CStringT_MFC*)((byte*)destination + 20));
         return destination;
     }
 
-    internal static unsafe void duc(CArchive* aThis, void* lpBuf, UInt32 nCount)
+    internal static unsafe void EnsureRead(CArchive* aThis, void* lpBuf, UInt32 nCount)
     {
-        if (egz(aThis, lpBuf, nCount) != nCount)
+        if (CArchiveRead(aThis, lpBuf, nCount) != nCount)
         {
             AfxThrowArchiveException(3, null);
         }
     }
 
     [System.Runtime.CompilerServices.SpecialName()]
-    internal static unsafe CDumpContext* dud(CDumpContext* destination, CDumpContext* dcSrc)
+    internal static unsafe CDumpContext* ConstructCDumpContextCopy(CDumpContext* destination, CDumpContext* dcSrc)
     {
         return destination;
     }
@@ -818,7 +818,7 @@ internal partial class Module1
     /// null, so only one wrapper will close it.
     /// </summary>
     [System.Runtime.CompilerServices.SpecialName()]
-    internal static unsafe ATL.CHandle* due(ATL.CHandle* destination, ATL.CHandle* h)
+    internal static unsafe ATL.CHandle* ConstructCHandleCopy(ATL.CHandle* destination, ATL.CHandle* h)
     {
         void* handle = *(void**)h;
         *(void**)h = null;
@@ -826,7 +826,7 @@ internal partial class Module1
         return destination;
     }
 
-    internal static unsafe void duf(ATL.CHandle* wrapper, void* h)
+    internal static unsafe void CHandleAttach(ATL.CHandle* wrapper, void* h)
     {
         *(void**)wrapper = h;
     }
@@ -834,21 +834,21 @@ internal partial class Module1
     /// <summary>
     /// Detaches the handle: the caller becomes its owner and the wrapper is left empty.
     /// </summary>
-    internal static unsafe void* dug(ATL.CHandle* wrapper)
+    internal static unsafe void* CHandleDetach(ATL.CHandle* wrapper)
     {
         void* handle = *(void**)wrapper;
         *(void**)wrapper = null;
         return handle;
     }
 
-    internal static unsafe ATL.CAtlReleaseManagedClassFactories* duq(ATL.CAtlReleaseManagedClassFactories* aThis)
+    internal static unsafe ATL.CAtlReleaseManagedClassFactories* ConstructCAtlReleaseManagedClassFactories(ATL.CAtlReleaseManagedClassFactories* aThis)
     {
         return aThis;
     }
 
-    internal static unsafe void dus()
+    internal static unsafe void RegisterReleaseManagedClassFactoriesAtExit()
     {
-        _atexit_m((delegate*<void>)(&dut));
+        _atexit_m((delegate*<void>)(&DestroyAtlReleaseManagedClassFactories));
     }
 
     /// <summary>
@@ -856,7 +856,7 @@ internal partial class Module1
     /// over and the source is emptied, so only the destination will close the key.
     /// </summary>
     [System.Runtime.CompilerServices.SpecialName()]
-    internal static unsafe ATL.CRegKey* duu(ATL.CRegKey* destination, ATL.CRegKey* key)
+    internal static unsafe ATL.CRegKey* ConstructCRegKeyCopy(ATL.CRegKey* destination, ATL.CRegKey* key)
     {
         UInt32 accessFlags;
         HKEY__* keyHandle;
@@ -877,7 +877,7 @@ internal partial class Module1
     /// Detaches the key handle and clears all three fields; the caller becomes responsible for
     /// closing it.
     /// </summary>
-    internal static unsafe HKEY__* duv(ATL.CRegKey* key)
+    internal static unsafe HKEY__* CRegKeyDetach(ATL.CRegKey* key)
     {
         HKEY__* keyHandle = *(HKEY__**)key;
         *(UInt32*)key = 0;
@@ -889,7 +889,7 @@ internal partial class Module1
     /// <summary>
     /// Attaches a handle and resets the access flags and transaction manager to zero.
     /// </summary>
-    internal static unsafe void duw(ATL.CRegKey* key, HKEY__* hKey)
+    internal static unsafe void CRegKeyAttach(ATL.CRegKey* key, HKEY__* hKey)
     {
         *(HKEY__**)key = hKey;
         *(UInt32*)((byte*)key + 4) = 0;
@@ -900,7 +900,7 @@ internal partial class Module1
     /// Rejects a null module or one whose size field is not 44 with E_INVALIDARG, before any field
     /// is touched.
     /// </summary>
-    internal static unsafe Int32 duy(ATL._ATL_WIN_MODULE70* pWinModule)
+    internal static unsafe Int32 AtlWinModuleInit(ATL._ATL_WIN_MODULE70* pWinModule)
     {
         if (pWinModule == null)
         {
@@ -913,22 +913,22 @@ internal partial class Module1
         }
 
         *(UInt32*)((byte*)pWinModule + 28) = 0;
-        return dsh((ATL.CComCriticalSection*)((byte*)pWinModule + 4));
+        return CComCriticalSectionInit((ATL.CComCriticalSection*)((byte*)pWinModule + 4));
     }
 
-    internal static unsafe void duz()
+    internal static unsafe void EnsureStringManagerAtLoad()
     {
-        ddz();
-        aui = true;
+        CAtlStringMgrGetInstance();
+        g_StringManagerInitialized = true;
     }
 
-    internal static unsafe void* dva(CPlex* aThis)
+    internal static unsafe void* CPlexData(CPlex* aThis)
     {
         return (void*)((byte*)aThis + 8);
     }
 
     [System.Runtime.CompilerServices.SpecialName()]
-    internal static unsafe Gdiplus.SizeF* dvd(Gdiplus.SizeF* destination, Gdiplus.SizeF* size)
+    internal static unsafe Gdiplus.SizeF* ConstructSizeFCopy(Gdiplus.SizeF* destination, Gdiplus.SizeF* size)
     {
         *(Single*)destination = *(Single*)size;
         *(Single*)((byte*)destination + 4) = *(Single*)((byte*)size + 4);
@@ -936,7 +936,7 @@ internal partial class Module1
     }
 
     [System.Runtime.CompilerServices.SpecialName()]
-    internal static unsafe Gdiplus.Size* dve(Gdiplus.Size* destination, Gdiplus.Size* size)
+    internal static unsafe Gdiplus.Size* ConstructSizeCopy(Gdiplus.Size* destination, Gdiplus.Size* size)
     {
         *(Int32*)destination = *(Int32*)size;
         *(Int32*)((byte*)destination + 4) = *(Int32*)((byte*)size + 4);
@@ -944,7 +944,7 @@ internal partial class Module1
     }
 
     [System.Runtime.CompilerServices.SpecialName()]
-    internal static unsafe Gdiplus.PointF* div(Gdiplus.PointF* destination, Gdiplus.PointF* point)
+    internal static unsafe Gdiplus.PointF* ConstructPointF(Gdiplus.PointF* destination, Gdiplus.PointF* point)
     {
         *(Single*)destination = *(Single*)point;
         *(Single*)((byte*)destination + 4) = *(Single*)((byte*)point + 4);
@@ -952,7 +952,7 @@ internal partial class Module1
     }
 
     [System.Runtime.CompilerServices.SpecialName()]
-    internal static unsafe Gdiplus.Point* ctr(Gdiplus.Point* destination, Gdiplus.Point* point)
+    internal static unsafe Gdiplus.Point* ConstructGdiplusPointCopy(Gdiplus.Point* destination, Gdiplus.Point* point)
     {
         *(Int32*)destination = *(Int32*)point;
         *(Int32*)((byte*)destination + 4) = *(Int32*)((byte*)point + 4);
@@ -960,19 +960,19 @@ internal partial class Module1
     }
 
     [System.Runtime.CompilerServices.SpecialName()]
-    internal static unsafe Gdiplus.StringFormat* dix(Gdiplus.StringFormat* destination, Gdiplus.StringFormat* source)
+    internal static unsafe Gdiplus.StringFormat* ConstructStringFormat(Gdiplus.StringFormat* destination, Gdiplus.StringFormat* source)
     {
         *(void**)destination = null;
         *(Int32*)((byte*)destination + 4) = (Int32)GdipCloneStringFormat(*(Gdiplus.GpStringFormat**)source, (Gdiplus.GpStringFormat**)destination);
         return destination;
     }
 
-    internal static unsafe void dvg(Gdiplus.GraphicsPath* path, Gdiplus.GpPath* nativePath)
+    internal static unsafe void SetNativePath(Gdiplus.GraphicsPath* path, Gdiplus.GpPath* nativePath)
     {
         *(Gdiplus.GpPath**)path = nativePath;
     }
 
-    internal static unsafe Gdiplus.Status dvh(Gdiplus.GraphicsPath* aThis, Gdiplus.Status status)
+    internal static unsafe Gdiplus.Status GraphicsPathSetStatus(Gdiplus.GraphicsPath* aThis, Gdiplus.Status status)
     {
         Gdiplus.Status result;
         if ((status == Gdiplus.Status.Ok ? 1 : 0) != 0)
@@ -989,19 +989,19 @@ internal partial class Module1
     }
 
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe Boolean dvk()
+    internal static unsafe Boolean InitializeCImageStatics()
     {
-        dvi();
-        dvj();
+        ConstructStaticInitGDIPlus();
+        ConstructStaticDCCache();
         return true;
     }
 
-    internal static unsafe ATL.CImage.CInitGDIPlus* dvo(ATL.CImage.CInitGDIPlus* initializer)
+    internal static unsafe ATL.CImage.CInitGDIPlus* ConstructCInitGDIPlus(ATL.CImage.CInitGDIPlus* initializer)
     {
         *(Int32*)initializer = 0;
         *(UInt32*)((byte*)initializer + 28) = 0;
         *(Int32*)((byte*)initializer + 32) = 0;
-        if (egv((_RTL_CRITICAL_SECTION*)((byte*)initializer + 4), 0u, 0u) == 0)
+        if (InitializeCriticalSectionEx((_RTL_CRITICAL_SECTION*)((byte*)initializer + 4), 0u, 0u) == 0)
         {
             UInt32 lastError;
             lastError = GetLastError();
@@ -1024,14 +1024,14 @@ internal partial class Module1
         return initializer;
     }
 
-    internal static unsafe void dvp(ATL.CImage.CInitGDIPlus* initializer)
+    internal static unsafe void DestroyCInitGDIPlus(ATL.CImage.CInitGDIPlus* initializer)
     {
         // The token must be released before the critical section that guards it is deleted.
-        dvq(initializer);
+        ReleaseGDIPlus(initializer);
         DeleteCriticalSection((_RTL_CRITICAL_SECTION*)((byte*)initializer + 4));
     }
 
-    internal static unsafe void dvq(ATL.CImage.CInitGDIPlus* initializer)
+    internal static unsafe void ReleaseGDIPlus(ATL.CImage.CInitGDIPlus* initializer)
     {
         UInt32 token;
         _RTL_CRITICAL_SECTION* section = (_RTL_CRITICAL_SECTION*)((byte*)initializer + 4);
@@ -1048,7 +1048,7 @@ internal partial class Module1
         LeaveCriticalSection(section);
     }
 
-    internal static unsafe ATL.CImage.CDCCache* dvr(ATL.CImage.CDCCache* cache)
+    internal static unsafe ATL.CImage.CDCCache* ConstructCDCCache(ATL.CImage.CDCCache* cache)
     {
         *(UInt32*)cache = 0;
         *(UInt32*)((byte*)cache + 4) = 0;
@@ -1057,12 +1057,12 @@ internal partial class Module1
         return cache;
     }
 
-    internal static unsafe void dvs(ATL.CImage.CDCCache* cache)
+    internal static unsafe void DestroyCDCCache(ATL.CImage.CDCCache* cache)
     {
         Int32 index;
         index = 0;
         // The cache always holds exactly four DC slots (offsets 0, 4, 8 and 12), matching the four
-        // fields zeroed in dvr; empty slots stay zero and are skipped rather than passed to
+        // fields zeroed in ConstructCDCCache; empty slots stay zero and are skipped rather than passed to
         // DeleteDC.
         do
         {
@@ -1077,7 +1077,7 @@ internal partial class Module1
         } while (index < 4);
     }
 
-    internal static void dvy(Int32 hr)
+    internal static void CheckError(Int32 hr)
     {
         if (hr < 0)
         {
@@ -1086,7 +1086,7 @@ internal partial class Module1
     }
 
     [System.Runtime.CompilerServices.SpecialName()]
-    internal static unsafe _bstr_t* dvz(_bstr_t* destination, _bstr_t* source)
+    internal static unsafe _bstr_t* ConstructBstrCopy(_bstr_t* destination, _bstr_t* source)
     {
         // Copy shares the reference-counted data block rather than duplicating it; the count at
         // offset 8 is raised atomically because copies can be released on other threads.
@@ -1101,7 +1101,7 @@ internal partial class Module1
         return destination;
     }
 
-    internal static unsafe void dwa(_bstr_t* text)
+    internal static unsafe void BstrAddRef(_bstr_t* text)
     {
         UInt32 data;
         data = *(UInt32*)text;
@@ -1111,7 +1111,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe UInt32 dwb(_bstr_t.Data_t* data)
+    internal static unsafe UInt32 BstrDataAddRef(_bstr_t.Data_t* data)
     {
         Int32* referenceCount;
         referenceCount = (Int32*)((byte*)data + 8);
@@ -1122,7 +1122,7 @@ internal partial class Module1
     }
 
     [System.Runtime.CompilerServices.SpecialName()]
-    internal static unsafe _variant_t* dwc(_variant_t* destination, _variant_t* varSrc)
+    internal static unsafe _variant_t* ConstructVariantCopy(_variant_t* destination, _variant_t* varSrc)
     {
         Int32 hresult;
         // VariantInit runs before VariantCopy so the uninitialized destination is not cleared as
@@ -1137,26 +1137,26 @@ internal partial class Module1
         return destination;
     }
 
-    internal static unsafe void dwg(std.exception_ptr* aThis)
+    internal static unsafe void DestroyExceptionPtr(std.exception_ptr* aThis)
     {
         __ExceptionPtrDestroy((void*)aThis);
     }
 
     [System.Runtime.CompilerServices.SpecialName()]
-    internal static unsafe std.exception_ptr* dwh(std.exception_ptr* destination, std.exception_ptr* other)
+    internal static unsafe std.exception_ptr* ConstructExceptionPtrCopy(std.exception_ptr* destination, std.exception_ptr* other)
     {
         __ExceptionPtrCopy((void*)destination, (void*)other);
         return destination;
     }
 
     [System.Runtime.CompilerServices.SpecialName()]
-    internal static unsafe std._Container_base12* dwi(std._Container_base12* destination, std._Container_base12* source)
+    internal static unsafe std._Container_base12* ConstructContainerBaseCopy(std._Container_base12* destination, std._Container_base12* source)
     {
         *(UInt32*)destination = 0;
         return destination;
     }
 
-    internal static unsafe void dwl(std._Iterator_base12* iterator, std._Container_base12* _Parent)
+    internal static unsafe void IteratorBaseAdopt(std._Iterator_base12* iterator, std._Container_base12* _Parent)
     {
         // A null parent leaves the iterator unchanged.
         if (_Parent != null)
@@ -1171,9 +1171,9 @@ internal partial class Module1
         return destination;
     }
 
-    internal static HPCPlugin.HPCPluginTypeTag dwo()
+    internal static HPCPlugin.HPCPluginTypeTag GetPluginTypeTag()
     {
-        return afm;
+        return g_PluginType;
     }
 
     [System.Runtime.CompilerServices.SpecialName()]
@@ -1184,12 +1184,12 @@ internal partial class Module1
 
     internal static unsafe HPCPlugin.CPluginAPI* CPluginObjectConstructor()
     {
-        return dwy();
+        return CreateSharePoint365();
     }
 
     internal static HPCPlugin.HPCPluginTypeTag GetPluginType()
     {
-        return afm;
+        return g_PluginType;
     }
 
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
@@ -1200,13 +1200,13 @@ internal partial class Module1
 
     internal static unsafe void SetWorkingDirectory(Char* directory)
     {
-        dwn(directory);
+        SharePoint365SetWorkingDirectory(directory);
     }
 
     /// <summary>
     /// Allocates 0x114 bytes for the plugin and constructs it in place.
     /// </summary>
-    internal static unsafe HPCPlugin.CPluginAPI* dwy()
+    internal static unsafe HPCPlugin.CPluginAPI* CreateSharePoint365()
     {
         HPCPlugin.CHPCSharePoint365* memory;
         HPCPlugin.CHPCSharePoint365* plugin;
@@ -1216,7 +1216,7 @@ internal partial class Module1
         {
             if (memory != null)
             {
-                plugin = cyx(memory);
+                plugin = ConstructSharePoint365(memory);
             }
             else
             {
@@ -1239,7 +1239,7 @@ internal partial class Module1
         return (HPCPlugin.CPluginAPI*)plugin;
     }
 
-    internal static unsafe UInt16* dxb(ATL.pc* InString, Int32 nIndex)
+    internal static unsafe UInt16* CSimpleArrayAt(ATL.CSimpleArray* InString, Int32 nIndex)
     {
         Int32 count;
         count = *(Int32*)((byte*)InString + 4);
@@ -1258,7 +1258,7 @@ internal partial class Module1
     /// Frees the buffer and resets count and capacity, so the array can be reused or freed again
     /// safely.
     /// </summary>
-    internal static unsafe void dxc(ATL.pc* array)
+    internal static unsafe void CSimpleArrayRemoveAll(ATL.CSimpleArray* array)
     {
         UInt16* data;
         data = *(UInt16**)array;
@@ -1272,12 +1272,12 @@ internal partial class Module1
         *(UInt32*)((byte*)array + 8) = 0;
     }
 
-    internal static unsafe Int32 dxd(ATL.pc* InString)
+    internal static unsafe Int32 CSimpleArrayGetSize(ATL.CSimpleArray* InString)
     {
         return *(Int32*)((byte*)InString + 4);
     }
 
-    internal static unsafe ATL.pc* dxe(ATL.pc* InString)
+    internal static unsafe ATL.CSimpleArray* ConstructCSimpleArray(ATL.CSimpleArray* InString)
     {
         *(UInt32*)InString = 0;
         *(UInt32*)((byte*)InString + 4) = 0;
@@ -1285,127 +1285,127 @@ internal partial class Module1
         return InString;
     }
 
-    internal static unsafe ATL.qi* dxm(ATL.qi* aThis, Char* pszCategoryName)
+    internal static unsafe ATL.CTraceCategoryEx_General* ConstructTraceCategoryGeneral(ATL.CTraceCategoryEx_General* aThis, Char* pszCategoryName)
     {
         return aThis;
     }
 
-    internal static unsafe ATL.qk* dxn(ATL.qk* aThis, Char* pszCategoryName)
+    internal static unsafe ATL.CTraceCategoryEx_COM* ConstructTraceCategoryCOM(ATL.CTraceCategoryEx_COM* aThis, Char* pszCategoryName)
     {
         return aThis;
     }
 
-    internal static unsafe ATL.qm* dxo(ATL.qm* aThis, Char* pszCategoryName)
+    internal static unsafe ATL.CTraceCategoryEx_QI* ConstructTraceCategoryQI(ATL.CTraceCategoryEx_QI* aThis, Char* pszCategoryName)
     {
         return aThis;
     }
 
-    internal static unsafe ATL.qo* dxp(ATL.qo* aThis, Char* pszCategoryName)
+    internal static unsafe ATL.CTraceCategoryEx_Registrar* ConstructTraceCategoryRegistrar(ATL.CTraceCategoryEx_Registrar* aThis, Char* pszCategoryName)
     {
         return aThis;
     }
 
-    internal static unsafe ATL.qq* dxq(ATL.qq* aThis, Char* pszCategoryName)
+    internal static unsafe ATL.CTraceCategoryEx_Refcount* ConstructTraceCategoryRefcount(ATL.CTraceCategoryEx_Refcount* aThis, Char* pszCategoryName)
     {
         return aThis;
     }
 
-    internal static unsafe ATL.qs* dxr(ATL.qs* aThis, Char* pszCategoryName)
+    internal static unsafe ATL.CTraceCategoryEx_Windowing* ConstructTraceCategoryWindowing(ATL.CTraceCategoryEx_Windowing* aThis, Char* pszCategoryName)
     {
         return aThis;
     }
 
-    internal static unsafe ATL.qu* dxs(ATL.qu* aThis, Char* pszCategoryName)
+    internal static unsafe ATL.CTraceCategoryEx_Controls* ConstructTraceCategoryControls(ATL.CTraceCategoryEx_Controls* aThis, Char* pszCategoryName)
     {
         return aThis;
     }
 
-    internal static unsafe ATL.qw* dxt(ATL.qw* aThis, Char* pszCategoryName)
+    internal static unsafe ATL.CTraceCategoryEx_Hosting* ConstructTraceCategoryHosting(ATL.CTraceCategoryEx_Hosting* aThis, Char* pszCategoryName)
     {
         return aThis;
     }
 
-    internal static unsafe ATL.qy* dxu(ATL.qy* aThis, Char* pszCategoryName)
+    internal static unsafe ATL.CTraceCategoryEx_DBClient* ConstructTraceCategoryDBClient(ATL.CTraceCategoryEx_DBClient* aThis, Char* pszCategoryName)
     {
         return aThis;
     }
 
-    internal static unsafe ATL.ra* dxv(ATL.ra* aThis, Char* pszCategoryName)
+    internal static unsafe ATL.CTraceCategoryEx_DBProvider* ConstructTraceCategoryDBProvider(ATL.CTraceCategoryEx_DBProvider* aThis, Char* pszCategoryName)
     {
         return aThis;
     }
 
-    internal static unsafe ATL.rc* dxw(ATL.rc* aThis, Char* pszCategoryName)
+    internal static unsafe ATL.CTraceCategoryEx_Snapin* ConstructTraceCategorySnapin(ATL.CTraceCategoryEx_Snapin* aThis, Char* pszCategoryName)
     {
         return aThis;
     }
 
-    internal static unsafe ATL.re* dxx(ATL.re* aThis, Char* pszCategoryName)
+    internal static unsafe ATL.CTraceCategoryEx_NotImpl* ConstructTraceCategoryNotImpl(ATL.CTraceCategoryEx_NotImpl* aThis, Char* pszCategoryName)
     {
         return aThis;
     }
 
-    internal static unsafe ATL.rg* dxy(ATL.rg* aThis, Char* pszCategoryName)
+    internal static unsafe ATL.CTraceCategoryEx_Allocation* ConstructTraceCategoryAllocation(ATL.CTraceCategoryEx_Allocation* aThis, Char* pszCategoryName)
     {
         return aThis;
     }
 
-    internal static unsafe ATL.ri* dxz(ATL.ri* aThis, Char* pszCategoryName)
+    internal static unsafe ATL.CTraceCategoryEx_Exception* ConstructTraceCategoryException(ATL.CTraceCategoryEx_Exception* aThis, Char* pszCategoryName)
     {
         return aThis;
     }
 
-    internal static unsafe ATL.rk* dya(ATL.rk* aThis, Char* pszCategoryName)
+    internal static unsafe ATL.CTraceCategoryEx_Time* ConstructTraceCategoryTime(ATL.CTraceCategoryEx_Time* aThis, Char* pszCategoryName)
     {
         return aThis;
     }
 
-    internal static unsafe ATL.rm* dyb(ATL.rm* aThis, Char* pszCategoryName)
+    internal static unsafe ATL.CTraceCategoryEx_Cache* ConstructTraceCategoryCache(ATL.CTraceCategoryEx_Cache* aThis, Char* pszCategoryName)
     {
         return aThis;
     }
 
-    internal static unsafe ATL.ro* dyc(ATL.ro* aThis, Char* pszCategoryName)
+    internal static unsafe ATL.CTraceCategoryEx_Stencil* ConstructTraceCategoryStencil(ATL.CTraceCategoryEx_Stencil* aThis, Char* pszCategoryName)
     {
         return aThis;
     }
 
-    internal static unsafe ATL.rq* dyd(ATL.rq* aThis, Char* pszCategoryName)
+    internal static unsafe ATL.CTraceCategoryEx_String* ConstructTraceCategoryString(ATL.CTraceCategoryEx_String* aThis, Char* pszCategoryName)
     {
         return aThis;
     }
 
-    internal static unsafe ATL.rs* dye(ATL.rs* aThis, Char* pszCategoryName)
+    internal static unsafe ATL.CTraceCategoryEx_Map* ConstructTraceCategoryMap(ATL.CTraceCategoryEx_Map* aThis, Char* pszCategoryName)
     {
         return aThis;
     }
 
-    internal static unsafe ATL.ru* dyf(ATL.ru* aThis, Char* pszCategoryName)
+    internal static unsafe ATL.CTraceCategoryEx_Util* ConstructTraceCategoryUtil(ATL.CTraceCategoryEx_Util* aThis, Char* pszCategoryName)
     {
         return aThis;
     }
 
-    internal static unsafe ATL.rw* dyg(ATL.rw* aThis, Char* pszCategoryName)
+    internal static unsafe ATL.CTraceCategoryEx_Security* ConstructTraceCategorySecurity(ATL.CTraceCategoryEx_Security* aThis, Char* pszCategoryName)
     {
         return aThis;
     }
 
-    internal static unsafe ATL.ry* dyh(ATL.ry* aThis, Char* pszCategoryName)
+    internal static unsafe ATL.CTraceCategoryEx_Sync* ConstructTraceCategorySync(ATL.CTraceCategoryEx_Sync* aThis, Char* pszCategoryName)
     {
         return aThis;
     }
 
-    internal static unsafe ATL.sa* dyi(ATL.sa* aThis, Char* pszCategoryName)
+    internal static unsafe ATL.CTraceCategoryEx_ISAPI* ConstructTraceCategoryISAPI(ATL.CTraceCategoryEx_ISAPI* aThis, Char* pszCategoryName)
     {
         return aThis;
     }
 
-    internal static unsafe void dyj(ATL.pc* array)
+    internal static unsafe void DestroyCSimpleArray(ATL.CSimpleArray* array)
     {
-        dxc(array);
+        CSimpleArrayRemoveAll(array);
     }
 
-    internal static unsafe void dym(tj* list, tj* pNewList)
+    internal static unsafe void CListAddTail(CList* list, CList* pNewList)
     {
         if (pNewList == null)
         {
@@ -1419,22 +1419,22 @@ internal partial class Module1
         {
             do
             {
-                tj.CNode* node = (tj.CNode*)position;
+                CList.CNode* node = (CList.CNode*)position;
                 position = *(__POSITION**)position;
-                dym(list, (UInt32*)((byte*)node + 8));
+                CListAddTail(list, (UInt32*)((byte*)node + 8));
             } while (position != null);
         }
     }
 
-    internal static unsafe void dyn(tj* aThis)
+    internal static unsafe void CListRemoveAll(CList* aThis)
     {
-        tj.CNode* node;
-        node = *(tj.CNode**)((byte*)aThis + 4);
+        CList.CNode* node;
+        node = *(CList.CNode**)((byte*)aThis + 4);
         if (node != null)
         {
             do
             {
-                node = *(tj.CNode**)node;
+                node = *(CList.CNode**)node;
             } while (node != null);
         }
         *(UInt32*)((byte*)aThis + 12) = 0;
@@ -1442,16 +1442,16 @@ internal partial class Module1
         *(UInt32*)((byte*)aThis + 8) = 0;
         *(UInt32*)((byte*)aThis + 4) = 0;
         // The node blocks are released together through the plex chain, which is then cleared.
-        ehe(*(CPlex**)((byte*)aThis + 20));
+        CPlexFreeDataChain(*(CPlex**)((byte*)aThis + 20));
         *(UInt32*)((byte*)aThis + 20) = 0;
     }
 
-    internal static unsafe void dyq(CMFCRestoredTabInfo* tabInfo)
+    internal static unsafe void DestroyCMFCRestoredTabInfo(CMFCRestoredTabInfo* tabInfo)
     {
-        edv((ATL.gr*)tabInfo);
+        DestroyCStringT((ATL.CStringT_MFC*)tabInfo);
     }
 
-    internal static unsafe __POSITION* dyt(tj* aThis)
+    internal static unsafe __POSITION* GetHeadPosition(CList* aThis)
     {
         return *(__POSITION**)((byte*)aThis + 4);
     }
@@ -1460,9 +1460,9 @@ internal partial class Module1
     /// Returns the payload of the current node and moves the caller's position to the next node;
     /// the position becomes null after the last element.
     /// </summary>
-    internal static unsafe UInt32* dyu(tj* aThis, __POSITION** rPosition)
+    internal static unsafe UInt32* CListGetNext(CList* aThis, __POSITION** rPosition)
     {
-        tj.CNode* node = *(tj.CNode**)rPosition;
+        CList.CNode* node = *(CList.CNode**)rPosition;
         *rPosition = *(__POSITION**)node;
         return (UInt32*)((byte*)node + 8);
     }

@@ -195,11 +195,11 @@ internal partial class Module1 {
     /// Copies the stored settings out. The four strings lie 24 bytes apart starting at +176, and
     /// the remember flag follows at +272.
     /// </summary>
-    internal static unsafe void GetPackageInfo(HPCPlugin.CHPCSharePoint365* plugin, std.bp* strUrl, std.bp* strUsername, std.bp* strPassword, std.bp* strDestination, bool* bRememberSettings) {
-        CopyAssignString(strUrl, (std.bp*)((byte*)plugin + 176));
-        CopyAssignString(strUsername, (std.bp*)((byte*)plugin + 200));
-        CopyAssignString(strPassword, (std.bp*)((byte*)plugin + 224));
-        CopyAssignString(strDestination, (std.bp*)((byte*)plugin + 248));
+    internal static unsafe void GetPackageInfo(HPCPlugin.CHPCSharePoint365* plugin, std.wstring* strUrl, std.wstring* strUsername, std.wstring* strPassword, std.wstring* strDestination, bool* bRememberSettings) {
+        CopyAssignString(strUrl, (std.wstring*)((byte*)plugin + 176));
+        CopyAssignString(strUsername, (std.wstring*)((byte*)plugin + 200));
+        CopyAssignString(strPassword, (std.wstring*)((byte*)plugin + 224));
+        CopyAssignString(strDestination, (std.wstring*)((byte*)plugin + 248));
         *bRememberSettings = *(bool*)((byte*)plugin + 272);
     }
 
@@ -216,22 +216,22 @@ internal partial class Module1 {
     /// Hands ownership of the characters to the caller. The field is nulled so that a later
     /// CharBufferDestroy does not pass the same pointer again.
     /// </summary>
-    internal static unsafe sbyte* CharBufferRelease(msclr.interop.details.hk* buffer) {
+    internal static unsafe sbyte* CharBufferRelease(msclr.interop.details.char_buffer* buffer) {
         sbyte* result = *(sbyte**)buffer;
         *(sbyte**)buffer = null;
         return result;
     }
 
-    internal static unsafe sbyte* CharBufferGet(msclr.interop.details.hk* buffer) {
+    internal static unsafe sbyte* CharBufferGet(msclr.interop.details.char_buffer* buffer) {
         return *(sbyte**)buffer;
     }
 
-    internal static unsafe void CharBufferDestroy(msclr.interop.details.hk* buffer) {
-        ebp(*(sbyte**)buffer);
+    internal static unsafe void CharBufferDestroy(msclr.interop.details.char_buffer* buffer) {
+        DeleteArray(*(sbyte**)buffer);
     }
 
-    internal static unsafe msclr.interop.details.hk* CharBufferConstruct(msclr.interop.details.hk* buffer, uint size) {
-        *(sbyte**)buffer = (sbyte*)edd(size);
+    internal static unsafe msclr.interop.details.char_buffer* CharBufferConstruct(msclr.interop.details.char_buffer* buffer, uint size) {
+        *(sbyte**)buffer = (sbyte*)NewArray(size);
         return buffer;
     }
 
@@ -239,29 +239,29 @@ internal partial class Module1 {
     /// Destroys every entry but keeps the storage. Only the last pointer moves back to first, and
     /// the end pointer at +8 is left alone, so the capacity stays.
     /// </summary>
-    internal static unsafe void FileListClear(std.hm* list) {
+    internal static unsafe void FileListClear(std.vector_FileList* list) {
         HPCPlugin.FileList* last = *(HPCPlugin.FileList**)((byte*)list + 4);
         HPCPlugin.FileList* current = *(HPCPlugin.FileList**)list;
         while (current != last) {
-            dcs(current, 0u);
+            DeleteFileList(current, 0u);
             current = (HPCPlugin.FileList*)((byte*)current + FileListEntrySize);
         }
         *(HPCPlugin.FileList**)((byte*)list + 4) = *(HPCPlugin.FileList**)list;
     }
 
-    internal static unsafe HPCPlugin.FileList* FileListAt(std.hm* list, uint position) {
+    internal static unsafe HPCPlugin.FileList* FileListAt(std.vector_FileList* list, uint position) {
         // There is no range check, so position must be below FileListCount. Because counts stay
         // within MaxFileListCount, position * 48 fits in 32 bits.
         return (HPCPlugin.FileList*)(*(byte**)list + position * (uint)FileListEntrySize);
     }
 
-    internal static unsafe uint FileListCount(std.hm* list) {
+    internal static unsafe uint FileListCount(std.vector_FileList* list) {
         // Byte distance from first to last, divided by 48. This is 0 for an empty or
         // never-allocated list.
         return (uint)((*(byte**)((byte*)list + 4) - *(byte**)list) / FileListEntrySize);
     }
 
-    internal static unsafe void FileListDestroy(std.hm* list) {
+    internal static unsafe void FileListDestroy(std.vector_FileList* list) {
         FileListTidy(list);
     }
 
@@ -269,7 +269,7 @@ internal partial class Module1 {
     /// A list is three pointers: +0 first element, +4 one past the last element, +8 end of the
     /// allocated storage. All null means empty with no storage.
     /// </summary>
-    internal static unsafe std.hm* FileListConstruct(std.hm* list) {
+    internal static unsafe std.vector_FileList* FileListConstruct(std.vector_FileList* list) {
         *(HPCPlugin.FileList**)list = null;
         *(HPCPlugin.FileList**)((byte*)list + 4) = null;
         *(HPCPlugin.FileList**)((byte*)list + 8) = null;
@@ -277,11 +277,11 @@ internal partial class Module1 {
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool IteratorNotEqual(std.bn* iterator, std.bn* other) {
+    internal static unsafe bool IteratorNotEqual(std._String_const_iterator* iterator, std._String_const_iterator* other) {
         return *(char**)iterator != *(char**)other;
     }
 
-    internal static unsafe std.bn* IteratorIncrement(std.bn* iterator) {
+    internal static unsafe std._String_const_iterator* IteratorIncrement(std._String_const_iterator* iterator) {
         *(char**)iterator = *(char**)iterator + 1;
         return iterator;
     }
@@ -289,7 +289,7 @@ internal partial class Module1 {
     /// <summary>
     /// The length excludes the terminator. An empty text gives 0 and skips the scan.
     /// </summary>
-    internal static unsafe std.bp* AssignString(std.bp* str, char* text) {
+    internal static unsafe std.wstring* AssignString(std.wstring* str, char* text) {
         uint length;
         if (*text == '\0') {
             length = 0u;
@@ -300,86 +300,86 @@ internal partial class Module1 {
             } while (*end != '\0');
             length = (uint)(end - text);
         }
-        return cox(str, text, length);
+        return WstringAssign(str, text, length);
     }
 
     /// <summary>
     /// Returns 0 without touching str when no module holds the id.
     /// </summary>
-    internal static unsafe int LoadString(ATL.hn* str, uint id) {
-        HINSTANCE__* instance = dcy(id, 0);
+    internal static unsafe int LoadString(ATL.CStringT_ATL* str, uint id) {
+        HINSTANCE__* instance = AtlFindStringResourceInstance(id, 0);
         if (instance == null) {
             return 0;
         }
-        return dah(str, instance, id);
+        return CStringTLoadString(str, instance, id);
     }
 
-    internal static unsafe void DestroyString(ATL.hn* str) {
-        day((ATL.ho*)str);
+    internal static unsafe void DestroyString(ATL.CStringT_ATL* str) {
+        DestroyCSimpleStringT((ATL.CSimpleStringT_ATL*)str);
     }
 
-    internal static unsafe ATL.hn* ConstructString(ATL.hn* str) {
-        ATL.IAtlStringMgr* manager = ddz();
-        daz((ATL.ho*)str, manager);
+    internal static unsafe ATL.CStringT_ATL* ConstructString(ATL.CStringT_ATL* str) {
+        ATL.IAtlStringMgr* manager = CAtlStringMgrGetInstance();
+        ConstructCSimpleStringT((ATL.CSimpleStringT_ATL*)str, manager);
         return str;
     }
 
-    internal static unsafe char* GetStringPointer(ATL.ho* str) {
+    internal static unsafe char* GetStringPointer(ATL.CSimpleStringT_ATL* str) {
         return *(char**)str;
     }
 
-    internal static unsafe HPCPlugin.FileList** GetEndRef(std.hp* value) {
+    internal static unsafe HPCPlugin.FileList** GetEndRef(std._Vector_alloc_FileList* value) {
         return (HPCPlugin.FileList**)((byte*)value + 8);
     }
 
-    internal static unsafe HPCPlugin.FileList** GetLastRef(std.hp* value) {
+    internal static unsafe HPCPlugin.FileList** GetLastRef(std._Vector_alloc_FileList* value) {
         return (HPCPlugin.FileList**)((byte*)value + 4);
     }
 
-    internal static unsafe HPCPlugin.FileList** GetLastConstRef(std.hp* value) {
+    internal static unsafe HPCPlugin.FileList** GetLastConstRef(std._Vector_alloc_FileList* value) {
         return (HPCPlugin.FileList**)((byte*)value + 4);
     }
 
-    internal static unsafe HPCPlugin.FileList** GetFirstRef(std.hp* value) {
+    internal static unsafe HPCPlugin.FileList** GetFirstRef(std._Vector_alloc_FileList* value) {
         return (HPCPlugin.FileList**)value;
     }
 
-    internal static unsafe HPCPlugin.FileList** GetFirstConstRef(std.hp* value) {
+    internal static unsafe HPCPlugin.FileList** GetFirstConstRef(std._Vector_alloc_FileList* value) {
         return (HPCPlugin.FileList**)value;
     }
 
-    internal static unsafe std.hq* GetAllocator(std.hp* value) {
-        return (std.hq*)value;
+    internal static unsafe std._Wrap_alloc_FileList* GetAllocator(std._Vector_alloc_FileList* value) {
+        return (std._Wrap_alloc_FileList*)value;
     }
 
-    internal static unsafe void DestroyVectorValue(std.hp* value) {
+    internal static unsafe void DestroyVectorValue(std._Vector_alloc_FileList* value) {
     }
 
-    internal static unsafe std.hp* ConstructVectorValue(std.hp* value) {
+    internal static unsafe std._Vector_alloc_FileList* ConstructVectorValue(std._Vector_alloc_FileList* value) {
         *(HPCPlugin.FileList**)value = null;
         *(HPCPlugin.FileList**)((byte*)value + 4) = null;
         *(HPCPlugin.FileList**)((byte*)value + 8) = null;
         return value;
     }
 
-    internal static unsafe void OrphanRange(std.hm* list, HPCPlugin.FileList* first, HPCPlugin.FileList* last) {
+    internal static unsafe void OrphanRange(std.vector_FileList* list, HPCPlugin.FileList* first, HPCPlugin.FileList* last) {
     }
 
     /// <summary>
     /// Destroys the live entries, then frees the whole allocation using the capacity from +8, not
     /// the size. It nulls all three pointers, so a second call finds null and does nothing.
     /// </summary>
-    internal static unsafe void FileListTidy(std.hm* list) {
+    internal static unsafe void FileListTidy(std.vector_FileList* list) {
         HPCPlugin.FileList* first = *(HPCPlugin.FileList**)list;
         if (first != null) {
             HPCPlugin.FileList* last = *(HPCPlugin.FileList**)((byte*)list + 4);
             HPCPlugin.FileList* current = first;
             while (current != last) {
-                dcs(current, 0u);
+                DeleteFileList(current, 0u);
                 current = (HPCPlugin.FileList*)((byte*)current + FileListEntrySize);
             }
             first = *(HPCPlugin.FileList**)list;
-            chi((void*)first, (uint)((*(byte**)((byte*)list + 8) - (byte*)first) / FileListEntrySize), (uint)FileListEntrySize);
+            StdDeallocate((void*)first, (uint)((*(byte**)((byte*)list + 8) - (byte*)first) / FileListEntrySize), (uint)FileListEntrySize);
             *(HPCPlugin.FileList**)list = null;
             *(HPCPlugin.FileList**)((byte*)list + 4) = null;
             *(HPCPlugin.FileList**)((byte*)list + 8) = null;
@@ -387,41 +387,41 @@ internal partial class Module1 {
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool IsInside(std.hm* list, HPCPlugin.FileList* pointer) {
+    internal static unsafe bool IsInside(std.vector_FileList* list, HPCPlugin.FileList* pointer) {
         // Half-open test: the first entry counts as inside, the one-past-last pointer does not.
         return pointer < *(HPCPlugin.FileList**)((byte*)list + 4) && *(HPCPlugin.FileList**)list <= pointer;
     }
 
-    internal static unsafe void DestroyRange(std.hm* list, HPCPlugin.FileList* first, HPCPlugin.FileList* last) {
+    internal static unsafe void DestroyRange(std.vector_FileList* list, HPCPlugin.FileList* first, HPCPlugin.FileList* last) {
         HPCPlugin.FileList* current = first;
         while (current != last) {
-            dcs(current, 0u);
+            DeleteFileList(current, 0u);
             current = (HPCPlugin.FileList*)((byte*)current + FileListEntrySize);
         }
     }
 
     internal static unsafe ATL.IAtlStringMgr* GetStringManager() {
-        return ddz();
+        return CAtlStringMgrGetInstance();
     }
 
     internal static unsafe HINSTANCE__* FindStringResourceHandle(uint id) {
-        return dcy(id, 0);
+        return AtlFindStringResourceInstance(id, 0);
     }
 
-    internal static unsafe std.hq* GetPairAllocator(std.hu* pair) {
-        return (std.hq*)pair;
+    internal static unsafe std._Wrap_alloc_FileList* GetPairAllocator(std._Compressed_pair_FileList* pair) {
+        return (std._Wrap_alloc_FileList*)pair;
     }
 
-    internal static unsafe void Deallocate(std.hq* allocator, HPCPlugin.FileList* pointer, uint count) {
-        chi((void*)pointer, count, (uint)FileListEntrySize);
+    internal static unsafe void Deallocate(std._Wrap_alloc_FileList* allocator, HPCPlugin.FileList* pointer, uint count) {
+        StdDeallocate((void*)pointer, count, (uint)FileListEntrySize);
     }
 
-    internal static unsafe std.hv* GetVectorData(std.hp* value) {
-        return (std.hv*)value;
+    internal static unsafe std._Vector_val_FileList* GetVectorData(std._Vector_alloc_FileList* value) {
+        return (std._Vector_val_FileList*)value;
     }
 
-    internal static unsafe std.hv* GetVectorDataConst(std.hp* value) {
-        return (std.hv*)value;
+    internal static unsafe std._Vector_val_FileList* GetVectorDataConst(std._Vector_alloc_FileList* value) {
+        return (std._Vector_val_FileList*)value;
     }
 
     /// <summary>
@@ -429,7 +429,7 @@ internal partial class Module1 {
     /// gives 15, and with count 20 it gives 20. If capacity plus half would pass MaxFileListCount,
     /// growth becomes 0 and the count is used instead.
     /// </summary>
-    internal static unsafe uint CalculateGrowth(std.hm* list, uint count) {
+    internal static unsafe uint CalculateGrowth(std.vector_FileList* list, uint count) {
         uint capacity = (uint)((*(byte**)((byte*)list + 8) - *(byte**)list) / FileListEntrySize);
         uint half = capacity >> 1;
         uint growth;
@@ -444,60 +444,60 @@ internal partial class Module1 {
         return growth;
     }
 
-    internal static unsafe uint MaxSize(std.hm* list) {
+    internal static unsafe uint MaxSize(std.vector_FileList* list) {
         return MaxFileListCount;
     }
 
-    internal static unsafe uint UnusedCapacity(std.hm* list) {
+    internal static unsafe uint UnusedCapacity(std.vector_FileList* list) {
         // Counts the free slots between the last element and the end of storage.
         return (uint)((*(byte**)((byte*)list + 8) - *(byte**)((byte*)list + 4)) / FileListEntrySize);
     }
 
-    internal static unsafe std.hv* GetPairVectorData(std.hu* pair) {
-        return (std.hv*)pair;
+    internal static unsafe std._Vector_val_FileList* GetPairVectorData(std._Compressed_pair_FileList* pair) {
+        return (std._Vector_val_FileList*)pair;
     }
 
-    internal static unsafe std.hv* GetPairVectorDataConst(std.hu* pair) {
-        return (std.hv*)pair;
+    internal static unsafe std._Vector_val_FileList* GetPairVectorDataConst(std._Compressed_pair_FileList* pair) {
+        return (std._Vector_val_FileList*)pair;
     }
 
-    internal static unsafe uint AllocatorMaxSize(std.hq* allocator, std._Nil nil) {
+    internal static unsafe uint AllocatorMaxSize(std._Wrap_alloc_FileList* allocator, std._Nil nil) {
         return MaxFileListCount;
     }
 
-    internal static unsafe HPCPlugin.FileList* Allocate(std.hq* allocator, uint count) {
-        return (HPCPlugin.FileList*)cgv(count, (uint)FileListEntrySize, true);
+    internal static unsafe HPCPlugin.FileList* Allocate(std._Wrap_alloc_FileList* allocator, uint count) {
+        return (HPCPlugin.FileList*)StdAllocate(count, (uint)FileListEntrySize, true);
     }
 
-    internal static unsafe HPCPlugin.FileList** GetEndConstRef(std.hp* value) {
+    internal static unsafe HPCPlugin.FileList** GetEndConstRef(std._Vector_alloc_FileList* value) {
         return (HPCPlugin.FileList**)((byte*)value + 8);
     }
 
-    internal static unsafe std.hq* GetAllocatorConst(std.hp* value) {
-        return (std.hq*)value;
+    internal static unsafe std._Wrap_alloc_FileList* GetAllocatorConst(std._Vector_alloc_FileList* value) {
+        return (std._Wrap_alloc_FileList*)value;
     }
 
-    internal static unsafe uint FileListCapacity(std.hm* list) {
+    internal static unsafe uint FileListCapacity(std.vector_FileList* list) {
         return (uint)((*(byte**)((byte*)list + 8) - *(byte**)list) / FileListEntrySize);
     }
 
-    internal static unsafe void WrapDeallocate(std.hw* allocator, HPCPlugin.FileList* pointer, uint count) {
-        chi((void*)pointer, count, (uint)FileListEntrySize);
+    internal static unsafe void WrapDeallocate(std.allocator_FileList* allocator, HPCPlugin.FileList* pointer, uint count) {
+        StdDeallocate((void*)pointer, count, (uint)FileListEntrySize);
     }
 
-    internal static unsafe std.hq* GetPairAllocatorConst(std.hu* pair) {
-        return (std.hq*)pair;
+    internal static unsafe std._Wrap_alloc_FileList* GetPairAllocatorConst(std._Compressed_pair_FileList* pair) {
+        return (std._Wrap_alloc_FileList*)pair;
     }
 
-    internal static unsafe uint WrapMaxSizeStatic(std.hw* allocator) {
+    internal static unsafe uint WrapMaxSizeStatic(std.allocator_FileList* allocator) {
         return MaxFileListCount;
     }
 
-    internal static unsafe HPCPlugin.FileList* WrapAllocate(std.hw* allocator, uint count) {
-        return (HPCPlugin.FileList*)cgv(count, (uint)FileListEntrySize, true);
+    internal static unsafe HPCPlugin.FileList* WrapAllocate(std.allocator_FileList* allocator, uint count) {
+        return (HPCPlugin.FileList*)StdAllocate(count, (uint)FileListEntrySize, true);
     }
 
-    internal static unsafe uint WrapMaxSize(std.hw* allocator) {
+    internal static unsafe uint WrapMaxSize(std.allocator_FileList* allocator) {
         return MaxFileListCount;
     }
 
@@ -510,16 +510,16 @@ internal partial class Module1 {
     }
 
     /// <summary>
-    /// A null destination is skipped. If cyz throws, the finally calls the two-argument delete on
+    /// A null destination is skipped. If ConstructFileListCopy throws, the finally calls the two-argument delete on
     /// the slot before the exception continues. On success nothing is released.
     /// </summary>
-    internal static unsafe void ConstructElement(std.hq* allocator, HPCPlugin.FileList* pointer, HPCPlugin.FileList* source) {
+    internal static unsafe void ConstructElement(std._Wrap_alloc_FileList* allocator, HPCPlugin.FileList* pointer, HPCPlugin.FileList* source) {
         if (pointer == null) {
             return;
         }
         bool constructed = false;
         try {
-            cyz(pointer, source);
+            ConstructFileListCopy(pointer, source);
             constructed = true;
         } finally {
             if (!constructed) {
@@ -528,13 +528,13 @@ internal partial class Module1 {
         }
     }
 
-    internal static unsafe void ConstructElementCopy(std.hq* allocator, HPCPlugin.FileList* pointer, HPCPlugin.FileList* source) {
+    internal static unsafe void ConstructElementCopy(std._Wrap_alloc_FileList* allocator, HPCPlugin.FileList* pointer, HPCPlugin.FileList* source) {
         if (pointer == null) {
             return;
         }
         bool constructed = false;
         try {
-            cyz(pointer, source);
+            ConstructFileListCopy(pointer, source);
             constructed = true;
         } finally {
             if (!constructed) {
@@ -543,37 +543,37 @@ internal partial class Module1 {
         }
     }
 
-    internal static unsafe std.hu* ConstructCompressedPair(std.hu* pair, std._Zero_then_variadic_args_t tag) {
+    internal static unsafe std._Compressed_pair_FileList* ConstructCompressedPair(std._Compressed_pair_FileList* pair, std._Zero_then_variadic_args_t tag) {
         *(HPCPlugin.FileList**)pair = null;
         *(HPCPlugin.FileList**)((byte*)pair + 4) = null;
         *(HPCPlugin.FileList**)((byte*)pair + 8) = null;
         return pair;
     }
 
-    internal static unsafe void DestroyRangeWithAllocator(HPCPlugin.FileList* first, HPCPlugin.FileList* last, std.hq* allocator) {
+    internal static unsafe void DestroyRangeWithAllocator(HPCPlugin.FileList* first, HPCPlugin.FileList* last, std._Wrap_alloc_FileList* allocator) {
         HPCPlugin.FileList* current = first;
         while (current != last) {
-            dcs(current, 0u);
+            DeleteFileList(current, 0u);
             current = (HPCPlugin.FileList*)((byte*)current + FileListEntrySize);
         }
     }
 
-    internal static unsafe HPCPlugin.FileList* UninitializedMove(std.hm* list, HPCPlugin.FileList* first, HPCPlugin.FileList* last, HPCPlugin.FileList* destination) {
-        return dcf(first, last, destination, (std.hq*)list);
+    internal static unsafe HPCPlugin.FileList* UninitializedMove(std.vector_FileList* list, HPCPlugin.FileList* first, HPCPlugin.FileList* last, HPCPlugin.FileList* destination) {
+        return StdUninitializedMove(first, last, destination, (std._Wrap_alloc_FileList*)list);
     }
 
-    internal static unsafe std.hv* ConstructVectorData(std.hv* data) {
+    internal static unsafe std._Vector_val_FileList* ConstructVectorData(std._Vector_val_FileList* data) {
         *(HPCPlugin.FileList**)data = null;
         *(HPCPlugin.FileList**)((byte*)data + 4) = null;
         *(HPCPlugin.FileList**)((byte*)data + 8) = null;
         return data;
     }
 
-    internal static unsafe std.hq* ConstructAllocator(std.hq* allocator) {
+    internal static unsafe std._Wrap_alloc_FileList* ConstructAllocator(std._Wrap_alloc_FileList* allocator) {
         return allocator;
     }
 
-    internal static unsafe std.hw* ConstructWrapAllocator(std.hw* allocator) {
+    internal static unsafe std.allocator_FileList* ConstructWrapAllocator(std.allocator_FileList* allocator) {
         return allocator;
     }
 
@@ -581,13 +581,13 @@ internal partial class Module1 {
         return argument;
     }
 
-    internal static unsafe void WrapConstructElementStatic(std.hw* allocator, HPCPlugin.FileList* pointer, HPCPlugin.FileList* source) {
+    internal static unsafe void WrapConstructElementStatic(std.allocator_FileList* allocator, HPCPlugin.FileList* pointer, HPCPlugin.FileList* source) {
         if (pointer == null) {
             return;
         }
         bool constructed = false;
         try {
-            cyz(pointer, source);
+            ConstructFileListCopy(pointer, source);
             constructed = true;
         } finally {
             if (!constructed) {
@@ -600,13 +600,13 @@ internal partial class Module1 {
         return argument;
     }
 
-    internal static unsafe void WrapConstructElementCopyStatic(std.hw* allocator, HPCPlugin.FileList* pointer, HPCPlugin.FileList* source) {
+    internal static unsafe void WrapConstructElementCopyStatic(std.allocator_FileList* allocator, HPCPlugin.FileList* pointer, HPCPlugin.FileList* source) {
         if (pointer == null) {
             return;
         }
         bool constructed = false;
         try {
-            cyz(pointer, source);
+            ConstructFileListCopy(pointer, source);
             constructed = true;
         } finally {
             if (!constructed) {
@@ -615,20 +615,20 @@ internal partial class Module1 {
         }
     }
 
-    internal static unsafe void DestroyRangeTagged(HPCPlugin.FileList* first, HPCPlugin.FileList* last, std.hq* allocator, std.ax tag) {
+    internal static unsafe void DestroyRangeTagged(HPCPlugin.FileList* first, HPCPlugin.FileList* last, std._Wrap_alloc_FileList* allocator, std.false_type tag) {
         while (first != last) {
-            dcs(first, 0u);
+            DeleteFileList(first, 0u);
             first = (HPCPlugin.FileList*)((byte*)first + FileListEntrySize);
         }
     }
 
-    internal static unsafe void WrapConstructElement(std.hw* allocator, HPCPlugin.FileList* pointer, HPCPlugin.FileList* source) {
+    internal static unsafe void WrapConstructElement(std.allocator_FileList* allocator, HPCPlugin.FileList* pointer, HPCPlugin.FileList* source) {
         if (pointer == null) {
             return;
         }
         bool constructed = false;
         try {
-            cyz(pointer, source);
+            ConstructFileListCopy(pointer, source);
             constructed = true;
         } finally {
             if (!constructed) {
@@ -637,13 +637,13 @@ internal partial class Module1 {
         }
     }
 
-    internal static unsafe void WrapConstructElementCopy(std.hw* allocator, HPCPlugin.FileList* pointer, HPCPlugin.FileList* source) {
+    internal static unsafe void WrapConstructElementCopy(std.allocator_FileList* allocator, HPCPlugin.FileList* pointer, HPCPlugin.FileList* source) {
         if (pointer == null) {
             return;
         }
         bool constructed = false;
         try {
-            cyz(pointer, source);
+            ConstructFileListCopy(pointer, source);
             constructed = true;
         } finally {
             if (!constructed) {
@@ -652,8 +652,8 @@ internal partial class Module1 {
         }
     }
 
-    internal static unsafe void DestroyElement(std.hq* allocator, HPCPlugin.FileList* pointer) {
-        dcs(pointer, 0u);
+    internal static unsafe void DestroyElement(std._Wrap_alloc_FileList* allocator, HPCPlugin.FileList* pointer) {
+        DeleteFileList(pointer, 0u);
     }
 
     internal static unsafe HPCPlugin.FileList* ForwardSource(HPCPlugin.FileList* source) {
@@ -665,21 +665,21 @@ internal partial class Module1 {
         return destination;
     }
 
-    internal static unsafe void WrapDestroyElementStatic(std.hw* allocator, HPCPlugin.FileList* pointer) {
-        dcs(pointer, 0u);
+    internal static unsafe void WrapDestroyElementStatic(std.allocator_FileList* allocator, HPCPlugin.FileList* pointer) {
+        DeleteFileList(pointer, 0u);
     }
 
     internal static unsafe HPCPlugin.FileList* ForwardArgument(HPCPlugin.FileList* argument) {
         return argument;
     }
 
-    internal static unsafe void WrapDestroyElement(std.hw* allocator, HPCPlugin.FileList* pointer) {
-        dcs(pointer, 0u);
+    internal static unsafe void WrapDestroyElement(std.allocator_FileList* allocator, HPCPlugin.FileList* pointer) {
+        DeleteFileList(pointer, 0u);
     }
 
-    internal static unsafe void MoveConstructElement(std.hq* allocator, HPCPlugin.FileList* pointer, HPCPlugin.FileList* source) {
+    internal static unsafe void MoveConstructElement(std._Wrap_alloc_FileList* allocator, HPCPlugin.FileList* pointer, HPCPlugin.FileList* source) {
         if (pointer != null) {
-            eje(pointer, source);
+            ConstructFileListMove(pointer, source);
         }
     }
 
@@ -687,15 +687,15 @@ internal partial class Module1 {
         return argument;
     }
 
-    internal static unsafe void WrapMoveConstructElementStatic(std.hw* allocator, HPCPlugin.FileList* pointer, HPCPlugin.FileList* source) {
+    internal static unsafe void WrapMoveConstructElementStatic(std.allocator_FileList* allocator, HPCPlugin.FileList* pointer, HPCPlugin.FileList* source) {
         if (pointer != null) {
-            eje(pointer, source);
+            ConstructFileListMove(pointer, source);
         }
     }
 
-    internal static unsafe void WrapMoveConstructElement(std.hw* allocator, HPCPlugin.FileList* pointer, HPCPlugin.FileList* source) {
+    internal static unsafe void WrapMoveConstructElement(std.allocator_FileList* allocator, HPCPlugin.FileList* pointer, HPCPlugin.FileList* source) {
         if (pointer != null) {
-            eje(pointer, source);
+            ConstructFileListMove(pointer, source);
         }
     }
 
@@ -706,7 +706,7 @@ internal partial class Module1 {
         if (resource == null) {
             return null;
         }
-        return dfb(instance, resource, id);
+        return AtlGetStringResourceImage(instance, resource, id);
     }
 
     internal static unsafe void* HeapAllocate(ATL.CWin32Heap* heap, uint size) {
@@ -801,26 +801,26 @@ internal partial class Module1 {
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool InitializeStringManager() {
-        ddz();
+        CAtlStringMgrGetInstance();
         return true;
     }
 
     /// <summary>
-    /// Unlike InitializeStringManager, this also sets aui.
+    /// Unlike InitializeStringManager, this also sets g_StringManagerInitialized.
     /// </summary>
     internal static unsafe void EnsureStringManager() {
-        ddz();
-        aui = true;
+        CAtlStringMgrGetInstance();
+        g_StringManagerInitialized = true;
     }
 
     /// <summary>
     /// Lengths are counted in wide characters and doubled to bytes for the copy.
     /// </summary>
     internal static unsafe void CopyCharacters(char* destination, uint destinationLength, char* source, int count) {
-        dfh((void*)destination, destinationLength << 1, (void*)source, (uint)(count << 1));
+        CrtMemcpyS((void*)destination, destinationLength << 1, (void*)source, (uint)(count << 1));
     }
 
-    internal static unsafe ATL.CStringData* GetStringData(ATL.ho* str) {
+    internal static unsafe ATL.CStringData* GetStringData(ATL.CSimpleStringT_ATL* str) {
         // The 16-byte header sits directly before the first character. AttachStringData applies
         // the same offset in reverse.
         return (ATL.CStringData*)(*(byte**)str - 16);
@@ -830,10 +830,10 @@ internal partial class Module1 {
     /// -2147024882 is the E_OUTOFMEMORY HRESULT.
     /// </summary>
     internal static void ThrowOutOfMemory() {
-        cet(-2147024882);
+        AtlThrowImpl(-2147024882);
     }
 
-    internal static unsafe void AttachStringData(ATL.ho* str, ATL.CStringData* data) {
+    internal static unsafe void AttachStringData(ATL.CSimpleStringT_ATL* str, ATL.CStringData* data) {
         *(char**)str = (char*)((byte*)data + 16);
     }
 
@@ -842,16 +842,16 @@ internal partial class Module1 {
     /// count. The request is never shrunk below the current length, so growing keeps the existing
     /// text.
     /// </summary>
-    internal static unsafe void GrowBuffer(ATL.ho* str, int length) {
+    internal static unsafe void GrowBuffer(ATL.CSimpleStringT_ATL* str, int length) {
         ATL.CStringData* data = (ATL.CStringData*)(*(byte**)str - 16);
         int dataLength = *(int*)((byte*)data + 4);
         if (dataLength > length) {
             length = dataLength;
         }
-        // A shared buffer takes the dee path instead of being resized in place, so other holders
+        // A shared buffer takes the CSimpleStringTFork path instead of being resized in place, so other holders
         // keep their text.
         if (*(int*)((byte*)data + 12) > 1) {
-            dee(str, length);
+            CSimpleStringTFork(str, length);
         } else {
             int allocLength = *(int*)((byte*)data + 8);
             if (allocLength < length) {
@@ -867,15 +867,15 @@ internal partial class Module1 {
                 if (newLength < length) {
                     newLength = length;
                 }
-                dei(str, newLength);
+                CSimpleStringTReallocate(str, newLength);
             }
         }
     }
 
-    internal static unsafe char* PrepareWrite(ATL.ho* str, int length) {
+    internal static unsafe char* PrepareWrite(ATL.CSimpleStringT_ATL* str, int length) {
         // A negative length is rejected with E_INVALIDARG before the header is read.
         if (length < 0) {
-            cet(-2147024809);
+            AtlThrowImpl(-2147024809);
         }
         ATL.CStringData* data = (ATL.CStringData*)(*(byte**)str - 16);
         // Negative when the buffer is shared (reference count above 1) or its allocated length is
@@ -887,12 +887,12 @@ internal partial class Module1 {
         return *(char**)str;
     }
 
-    internal static unsafe char* GetBuffer(ATL.ho* str, int minBufferLength) {
+    internal static unsafe char* GetBuffer(ATL.CSimpleStringT_ATL* str, int minBufferLength) {
         return PrepareWrite(str, minBufferLength);
     }
 
-    internal static unsafe std.bp* AssignString(std.bp* str, std.bp* right) {
-        return cox(str, right, 0u, uint.MaxValue);
+    internal static unsafe std.wstring* AssignString(std.wstring* str, std.wstring* right) {
+        return WstringAssign(str, right, 0u, uint.MaxValue);
     }
 
     internal static unsafe int CreateDirectory(char* lpPathName, _SECURITY_ATTRIBUTES* lpSecurityAttributes) {
@@ -907,25 +907,25 @@ internal partial class Module1 {
         return 0;
     }
 
-    internal static unsafe void PropagateAllocator(std.bt* left, std.bt* right, std.ax tag) {
+    internal static unsafe void PropagateAllocator(std._Wrap_alloc_wchar_t* left, std._Wrap_alloc_wchar_t* right, std.false_type tag) {
     }
 
-    internal static unsafe void PropagateAllocator(std.bt* left, std.bt* right) {
+    internal static unsafe void PropagateAllocator(std._Wrap_alloc_wchar_t* left, std._Wrap_alloc_wchar_t* right) {
     }
 
-    internal static unsafe void FreeContainerProxy(std.bs* container, std.bt* allocator) {
+    internal static unsafe void FreeContainerProxy(std._String_alloc* container, std._Wrap_alloc_wchar_t* allocator) {
     }
 
-    internal static unsafe std.bp* AssignWideString(std.bp* str, std.bp* right) {
-        return cgn(str, right, 0u, uint.MaxValue);
+    internal static unsafe std.wstring* AssignWideString(std.wstring* str, std.wstring* right) {
+        return WstringAssignRange(str, right, 0u, uint.MaxValue);
     }
 
     /// <summary>
     /// Assigning a string to itself is skipped.
     /// </summary>
-    internal static unsafe std.bp* CopyAssignString(std.bp* str, std.bp* right) {
+    internal static unsafe std.wstring* CopyAssignString(std.wstring* str, std.wstring* right) {
         if (str != right) {
-            cgn(str, right, 0u, uint.MaxValue);
+            WstringAssignRange(str, right, 0u, uint.MaxValue);
         }
         return str;
     }
@@ -936,8 +936,8 @@ internal partial class Module1 {
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool StringEquals(ATL.gr* str, char* text) {
-        return eev(str, text) == 0;
+    internal static unsafe bool StringEquals(ATL.CStringT_MFC* str, char* text) {
+        return CStringTCompare(str, text) == 0;
     }
 
     internal static unsafe ATL.ATLSTRINGRESOURCEIMAGE* GetStringResourceImage(HINSTANCE__* instance, uint id) {
@@ -947,7 +947,7 @@ internal partial class Module1 {
         if (resource == null) {
             return null;
         }
-        return dfb(instance, resource, id);
+        return AtlGetStringResourceImage(instance, resource, id);
     }
 
     /// <summary>

@@ -26,43 +26,43 @@ namespace ATL
     [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct CWin32Heap { }
     [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct IAtlStringMgr { }
     [StructLayout(LayoutKind.Sequential, Size = 44)] internal struct _ATL_WIN_MODULE70 { }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct gr { }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct gx { }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct hn { }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct ho { }
-    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct pc { }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct qi { }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct qk { }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct qm { }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct qo { }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct qq { }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct qs { }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct qu { }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct qw { }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct qy { }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct ra { }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct rc { }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct re { }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct rg { }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct ri { }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct rk { }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct rm { }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct ro { }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct rq { }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct rs { }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct ru { }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct rw { }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct ry { }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct sa { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CStringT_MFC { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CSimpleStringT_MFC { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CStringT_ATL { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CSimpleStringT_ATL { }
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct CSimpleArray { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CTraceCategoryEx_General { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CTraceCategoryEx_COM { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CTraceCategoryEx_QI { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CTraceCategoryEx_Registrar { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CTraceCategoryEx_Refcount { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CTraceCategoryEx_Windowing { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CTraceCategoryEx_Controls { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CTraceCategoryEx_Hosting { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CTraceCategoryEx_DBClient { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CTraceCategoryEx_DBProvider { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CTraceCategoryEx_Snapin { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CTraceCategoryEx_NotImpl { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CTraceCategoryEx_Allocation { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CTraceCategoryEx_Exception { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CTraceCategoryEx_Time { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CTraceCategoryEx_Cache { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CTraceCategoryEx_Stencil { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CTraceCategoryEx_String { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CTraceCategoryEx_Map { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CTraceCategoryEx_Util { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CTraceCategoryEx_Security { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CTraceCategoryEx_Sync { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CTraceCategoryEx_ISAPI { }
 }
 
 internal partial class Module1
 {
-    /// <summary>The CAtlStringMgr that ddz makes once.</summary>
+    /// <summary>The CAtlStringMgr that CAtlStringMgrGetInstance makes once.</summary>
     private static System.IntPtr atlStringMgr;
 
     /// <summary>AtlThrow: an ATL error carrying its HRESULT.</summary>
-    internal static void cet(int hr)
+    internal static void AtlThrowImpl(int hr)
     {
         throw new NativeException("CAtlException", hr);
     }
@@ -71,7 +71,7 @@ internal partial class Module1
     /// The default string manager, made once: its interface +0 (no method table, the functions
     /// below act on it directly) and its nil string data +4.
     /// </summary>
-    internal static unsafe ATL.IAtlStringMgr* ddz()
+    internal static unsafe ATL.IAtlStringMgr* CAtlStringMgrGetInstance()
     {
         if (atlStringMgr == System.IntPtr.Zero)
         {
@@ -87,7 +87,7 @@ internal partial class Module1
     }
 
     /// <summary>CSimpleStringT(IAtlStringMgr*): the manager's nil data, one more reference.</summary>
-    internal static unsafe void daz(ATL.ho* str, ATL.IAtlStringMgr* manager)
+    internal static unsafe void ConstructCSimpleStringT(ATL.CSimpleStringT_ATL* str, ATL.IAtlStringMgr* manager)
     {
         ATL.CStringData* nil = (ATL.CStringData*)((byte*)manager + 4);
         System.Threading.Interlocked.Increment(ref *(int*)((byte*)nil + 12));
@@ -95,7 +95,7 @@ internal partial class Module1
     }
 
     /// <summary>~CSimpleStringT: one reference less; the last frees the data.</summary>
-    internal static unsafe void day(ATL.ho* str)
+    internal static unsafe void DestroyCSimpleStringT(ATL.CSimpleStringT_ATL* str)
     {
         ATL.CStringData* data = GetStringData(str);
         if (System.Threading.Interlocked.Decrement(ref *(int*)((byte*)data + 12)) <= 0)
@@ -124,7 +124,7 @@ internal partial class Module1
     /// length plus the terminator rounded up to 8), the old text and data length copied over, the
     /// shared data released.
     /// </summary>
-    internal static unsafe void dee(ATL.ho* str, int length)
+    internal static unsafe void CSimpleStringTFork(ATL.CSimpleStringT_ATL* str, int length)
     {
         byte* old = (byte*)GetStringData(str);
         int oldLength = *(int*)(old + 4);
@@ -140,12 +140,12 @@ internal partial class Module1
         *(int*)(data + 12) = 1;
         int copy = System.Math.Min(oldLength, length) + 1;
         CopyCharacters((char*)(data + 16), (uint)copy, (char*)(old + 16), copy);
-        day(str);
+        DestroyCSimpleStringT(str);
         AttachStringData(str, (ATL.CStringData*)data);
     }
 
     /// <summary>CSimpleStringT::Reallocate: the sole-owner data grown in place to length characters.</summary>
-    internal static unsafe void dei(ATL.ho* str, int length)
+    internal static unsafe void CSimpleStringTReallocate(ATL.CSimpleStringT_ATL* str, int length)
     {
         byte* old = (byte*)GetStringData(str);
         if (*(int*)(old + 8) >= length || length <= 0)
@@ -159,7 +159,7 @@ internal partial class Module1
     }
 
     /// <summary>CStringT::LoadString(instance, id): 0 when the instance has no such string.</summary>
-    internal static unsafe int dah(ATL.hn* str, HINSTANCE__* instance, uint id)
+    internal static unsafe int CStringTLoadString(ATL.CStringT_ATL* str, HINSTANCE__* instance, uint id)
     {
         ATL.ATLSTRINGRESOURCEIMAGE* image = GetStringResourceImage(instance, id);
         if (image == null)
@@ -167,15 +167,15 @@ internal partial class Module1
             return 0;
         }
         int length = *(ushort*)image;
-        char* buffer = PrepareWrite((ATL.ho*)str, length);
+        char* buffer = PrepareWrite((ATL.CSimpleStringT_ATL*)str, length);
         CopyCharacters(buffer, (uint)length, (char*)((byte*)image + 2), length);
-        *(int*)((byte*)GetStringData((ATL.ho*)str) + 4) = length;
+        *(int*)((byte*)GetStringData((ATL.CSimpleStringT_ATL*)str) + 4) = length;
         buffer[length] = '\0';
         return 1;
     }
 
     /// <summary>AtlFindStringResourceInstance: the plug-in's module if it holds string id, else null.</summary>
-    internal static unsafe HINSTANCE__* dcy(uint id, int language)
+    internal static unsafe HINSTANCE__* AtlFindStringResourceInstance(uint id, int language)
     {
         HINSTANCE__* instance = AfxGetInstanceHandle();
         return GetStringResourceImage(instance, id, (ushort)language) != null ? instance : null;
@@ -185,7 +185,7 @@ internal partial class Module1
     /// AtlGetStringResourceImage: block is a string-table block of 16 entries (a ushort length,
     /// then its characters); entry id & 15, or null when it is empty.
     /// </summary>
-    internal static unsafe ATL.ATLSTRINGRESOURCEIMAGE* dfb(HINSTANCE__* instance, HRSRC__* block, uint id)
+    internal static unsafe ATL.ATLSTRINGRESOURCEIMAGE* AtlGetStringResourceImage(HINSTANCE__* instance, HRSRC__* block, uint id)
     {
         ushort* entry = (ushort*)block;
         for (uint skip = id & 15; skip > 0; skip--)
@@ -196,7 +196,7 @@ internal partial class Module1
     }
 
     /// <summary>CStringT::Compare: like wcscmp.</summary>
-    internal static unsafe int eev(ATL.gr* str, char* text)
+    internal static unsafe int CStringTCompare(ATL.CStringT_MFC* str, char* text)
     {
         char* chars = *(char**)str;
         while (*chars == *text && *chars != '\0')
@@ -208,25 +208,25 @@ internal partial class Module1
     }
 
     /// <summary>CSimpleStringT::GetString.</summary>
-    internal static unsafe char* edl(ATL.gx* str)
+    internal static unsafe char* CSimpleStringTGetString(ATL.CSimpleStringT_MFC* str)
     {
         return *(char**)str;
     }
 
     /// <summary>CSimpleStringT::GetLength.</summary>
-    internal static unsafe int eew(ATL.gx* str)
+    internal static unsafe int CSimpleStringTGetLength(ATL.CSimpleStringT_MFC* str)
     {
-        return *(int*)((byte*)GetStringData((ATL.ho*)str) + 4);
+        return *(int*)((byte*)GetStringData((ATL.CSimpleStringT_ATL*)str) + 4);
     }
 
     /// <summary>CStringT(): empty, on the default manager.</summary>
-    internal static unsafe void eds(ATL.gr* str)
+    internal static unsafe void ConstructCStringT(ATL.CStringT_MFC* str)
     {
-        daz((ATL.ho*)str, ddz());
+        ConstructCSimpleStringT((ATL.CSimpleStringT_ATL*)str, CAtlStringMgrGetInstance());
     }
 
-    internal static unsafe void edv(ATL.gr* str)
+    internal static unsafe void DestroyCStringT(ATL.CStringT_MFC* str)
     {
-        day((ATL.ho*)str);
+        DestroyCSimpleStringT((ATL.CSimpleStringT_ATL*)str);
     }
 }

@@ -8,36 +8,36 @@ namespace std
     [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct _Iterator_base12 { }
     [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct _Nil { }
     [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct _Zero_then_variadic_args_t { }
-    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct ax { }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct bn { }
+    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct false_type { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct _String_const_iterator { }
     /// <summary>std::wstring: 8-character buffer or heap pointer +0, size +16, capacity +20.</summary>
-    [StructLayout(LayoutKind.Sequential, Size = 24)] internal struct bp { }
-    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct bq { }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct bs { }
-    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct bt { }
-    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct bw { }
-    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct bz { }
-    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct cb { }
-    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct cc { }
-    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct ce { }
+    [StructLayout(LayoutKind.Sequential, Size = 24)] internal struct wstring { }
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct vector_UnknownElement { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct _String_alloc { }
+    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct _Wrap_alloc_wchar_t { }
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct _Vector_alloc_UnknownElement { }
+    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct _Wrap_alloc_UnknownElement { }
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct _Vector_val_UnknownElement { }
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct _Compressed_pair_UnknownElement { }
+    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct allocator_UnknownElement { }
     [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct exception_ptr { }
-    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct hm { }
-    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct hp { }
-    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct hq { }
-    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct hu { }
-    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct hv { }
-    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct hw { }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct ig { }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct ih { }
-    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct ii { }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct ij { }
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct vector_FileList { }
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct _Vector_alloc_FileList { }
+    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct _Wrap_alloc_FileList { }
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct _Compressed_pair_FileList { }
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct _Vector_val_FileList { }
+    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct allocator_FileList { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct unique_ptr { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct _Unique_ptr_base { }
+    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct default_delete { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct _Compressed_pair_AdjustForRTL { }
     [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct mt { }
     [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct nb { }
 }
 
 namespace msclr.interop.details
 {
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct hk { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct char_buffer { }
 }
 
 /// <summary>A reference-counted BSTR: pointer to its Data_t (reference count +8).</summary>
@@ -92,13 +92,13 @@ internal partial class Module1
     }
 
     /// <summary>operator new[].</summary>
-    internal static unsafe void* edd(uint size)
+    internal static unsafe void* NewArray(uint size)
     {
         return @new(size);
     }
 
     /// <summary>operator delete[].</summary>
-    internal static unsafe void ebp(sbyte* pointer)
+    internal static unsafe void DeleteArray(sbyte* pointer)
     {
         delete(pointer);
     }
@@ -107,7 +107,7 @@ internal partial class Module1
     /// std::_Allocate: count * size bytes, null for 0; a product past 32 bits is
     /// std::bad_array_new_length, raised as MFC's memory error.
     /// </summary>
-    internal static unsafe void* cgv(uint count, uint size, bool tryAlignedAllocation)
+    internal static unsafe void* StdAllocate(uint count, uint size, bool tryAlignedAllocation)
     {
         if (size != 0 && count > uint.MaxValue / size)
         {
@@ -116,24 +116,24 @@ internal partial class Module1
         return count * size == 0 ? null : @new(count * size);
     }
 
-    /// <summary>std::_Deallocate of what cgv returned.</summary>
-    internal static unsafe void chi(void* pointer, uint count, uint size)
+    /// <summary>std::_Deallocate of what StdAllocate returned.</summary>
+    internal static unsafe void StdDeallocate(void* pointer, uint count, uint size)
     {
         delete(pointer, count * size);
     }
 
     /// <summary>std::_Uninitialized_move: move-constructs [first, last) at dest, returns its end.</summary>
-    internal static unsafe HPCPlugin.FileList* dcf(HPCPlugin.FileList* first, HPCPlugin.FileList* last, HPCPlugin.FileList* dest, std.hq* alloc)
+    internal static unsafe HPCPlugin.FileList* StdUninitializedMove(HPCPlugin.FileList* first, HPCPlugin.FileList* last, HPCPlugin.FileList* dest, std._Wrap_alloc_FileList* alloc)
     {
         for (; first != last; first++, dest++)
         {
-            eje(dest, first);
+            ConstructFileListMove(dest, first);
         }
         return dest;
     }
 
     /// <summary>std::wstring's constructor: empty, size 0 at +16 and the inline buffer's capacity 7 at +20.</summary>
-    internal static unsafe std.bp* ConstructEmptyString(std.bp* str)
+    internal static unsafe std.wstring* ConstructEmptyString(std.wstring* str)
     {
         *(char*)str = '\0';
         *(uint*)((byte*)str + 16) = 0u;
@@ -145,18 +145,18 @@ internal partial class Module1
     /// std::wstring::assign(text, count): in the buffer when count fits the capacity, else in a new
     /// heap buffer of capacity count | 7 (at least one and a half times the old one).
     /// </summary>
-    internal static unsafe std.bp* cox(std.bp* str, char* text, uint count)
+    internal static unsafe std.wstring* WstringAssign(std.wstring* str, char* text, uint count)
     {
         uint capacity = *(uint*)((byte*)str + 20);
         char* buffer = capacity > 7 ? *(char**)str : (char*)str;
         if (count > capacity)
         {
             uint grown = System.Math.Max(count | 7, capacity + capacity / 2);
-            char* heap = (char*)cgv(grown + 1, 2, true);
+            char* heap = (char*)StdAllocate(grown + 1, 2, true);
             System.Buffer.MemoryCopy(text, heap, (long)count * 2, (long)count * 2);
             if (capacity > 7)
             {
-                chi(buffer, capacity + 1, 2);
+                StdDeallocate(buffer, capacity + 1, 2);
             }
             *(char**)str = buffer = heap;
             *(uint*)((byte*)str + 20) = grown;
@@ -174,7 +174,7 @@ internal partial class Module1
     /// std::wstring::assign(right, pos, count): count is clipped to the end of right; a pos past
     /// its size throws std::out_of_range.
     /// </summary>
-    internal static unsafe std.bp* cox(std.bp* str, std.bp* right, uint pos, uint count)
+    internal static unsafe std.wstring* WstringAssign(std.wstring* str, std.wstring* right, uint pos, uint count)
     {
         uint size = *(uint*)((byte*)right + 16);
         if (pos > size)
@@ -182,25 +182,25 @@ internal partial class Module1
             throw new NativeException("std::out_of_range", 0);
         }
         char* text = *(uint*)((byte*)right + 20) > 7 ? *(char**)right : (char*)right;
-        return cox(str, text + pos, System.Math.Min(count, size - pos));
+        return WstringAssign(str, text + pos, System.Math.Min(count, size - pos));
     }
 
-    internal static unsafe std.bp* cgn(std.bp* str, std.bp* right, uint pos, uint count)
+    internal static unsafe std.wstring* WstringAssignRange(std.wstring* str, std.wstring* right, uint pos, uint count)
     {
-        return cox(str, right, pos, count);
+        return WstringAssign(str, right, pos, count);
     }
 
     /// <summary>wmemcpy_s: memcpy_s of the counts in bytes (wrapping as the CRT's size_t does).</summary>
     internal static unsafe int wmemcpy_s(char* dst, uint dstCount, char* src, uint count)
     {
-        return dfh(dst, dstCount * 2, src, count * 2);
+        return CrtMemcpyS(dst, dstCount * 2, src, count * 2);
     }
 
     /// <summary>
     /// memcpy_s: 0 when done or nothing to copy, 22 (EINVAL) for a null pointer, 34 (ERANGE) when
     /// bytes do not fit; the destination is zeroed when the source is null or too long.
     /// </summary>
-    internal static unsafe int dfh(void* dst, uint dstBytes, void* src, uint bytes)
+    internal static unsafe int CrtMemcpyS(void* dst, uint dstBytes, void* src, uint bytes)
     {
         if (bytes == 0)
         {
@@ -223,7 +223,7 @@ internal partial class Module1
     }
 
     /// <summary>A vector's destructor: frees its storage and nulls first, last and end.</summary>
-    internal static unsafe void dfx(std.bq* vector)
+    internal static unsafe void VectorTidy(std.vector_UnknownElement* vector)
     {
         if (*(void**)vector != null)
         {
@@ -268,10 +268,10 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// The exit thunk that dus registers: it destroys the module's static
-    /// CAtlReleaseManagedClassFactories (duq), which holds nothing to release here.
+    /// The exit thunk that RegisterReleaseManagedClassFactoriesAtExit registers: it destroys the module's static
+    /// CAtlReleaseManagedClassFactories (ConstructCAtlReleaseManagedClassFactories), which holds nothing to release here.
     /// </summary>
-    internal static void dut()
+    internal static void DestroyAtlReleaseManagedClassFactories()
     {
     }
 

@@ -68,35 +68,35 @@ internal unsafe partial class Module1
     private static ATL.CImage.CDCCache* s_cache;
 
     [MethodImpl(MethodImplOptions.Synchronized)]
-    internal static void dvi()
+    internal static void ConstructStaticInitGDIPlus()
     {
         if (s_initGDIPlus == null)
         {
-            s_initGDIPlus = dvo((ATL.CImage.CInitGDIPlus*)Marshal.AllocHGlobal(sizeof(ATL.CImage.CInitGDIPlus)));
+            s_initGDIPlus = ConstructCInitGDIPlus((ATL.CImage.CInitGDIPlus*)Marshal.AllocHGlobal(sizeof(ATL.CImage.CInitGDIPlus)));
             _atexit_m(&dviAtExit);
         }
-        static void dviAtExit() => dvp(s_initGDIPlus);
+        static void dviAtExit() => DestroyCInitGDIPlus(s_initGDIPlus);
     }
 
     [MethodImpl(MethodImplOptions.Synchronized)]
-    internal static void dvj()
+    internal static void ConstructStaticDCCache()
     {
         if (s_cache == null)
         {
-            s_cache = dvr((ATL.CImage.CDCCache*)Marshal.AllocHGlobal(sizeof(ATL.CImage.CDCCache)));
+            s_cache = ConstructCDCCache((ATL.CImage.CDCCache*)Marshal.AllocHGlobal(sizeof(ATL.CImage.CDCCache)));
             _atexit_m(&dvjAtExit);
         }
-        static void dvjAtExit() => dvs(s_cache);
+        static void dvjAtExit() => DestroyCDCCache(s_cache);
     }
 
     /// <summary>
     /// CImage::CInitGDIPlus::Init: starts GDI+ once, under the critical section at +4, keeping the
-    /// token at +0 for dvq. False if the section failed (error at +32) or GdiplusStartup did.
+    /// token at +0 for ReleaseGDIPlus. False if the section failed (error at +32) or GdiplusStartup did.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool InitGDIPlus()
     {
-        dvi();
+        ConstructStaticInitGDIPlus();
         if (*(int*)((byte*)s_initGDIPlus + 32) != 0)
         {
             return false;

@@ -19,35 +19,35 @@ internal partial class Module1
     internal const int ApiDfp = 0, ApiDfq = 1, ApiSetPluginId = 2, ApiGetPluginId = 3, ApiGetPluginNameFor = 4, ApiGetFileType = 5, ApiGetPackageInfo = 6;
 
     /// <summary>FileList copy constructor: both strings start empty and take the source's text.</summary>
-    internal static unsafe HPCPlugin.FileList* cyz(HPCPlugin.FileList* dst, HPCPlugin.FileList* src)
+    internal static unsafe HPCPlugin.FileList* ConstructFileListCopy(HPCPlugin.FileList* dst, HPCPlugin.FileList* src)
     {
         for (int offset = 0; offset < 48; offset += 24)
         {
-            cox(ConstructEmptyString((std.bp*)((byte*)dst + offset)), (std.bp*)((byte*)src + offset), 0, uint.MaxValue);
+            WstringAssign(ConstructEmptyString((std.wstring*)((byte*)dst + offset)), (std.wstring*)((byte*)src + offset), 0, uint.MaxValue);
         }
         return dst;
     }
 
     /// <summary>FileList move constructor: takes both strings as they are, src keeps two empty ones.</summary>
-    internal static unsafe HPCPlugin.FileList* eje(HPCPlugin.FileList* dst, HPCPlugin.FileList* src)
+    internal static unsafe HPCPlugin.FileList* ConstructFileListMove(HPCPlugin.FileList* dst, HPCPlugin.FileList* src)
     {
         System.Buffer.MemoryCopy(src, dst, 48, 48);
         for (int offset = 0; offset < 48; offset += 24)
         {
-            ConstructEmptyString((std.bp*)((byte*)src + offset));
+            ConstructEmptyString((std.wstring*)((byte*)src + offset));
         }
         return dst;
     }
 
     /// <summary>FileList scalar deleting destructor: frees heap strings; bit 0 of flags frees the entry.</summary>
-    internal static unsafe void dcs(HPCPlugin.FileList* entry, uint flags)
+    internal static unsafe void DeleteFileList(HPCPlugin.FileList* entry, uint flags)
     {
         for (int offset = 0; offset < 48; offset += 24)
         {
             uint capacity = *(uint*)((byte*)entry + offset + 20);
             if (capacity > 7)
             {
-                chi(*(void**)((byte*)entry + offset), capacity + 1, 2);
+                StdDeallocate(*(void**)((byte*)entry + offset), capacity + 1, 2);
             }
         }
         if ((flags & 1) != 0)

@@ -33,7 +33,7 @@ using System.Threading;
 [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct __POSITION { }
 [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct CMFCRestoredTabInfo { }
 /// <summary>CList of 32-bit values: head +4, tail +8, count +12, free +16, blocks +20, block size +24.</summary>
-[StructLayout(LayoutKind.Sequential, Size = 28)] internal struct tj
+[StructLayout(LayoutKind.Sequential, Size = 28)] internal struct CList
 {
     /// <summary>Next +0, previous +4, data +8.</summary>
     [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct CNode { }
@@ -143,7 +143,7 @@ internal unsafe partial class Module1
             if (message == 273u)
             {
                 void* onCommand = table[VtOnCommand];
-                int handled = onCommand != null ? ((delegate*<CWnd*, uint, int, int>)onCommand)(target, wParam, lParam) : egq(target, wParam, lParam);
+                int handled = onCommand != null ? ((delegate*<CWnd*, uint, int, int>)onCommand)(target, wParam, lParam) : CWndOnCommand(target, wParam, lParam);
                 return handled != 0 ? 0 : DefWindowProc(hwnd, window, message, wParam, lParam);
             }
             bool ctlColor = message >= 0x132u && message <= 0x138u;
@@ -164,7 +164,7 @@ internal unsafe partial class Module1
             case AfxSig.AfxSig_lwl:
                 return ((delegate*<CWnd*, uint, int, int>)handler)(target, wParam, lParam);
             case AfxSig.AfxSig_bD:
-                return ((delegate*<CWnd*, CDC*, int>)handler)(target, efe((HDC__*)wParam));
+                return ((delegate*<CWnd*, CDC*, int>)handler)(target, CDCFromHandle((HDC__*)wParam));
             case AfxSig.AfxSig_vw:
                 ((delegate*<CWnd*, uint, void>)handler)(target, wParam);
                 return 0;
@@ -174,7 +174,7 @@ internal unsafe partial class Module1
             case AfxSig.AfxSig_u_v:
                 return (int)((delegate*<CWnd*, uint>)handler)(target);
             case AfxSig.AfxSig_hDWw:
-                return (int)((delegate*<CWnd*, CDC*, CWnd*, uint, HBRUSH__*>)handler)(target, efe((HDC__*)wParam), edm((HWND__*)lParam), ctlColor ? message - 0x132u : 0u);
+                return (int)((delegate*<CWnd*, CDC*, CWnd*, uint, HBRUSH__*>)handler)(target, CDCFromHandle((HDC__*)wParam), CWndFromHandle((HWND__*)lParam), ctlColor ? message - 0x132u : 0u);
             case AfxSig.AfxSig_vMEASUREITEM:
                 ((delegate*<CWnd*, tagMEASUREITEMSTRUCT*, void>)handler)(target, (tagMEASUREITEMSTRUCT*)lParam);
                 return 0;
@@ -195,7 +195,7 @@ internal unsafe partial class Module1
     /// CWnd::OnCommand: the map's entry for the command's code (high word) and id (low word); a
     /// dialog ends with IDOK (1) or IDCANCEL (2) when its map has none. Nonzero when handled.
     /// </summary>
-    internal static int egq(CWnd* window, uint wParam, int lParam)
+    internal static int CWndOnCommand(CWnd* window, uint wParam, int lParam)
     {
         int* entry = FindEntry(window, 273u, wParam >> 16, wParam & 0xFFFFu);
         if (entry != null)
@@ -203,17 +203,17 @@ internal unsafe partial class Module1
             ((delegate*<CWnd*, void>)entry[5])(window);
             return 1;
         }
-        Window record = FindWindow(dpn(window));
+        Window record = FindWindow(GetSafeHwnd(window));
         if (record != null && record.Class == "#32770" && (wParam == 1u || wParam == 2u))
         {
-            edn((CDialog*)window, (int)wParam);
+            CDialogEndDialog((CDialog*)window, (int)wParam);
             return 1;
         }
         return 0;
     }
 
     /// <summary>CWnd::Default: the message being handled, to the window class's procedure.</summary>
-    internal static int edj(CWnd* window)
+    internal static int CWndDefault(CWnd* window)
     {
         Window record = FindWindow(s_currentWindow);
         return record == null ? 0 : DefWindowProc(s_currentWindow, record, s_currentMessage, s_currentWParam, s_currentLParam);
@@ -249,13 +249,13 @@ internal unsafe partial class Module1
     /// </summary>
     internal static int RunModalLoop(CDialog* dialog)
     {
-        Window window = FindWindow(dpn((CWnd*)dialog));
+        Window window = FindWindow(GetSafeHwnd((CWnd*)dialog));
         void* preTranslate = (*(void***)dialog)[VtPreTranslateMessage];
         tagMSG msg;
         int* m = (int*)&msg;
         while (window.DialogResult == null)
         {
-            if (PeekMessage(&msg, 50) && (preTranslate != null ? ((delegate*<CWnd*, tagMSG*, int>)preTranslate)((CWnd*)dialog, &msg) : edi(dialog, &msg)) == 0)
+            if (PeekMessage(&msg, 50) && (preTranslate != null ? ((delegate*<CWnd*, tagMSG*, int>)preTranslate)((CWnd*)dialog, &msg) : CDialogPreTranslateMessage(dialog, &msg)) == 0)
             {
                 SendMessageW((HWND__*)m[0], (uint)m[1], (uint)m[2], m[3]);
             }
@@ -264,9 +264,9 @@ internal unsafe partial class Module1
     }
 
     /// <summary>EndDialog: the modal loop ends with this result.</summary>
-    internal static void edn(CDialog* dialog, int result)
+    internal static void CDialogEndDialog(CDialog* dialog, int result)
     {
-        Window window = FindWindow(dpn((CWnd*)dialog));
+        Window window = FindWindow(GetSafeHwnd((CWnd*)dialog));
         if (window != null)
         {
             window.DialogResult = result;
@@ -274,7 +274,7 @@ internal unsafe partial class Module1
     }
 
     /// <summary>CDialog::PreTranslateMessage: the stand-in has no dialog keyboard navigation, so nothing is translated.</summary>
-    internal static int edi(CDialog* dialog, tagMSG* msg)
+    internal static int CDialogPreTranslateMessage(CDialog* dialog, tagMSG* msg)
     {
         return 0;
     }
@@ -282,12 +282,12 @@ internal unsafe partial class Module1
     /// <summary>Binds the control `id` of the dialog to the CWnd once, calling its PreSubclassWindow.</summary>
     internal static void DDX_Control(CDataExchange* exchange, int id, CWnd* control)
     {
-        if (dpn(control) != null)
+        if (GetSafeHwnd(control) != null)
         {
             return;
         }
         CWnd* dialog = *(CWnd**)((byte*)exchange + 4);
-        HWND__* hwnd = GetDlgItem(dpn(dialog), id);
+        HWND__* hwnd = GetDlgItem(GetSafeHwnd(dialog), id);
         if (hwnd == null)
         {
             AfxThrowInvalidArgException();
@@ -302,7 +302,7 @@ internal unsafe partial class Module1
     }
 
     /// <summary>CDC::FromHandle: a temporary CDC (handle +4 and attribute handle +8) that lives as long as the DC.</summary>
-    internal static CDC* efe(HDC__* hdc)
+    internal static CDC* CDCFromHandle(HDC__* hdc)
     {
         DeviceContext dc = FindDC(hdc);
         if (dc == null)
@@ -312,13 +312,13 @@ internal unsafe partial class Module1
         if (dc.Temporary == null)
         {
             dc.Temporary = (CDC*)Marshal.AllocHGlobal(12);
-            efa(dc.Temporary, hdc);
+            CDCAttach(dc.Temporary, hdc);
         }
         return dc.Temporary;
     }
 
     /// <summary>CWnd::FromHandle: the window's CWnd, or a temporary one holding the handle at +32.</summary>
-    internal static CWnd* edm(HWND__* hwnd)
+    internal static CWnd* CWndFromHandle(HWND__* hwnd)
     {
         Window window = FindWindow(hwnd);
         if (window == null)
@@ -337,7 +337,7 @@ internal unsafe partial class Module1
     private static readonly Dictionary<IntPtr, IntPtr> s_temporaryGdiObjects = new Dictionary<IntPtr, IntPtr>();
 
     /// <summary>CDC::SelectGdiObject: selects the object and answers the one selected before as a temporary CGdiObject.</summary>
-    internal static CGdiObject* efp(HDC__* hdc, void* handle)
+    internal static CGdiObject* CDCSelectGdiObject(HDC__* hdc, void* handle)
     {
         void* previous = SelectObject(hdc, handle);
         if (previous == null)
@@ -350,14 +350,14 @@ internal unsafe partial class Module1
             if (!s_temporaryGdiObjects.TryGetValue((IntPtr)previous, out wrapper))
             {
                 wrapper = s_temporaryGdiObjects[(IntPtr)previous] = Marshal.AllocHGlobal(8);
-                efq((CGdiObject*)wrapper, previous);
+                CGdiObjectAttach((CGdiObject*)wrapper, previous);
             }
             return (CGdiObject*)wrapper;
         }
     }
 
     /// <summary>CGdiObject::Attach.</summary>
-    internal static int efq(CGdiObject* gdiObject, void* handle)
+    internal static int CGdiObjectAttach(CGdiObject* gdiObject, void* handle)
     {
         if (handle == null)
         {
@@ -368,7 +368,7 @@ internal unsafe partial class Module1
     }
 
     /// <summary>CDC::Attach.</summary>
-    internal static int efa(CDC* dc, HDC__* hdc)
+    internal static int CDCAttach(CDC* dc, HDC__* hdc)
     {
         if (hdc == null)
         {
@@ -380,21 +380,21 @@ internal unsafe partial class Module1
     }
 
     /// <summary>CWnd::EnableWindow.</summary>
-    internal static int eff(CWnd* window, int enable)
+    internal static int CWndEnableWindow(CWnd* window, int enable)
     {
-        return EnableWindow(dpn(window), enable);
+        return EnableWindow(GetSafeHwnd(window), enable);
     }
 
     /// <summary>CWnd::GetStyle.</summary>
-    internal static uint efw(CWnd* window)
+    internal static uint CWndGetStyle(CWnd* window)
     {
-        return (uint)GetWindowLongW(dpn(window), -16);
+        return (uint)GetWindowLongW(GetSafeHwnd(window), -16);
     }
 
     /// <summary>CWnd::ModifyStyle: nonzero when the style changed.</summary>
-    internal static int egi(CWnd* window, uint remove, uint add, uint flags)
+    internal static int CWndModifyStyle(CWnd* window, uint remove, uint add, uint flags)
     {
-        Window record = FindWindow(dpn(window));
+        Window record = FindWindow(GetSafeHwnd(window));
         if (record == null)
         {
             return 0;
@@ -409,14 +409,14 @@ internal unsafe partial class Module1
     }
 
     /// <summary>CWnd::PreSubclassWindow: MFC's base does nothing.</summary>
-    internal static void efu(CWnd* window)
+    internal static void CWndPreSubclassWindow(CWnd* window)
     {
     }
 
     /// <summary>CWnd::EnableToolTips: the window shows its tool tips from now on; returns the earlier setting.</summary>
-    internal static int efr(CWnd* window, int enable)
+    internal static int CWndEnableToolTips(CWnd* window, int enable)
     {
-        Window record = FindWindow(dpn(window));
+        Window record = FindWindow(GetSafeHwnd(window));
         if (record == null)
         {
             return 0;
@@ -427,13 +427,13 @@ internal unsafe partial class Module1
     }
 
     /// <summary>CWinApp::InitInstance.</summary>
-    internal static int egf(CWinApp* app)
+    internal static int CWinAppInitInstance(CWinApp* app)
     {
         return 1;
     }
 
     /// <summary>CWinApp's destructor: the module no longer has an app object.</summary>
-    internal static void egg(CWinApp* app)
+    internal static void DestroyCWinApp(CWinApp* app)
     {
         if (*(CWinApp**)((byte*)AfxGetModuleState() + 4) == app)
         {
@@ -442,11 +442,11 @@ internal unsafe partial class Module1
     }
 
     /// <summary>CSingleLock::Unlock: the lock's object (+0, a CCriticalSection) is left when acquired (+8).</summary>
-    internal static int egj(CSingleLock* singleLock)
+    internal static int CSingleLockUnlock(CSingleLock* singleLock)
     {
         if (*(int*)((byte*)singleLock + 8) != 0)
         {
-            dsb(*(CCriticalSection**)singleLock);
+            CCriticalSectionUnlock(*(CCriticalSection**)singleLock);
             *(int*)((byte*)singleLock + 8) = 0;
         }
         return 1;
@@ -473,7 +473,7 @@ internal unsafe partial class Module1
     }
 
     /// <summary>CArchive::Read: copies from its buffer (current +28, end +32) and answers how much it copied.</summary>
-    internal static uint egz(CArchive* archive, void* buffer, uint count)
+    internal static uint CArchiveRead(CArchive* archive, void* buffer, uint count)
     {
         byte* current = *(byte**)((byte*)archive + 28);
         uint available = (uint)(*(byte**)((byte*)archive + 32) - current);
@@ -484,7 +484,7 @@ internal unsafe partial class Module1
     }
 
     /// <summary>CPlex::FreeDataChain: frees each block of the chain (next block +0).</summary>
-    internal static void ehe(CPlex* plex)
+    internal static void CPlexFreeDataChain(CPlex* plex)
     {
         while (plex != null)
         {
@@ -495,18 +495,18 @@ internal unsafe partial class Module1
     }
 
     /// <summary>CList::AddTail: a new node in a block of its own (the list's blocks +20) holding the value at +8.</summary>
-    internal static __POSITION* dym(tj* list, uint* value)
+    internal static __POSITION* CListAddTail(CList* list, uint* value)
     {
         CPlex* block = (CPlex*)Marshal.AllocHGlobal(8 + 12);
         *(CPlex**)block = *(CPlex**)((byte*)list + 20);
         *(CPlex**)((byte*)list + 20) = block;
-        tj.CNode* node = (tj.CNode*)dva(block);
-        tj.CNode* tail = *(tj.CNode**)((byte*)list + 8);
-        *(tj.CNode**)node = null;
-        *(tj.CNode**)((byte*)node + 4) = tail;
+        CList.CNode* node = (CList.CNode*)CPlexData(block);
+        CList.CNode* tail = *(CList.CNode**)((byte*)list + 8);
+        *(CList.CNode**)node = null;
+        *(CList.CNode**)((byte*)node + 4) = tail;
         *(uint*)((byte*)node + 8) = *value;
-        *(tj.CNode**)(tail != null ? (byte*)tail : (byte*)list + 4) = node;
-        *(tj.CNode**)((byte*)list + 8) = node;
+        *(CList.CNode**)(tail != null ? (byte*)tail : (byte*)list + 4) = node;
+        *(CList.CNode**)((byte*)list + 8) = node;
         *(int*)((byte*)list + 12) += 1;
         return (__POSITION*)node;
     }
@@ -560,27 +560,27 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static CRuntimeClass* eeg()
+    internal static CRuntimeClass* CDialogGetThisClass()
     {
         return RuntimeClass("CDialog", sizeof(CDialog));
     }
 
-    internal static CRuntimeClass* efg()
+    internal static CRuntimeClass* CButtonGetThisClass()
     {
         return RuntimeClass("CButton", sizeof(CWnd));
     }
 
-    internal static CRuntimeClass* efv()
+    internal static CRuntimeClass* CComboBoxGetThisClass()
     {
         return RuntimeClass("CComboBox", sizeof(CComboBox));
     }
 
-    internal static CRuntimeClass* ega()
+    internal static CRuntimeClass* CEditGetThisClass()
     {
         return RuntimeClass("CEdit", sizeof(CEdit));
     }
 
-    internal static CRuntimeClass* egd()
+    internal static CRuntimeClass* CStaticGetThisClass()
     {
         return RuntimeClass("CStatic", sizeof(CWnd));
     }

@@ -874,7 +874,7 @@ internal unsafe partial class Module1
     }
 
     /// <summary>InitializeCriticalSectionEx.</summary>
-    internal static int egv(_RTL_CRITICAL_SECTION* section, uint spinCount, uint flags)
+    internal static int InitializeCriticalSectionEx(_RTL_CRITICAL_SECTION* section, uint spinCount, uint flags)
     {
         return InitializeCriticalSectionAndSpinCount(section, spinCount);
     }

@@ -39,14 +39,14 @@ public unsafe class ControlsTests
         Assert.Equal(0, *(int*)((byte*)button + 216));
         Assert.True(Module1.FindWindow(hwnd).Invalid);
         Assert.Equal(0x2020, Module1.SendMessageW(hwnd, 0x87u, 0u, 0));
-        Assert.Equal(0, Module1.dig(button, 0));
+        Assert.Equal(0, Module1.ButtonEnableWindow(button, 0));
         Assert.Equal(0xCCCCCCu, Pixel(hwnd, 60, 15));
-        Assert.NotEqual(0, Module1.dig(button, 1));
+        Assert.NotEqual(0, Module1.ButtonEnableWindow(button, 1));
         Assert.Equal(0xD77800u, Pixel(hwnd, 60, 15));
 
         COneHPImgButton* image = New<COneHPImgButton>(Module1.s_imgButtonTable);
         hwnd = Bind((CWnd*)image, "Button");
-        Module1.dnq(image, 0);
+        Module1.ImgButtonEnableWindow(image, 0);
         Assert.Equal(0xCCCCCCu, Pixel(hwnd, 60, 15));
         Assert.Equal(1, Module1.SendMessageW(hwnd, WM_ERASEBKGND, (uint)Module1.GetDC(hwnd), 0));
 
@@ -55,10 +55,10 @@ public unsafe class ControlsTests
         Module1.SendMessageW(hwnd, BM_SETCHECK, 2u, 0);
         Assert.Equal(1, *((byte*)checkBox + 184));
         Assert.Equal(1, Module1.SendMessageW(hwnd, BM_GETCHECK, 0u, 0));
-        Module1.djq(checkBox, 1);
+        Module1.CheckBoxEnableWindow(checkBox, 1);
         Assert.Equal(0xD77800u, Pixel(hwnd, 6, 15));
         Module1.SendMessageW(hwnd, BM_SETCHECK, 0u, 0);
-        Module1.djq(checkBox, 0);
+        Module1.CheckBoxEnableWindow(checkBox, 0);
         Assert.Equal(0xCCCCCCu, Pixel(hwnd, 6, 15));
 
         COneHPComboBox* comboBox = New<COneHPComboBox>(Module1.s_comboBoxTable);
@@ -68,7 +68,7 @@ public unsafe class ControlsTests
         int* measure = stackalloc int[6];
         Module1.SendMessageW(hwnd, 0x2Cu, 0u, (int)measure);
         Assert.Equal(20, measure[4]);
-        Assert.Equal(-1, Module1.dlq((CComboBox*)comboBox));
+        Assert.Equal(-1, Module1.GetCurSel((CComboBox*)comboBox));
 
         COneHPEdit* edit = New<COneHPEdit>(Module1.s_editTable);
         hwnd = Bind((CWnd*)edit, "Edit");
@@ -83,16 +83,16 @@ public unsafe class ControlsTests
     {
         COneHPCheckBox* checkBox = New<COneHPCheckBox>(Module1.s_checkBoxTable);
         HWND__* hwnd = Bind((CWnd*)checkBox, "Button");
-        Module1.djs(checkBox, 2);
-        Assert.Equal(1, Module1.dkb(checkBox, 0u, 0));
+        Module1.CheckBoxSetCheck(checkBox, 2);
+        Assert.Equal(1, Module1.CheckBoxOnGetCheck(checkBox, 0u, 0));
         Assert.Equal(2, Module1.FindWindow(hwnd).State[BM_SETCHECK]);
         int* rect = stackalloc int[4];
-        Module1.djv(checkBox, (CRect*)rect);
+        Module1.CheckBoxGetContentRect(checkBox, (CRect*)rect);
         Assert.Equal(new[] { -1, 2, 118, 28 }, new[] { rect[0], rect[1], rect[2], rect[3] });
 
         COneHPCheckBox* rightToLeft = New<COneHPCheckBox>(Module1.s_checkBoxTable);
         Bind((CWnd*)rightToLeft, "Button", 0x400000);
-        Module1.djv(rightToLeft, (CRect*)rect);
+        Module1.CheckBoxGetContentRect(rightToLeft, (CRect*)rect);
         Assert.Equal(new[] { 0, 2, 119, 28 }, new[] { rect[0], rect[1], rect[2], rect[3] });
     }
 
@@ -102,9 +102,9 @@ public unsafe class ControlsTests
         COneHPComboBox* comboBox = New<COneHPComboBox>(Module1.s_comboBoxTable);
         Bind((CWnd*)comboBox, "ComboBox", 0, 150, 24);
         int* rect = stackalloc int[4];
-        Module1.dkw(comboBox, (CRect*)rect);
+        Module1.ComboBoxGetTextRect(comboBox, (CRect*)rect);
         Assert.Equal(new[] { 2, 2, 118, 22 }, new[] { rect[0], rect[1], rect[2], rect[3] });
-        Module1.dkx(comboBox, (CRect*)rect);
+        Module1.ComboBoxGetArrowRect(comboBox, (CRect*)rect);
         Assert.Equal(new[] { 119, 2, 148, 22 }, new[] { rect[0], rect[1], rect[2], rect[3] });
     }
 

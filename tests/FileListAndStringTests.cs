@@ -11,7 +11,7 @@ public unsafe class FileListAndStringTests
     private const string LongPath = @"C:\Scans\2024\invoice-0001.pdf";
 
     /// <summary>An empty std::wstring (inline buffer, capacity 7) assigned text.</summary>
-    private static std.bp* Init(std.bp* str, string text)
+    private static std.wstring* Init(std.wstring* str, string text)
     {
         Module1.ConstructEmptyString(str);
         fixed (char* chars = text)
@@ -21,24 +21,24 @@ public unsafe class FileListAndStringTests
         return str;
     }
 
-    private static std.bp* WString(string text) => Init((std.bp*)Marshal.AllocHGlobal(24), text);
+    private static std.wstring* WString(string text) => Init((std.wstring*)Marshal.AllocHGlobal(24), text);
 
-    private static uint Capacity(std.bp* str) => *(uint*)((byte*)str + 20);
+    private static uint Capacity(std.wstring* str) => *(uint*)((byte*)str + 20);
 
-    private static string Text(std.bp* str) => PluginTests.Text(str);
+    private static string Text(std.wstring* str) => PluginTests.Text(str);
 
     private static FileList* Entry(string path, string name)
     {
         FileList* entry = (FileList*)Marshal.AllocHGlobal(48);
-        Init((std.bp*)entry, path);
-        Init((std.bp*)((byte*)entry + 24), name);
+        Init((std.wstring*)entry, path);
+        Init((std.wstring*)((byte*)entry + 24), name);
         return entry;
     }
 
-    private static string Name(FileList* entry) => Text((std.bp*)((byte*)entry + 24));
+    private static string Name(FileList* entry) => Text((std.wstring*)((byte*)entry + 24));
 
     /// <summary>emplace_back as std::vector does it: a full list moves to storage grown by half.</summary>
-    private static void Push(std.hm* list, FileList* source)
+    private static void Push(std.vector_FileList* list, FileList* source)
     {
         FileList** first = (FileList**)list, last = first + 1, end = first + 2;
         if (Module1.UnusedCapacity(list) == 0)
@@ -55,9 +55,9 @@ public unsafe class FileListAndStringTests
         (*last)++;
     }
 
-    private static std.hm* ListOf(int count)
+    private static std.vector_FileList* ListOf(int count)
     {
-        std.hm* list = Module1.FileListConstruct((std.hm*)Marshal.AllocHGlobal(12));
+        std.vector_FileList* list = Module1.FileListConstruct((std.vector_FileList*)Marshal.AllocHGlobal(12));
         for (int i = 0; i < count; i++)
         {
             Push(list, Entry(LongPath + i, "scan" + i));
@@ -65,28 +65,28 @@ public unsafe class FileListAndStringTests
         return list;
     }
 
-    private static ATL.hn* CString() => Module1.ConstructString((ATL.hn*)Marshal.AllocHGlobal(4));
+    private static ATL.CStringT_ATL* CString() => Module1.ConstructString((ATL.CStringT_ATL*)Marshal.AllocHGlobal(4));
 
-    private static int* Header(ATL.hn* str) => (int*)Module1.GetStringData((ATL.ho*)str);
+    private static int* Header(ATL.CStringT_ATL* str) => (int*)Module1.GetStringData((ATL.CSimpleStringT_ATL*)str);
 
-    private static bool Is(ATL.hn* str, string text)
+    private static bool Is(ATL.CStringT_ATL* str, string text)
     {
         fixed (char* chars = text)
         {
-            return Module1.StringEquals((ATL.gr*)str, chars);
+            return Module1.StringEquals((ATL.CStringT_MFC*)str, chars);
         }
     }
 
     [Fact]
     public void FileListGrowsByHalfAndKeepsItsEntriesIndexed()
     {
-        std.hm* list = ListOf(5);
+        std.vector_FileList* list = ListOf(5);
 
         // Capacities 1, 2, 3, 4, then 4 + 2.
         Assert.Equal(5u, Module1.FileListCount(list));
         Assert.Equal(6u, Module1.FileListCapacity(list));
         Assert.Equal(1u, Module1.UnusedCapacity(list));
-        Assert.Equal(LongPath + "0", Text((std.bp*)Module1.FileListAt(list, 0)));
+        Assert.Equal(LongPath + "0", Text((std.wstring*)Module1.FileListAt(list, 0)));
         Assert.Equal("scan3", Name(Module1.FileListAt(list, 3)));
         Module1.FileListDestroy(list);
     }
@@ -94,7 +94,7 @@ public unsafe class FileListAndStringTests
     [Fact]
     public void FileListClearKeepsTheStorageAndTidyFreesIt()
     {
-        std.hm* list = ListOf(3);
+        std.vector_FileList* list = ListOf(3);
 
         Module1.FileListClear(list);
         Assert.Equal(0u, Module1.FileListCount(list));
@@ -107,7 +107,7 @@ public unsafe class FileListAndStringTests
     [Fact]
     public void AssignStringKeepsShortTextInlineAndMovesLongTextToTheHeap()
     {
-        std.bp* str = WString("short");
+        std.wstring* str = WString("short");
         Assert.Equal(7u, Capacity(str));
         Assert.Equal("short", Text(str));
 
@@ -122,7 +122,7 @@ public unsafe class FileListAndStringTests
     [Fact]
     public void CopyAssignStringCopiesIntoItsOwnBuffer()
     {
-        std.bp* source = WString(LongPath), copy = WString("old");
+        std.wstring* source = WString(LongPath), copy = WString("old");
 
         Module1.CopyAssignString(copy, source);
         Assert.Equal(LongPath, Text(copy));
@@ -135,7 +135,7 @@ public unsafe class FileListAndStringTests
     [Fact]
     public void LoadStringReadsThePluginNameFromTheStringTable()
     {
-        ATL.hn* str = CString();
+        ATL.CStringT_ATL* str = CString();
 
         Assert.Equal(1, Module1.LoadString(str, Module1.IDS_PLUGIN_NAME));
         Assert.True(Is(str, "SharePoint 365"));
@@ -146,12 +146,12 @@ public unsafe class FileListAndStringTests
     [Fact]
     public void GetBufferGrowsASoleOwnersBufferByHalf()
     {
-        ATL.hn* str = CString();
+        ATL.CStringT_ATL* str = CString();
         Module1.LoadString(str, Module1.IDS_PLUGIN_NAME);
         Assert.Equal(15, Header(str)[2]);
 
         // 15 + 15 / 2 = 22 characters, allocated in blocks of 8 with the terminator: 23.
-        Module1.GetBuffer((ATL.ho*)str, 20);
+        Module1.GetBuffer((ATL.CSimpleStringT_ATL*)str, 20);
         Assert.Equal(23, Header(str)[2]);
         Assert.Equal(1, Header(str)[3]);
         Assert.True(Is(str, "SharePoint 365"));
@@ -160,13 +160,13 @@ public unsafe class FileListAndStringTests
     [Fact]
     public void PrepareWriteForksASharedBuffer()
     {
-        ATL.hn* str = CString();
+        ATL.CStringT_ATL* str = CString();
         Module1.LoadString(str, Module1.IDS_PLUGIN_NAME);
-        ATL.hn* shared = (ATL.hn*)Marshal.AllocHGlobal(4);
+        ATL.CStringT_ATL* shared = (ATL.CStringT_ATL*)Marshal.AllocHGlobal(4);
         *(IntPtr*)shared = *(IntPtr*)str;
         Interlocked.Increment(ref Header(str)[3]);
 
-        char* text = Module1.PrepareWrite((ATL.ho*)shared, 14);
+        char* text = Module1.PrepareWrite((ATL.CSimpleStringT_ATL*)shared, 14);
         text[0] = 's';
 
         Assert.Equal(1, Header(str)[3]);
@@ -182,7 +182,7 @@ public unsafe class FileListAndStringTests
         destination[0] = 'x';
         char* source = (char*)Marshal.StringToHGlobalUni("too long");
 
-        NativeException error = Assert.Throws<NativeException>(() => Module1.dfe(destination, 4, source, 8));
+        NativeException error = Assert.Throws<NativeException>(() => Module1.CheckedWmemcpy(destination, 4, source, 8));
         Assert.Equal("CInvalidArgException", error.Kind);
         Assert.Equal('\0', destination[0]);
     }
@@ -190,7 +190,7 @@ public unsafe class FileListAndStringTests
     [Fact]
     public void LoadStringOfAnIdNoModuleHoldsReturnsZero()
     {
-        ATL.hn* str = CString();
+        ATL.CStringT_ATL* str = CString();
 
         Assert.Equal(0, Module1.LoadString(str, 999));
         Assert.True(Is(str, ""));
@@ -199,9 +199,9 @@ public unsafe class FileListAndStringTests
     [Fact]
     public void PrepareWriteOfANegativeLengthThrows()
     {
-        ATL.hn* str = CString();
+        ATL.CStringT_ATL* str = CString();
 
-        NativeException error = Assert.Throws<NativeException>(() => { Module1.PrepareWrite((ATL.ho*)str, -1); });
+        NativeException error = Assert.Throws<NativeException>(() => { Module1.PrepareWrite((ATL.CSimpleStringT_ATL*)str, -1); });
         Assert.Equal("CAtlException", error.Kind);
         Assert.Equal(-2147024809, error.Code);
     }

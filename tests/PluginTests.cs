@@ -6,7 +6,7 @@ using Xunit;
 public unsafe class PluginTests
 {
     /// <summary>The text of a std::wstring, inline or on the heap.</summary>
-    internal static string Text(std.bp* str)
+    internal static string Text(std.wstring* str)
     {
         char* characters = *(uint*)((byte*)str + 20) > 7 ? *(char**)str : (char*)str;
         return new string(characters, 0, *(int*)((byte*)str + 16));
@@ -18,7 +18,7 @@ public unsafe class PluginTests
         CHPCSharePoint365* plugin = (CHPCSharePoint365*)Module1.CPluginObjectConstructor();
         Assert.True(plugin != null);
         Assert.Equal(HPCPluginTypeTag.HPC_PLUGIN_DESTINATION, Module1.GetPluginType());
-        Assert.Equal(Module1.GetPluginType(), Module1.dwo());
+        Assert.Equal(Module1.GetPluginType(), Module1.GetPluginTypeTag());
         Assert.True(Module1.IsConfigurable(1));
         fixed (char* directory = "/srv/capture/scans")
         {
@@ -32,8 +32,8 @@ public unsafe class PluginTests
     public void TheAppObjectStartsAndIsDestroyed()
     {
         CPlugin* app = (CPlugin*)Module1.ConstructWinApp((CWinApp*)Module1.@new(200u));
-        Assert.Equal(1, Module1.dpv(app));
-        Module1.dps(app);
+        Assert.Equal(1, Module1.PluginInitInstance(app));
+        Module1.DestroyPlugin(app);
         Assert.True(*(CPlugin**)((byte*)Module1.AfxGetModuleState() + 4) == null);
         Module1.ConstructWinApp((CWinApp*)Module1.s_theApp);
     }
@@ -57,8 +57,8 @@ public unsafe class PluginTests
     public void PackageInfoIsEmptyForANewPluginAndThenWhatWasStored()
     {
         CPluginAPI* plugin = Module1.CPluginObjectConstructor();
-        var getPackageInfo = (delegate*<CPluginAPI*, std.bp*, std.bp*, std.bp*, std.bp*, bool*, void>)(*(void***)plugin)[Module1.ApiGetPackageInfo];
-        std.bp* strings = stackalloc std.bp[4];
+        var getPackageInfo = (delegate*<CPluginAPI*, std.wstring*, std.wstring*, std.wstring*, std.wstring*, bool*, void>)(*(void***)plugin)[Module1.ApiGetPackageInfo];
+        std.wstring* strings = stackalloc std.wstring[4];
         bool remember = true;
         for (int i = 0; i < 4; i++)
         {
@@ -73,7 +73,7 @@ public unsafe class PluginTests
         {
             fixed (char* text = stored[i])
             {
-                Module1.AssignString((std.bp*)((byte*)plugin + 176 + 24 * i), text);
+                Module1.AssignString((std.wstring*)((byte*)plugin + 176 + 24 * i), text);
             }
         }
         *(bool*)((byte*)plugin + 272) = true;

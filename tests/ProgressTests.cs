@@ -20,7 +20,7 @@ public unsafe class ProgressTests
     [Fact]
     public void AnUploadMovesTheBarUntilTheDirectorClosesTheDialog()
     {
-        CProgressDlgDirector* director = Module1.drm((CProgressDlgDirector*)Module1.@new(20u));
+        CProgressDlgDirector* director = Module1.ConstructProgressDlgDirector((CProgressDlgDirector*)Module1.@new(20u));
         Module1.StartProgressDialog(director);
         HWND__* window = *(HWND__**)((byte*)director + 4);
         CProgressDlg* dialog = *(CProgressDlg**)((byte*)director + 8);
@@ -35,11 +35,11 @@ public unsafe class ProgressTests
         Assert.Equal(42, State(Bar(dialog), PBM_SETPOS));
         lock (Module1.s_user)
         {
-            Module1.drs(director, 70);
+            Module1.ProgressDlgDirectorSetPercent(director, 70);
             Assert.Equal(70, State(Bar(dialog), PBM_SETPOS));
         }
 
-        Module1.drq(director);
+        Module1.ProgressDlgDirectorClose(director);
         Assert.Equal(0, Module1.IsWindow(window));
         Assert.False(thread.IsAlive);
         Assert.True(*(void**)director == null && *(void**)((byte*)director + 4) == null && *(void**)((byte*)director + 8) == null);
@@ -50,12 +50,12 @@ public unsafe class ProgressTests
     public void ANewUploadStartsAtZeroAndADialogTheUserClosedLeavesItsThreadToTheDirector()
     {
         Module1.SharePointCallback(0u, 80u);
-        CProgressDlgDirector* director = Module1.drm((CProgressDlgDirector*)Module1.@new(20u));
+        CProgressDlgDirector* director = Module1.ConstructProgressDlgDirector((CProgressDlgDirector*)Module1.@new(20u));
         Module1.StartProgressDialog(director);
         CProgressDlg* dialog = *(CProgressDlg**)((byte*)director + 8);
         void* handle = *(void**)director;
         Thread thread = Module1.s_threads[(System.IntPtr)handle];
-        Module1.drs(director, 55);
+        Module1.ProgressDlgDirectorSetPercent(director, 55);
         for (int i = 0; i < 100 && State(Bar(dialog), PBM_SETPOS) == 55; i++)
         {
             Thread.Sleep(20);
@@ -72,7 +72,7 @@ public unsafe class ProgressTests
         Assert.True(thread.Join(2000));
         Assert.True(Module1.GetDirectorFlag(director));
         Assert.Equal(0u, Module1.WaitForSingleObject(handle, 0u));
-        Module1.drq(director);
+        Module1.ProgressDlgDirectorClose(director);
         Assert.True(*(void**)director == null);
         Assert.Equal(0, Module1.CloseHandle(handle));
     }
@@ -98,12 +98,12 @@ public unsafe class ProgressTests
         Assert.Equal(0, Module1.GetWindowLongW(Bar(dialog), -16) & 8);
         Assert.Equal(0, State(Bar(dialog), 1034u));
 
-        Assert.Equal(0, Module1.dqz(dialog, 1234u, 0));
+        Assert.Equal(0, Module1.ProgressDlgOnCommand(dialog, 1234u, 0));
         Assert.Null(Module1.FindWindow(window).DialogResult);
         Module1.SendMessageW(window, WM_COMMAND, 4321000u, 0);
         Assert.Equal(1, Module1.FindWindow(window).DialogResult);
         Assert.Equal(0, Module1.KillTimer(window, 1u));
-        Assert.Equal(1, Module1.dqz(dialog, 2u, 0));
+        Assert.Equal(1, Module1.ProgressDlgOnCommand(dialog, 2u, 0));
         Assert.Equal(2, Module1.FindWindow(window).DialogResult);
         Module1.DestroyWindow(window);
     }
@@ -114,20 +114,20 @@ public unsafe class ProgressTests
         CProgressDlg* dialog = Module1.ConstructProgressDlg((CProgressDlg*)Module1.@new(596u));
         HWND__* window = Module1.CreateDialogFromTemplate((CDialog*)dialog, Module1.IDD_PROGRESS);
         Module1.KillTimer(window, 1u);
-        CProgressDlgDirector* director = Module1.drm((CProgressDlgDirector*)Module1.@new(20u));
-        Module1.drs(director, 30);
-        Module1.drt(director, true);
+        CProgressDlgDirector* director = Module1.ConstructProgressDlgDirector((CProgressDlgDirector*)Module1.@new(20u));
+        Module1.ProgressDlgDirectorSetPercent(director, 30);
+        Module1.ProgressDlgDirectorSetMarquee(director, true);
         *(HWND__**)((byte*)director + 4) = window;
         *((byte*)director + 16) = 1;
         Assert.True(Module1.GetDirectorFlag(director));
-        Module1.drs(director, 30);
-        Module1.drt(director, true);
+        Module1.ProgressDlgDirectorSetPercent(director, 30);
+        Module1.ProgressDlgDirectorSetMarquee(director, true);
         tagMSG msg;
         Assert.False(Module1.PeekMessage(&msg, 0));
         Assert.Equal(0, State(Bar(dialog), PBM_SETPOS));
 
         *((byte*)director + 16) = 0;
-        Module1.drt(director, true);
+        Module1.ProgressDlgDirectorSetMarquee(director, true);
         Assert.True(Module1.PeekMessage(&msg, 0));
         Assert.Equal(new[] { (int)window, (int)WM_COMMAND, 4321003, 1 }, new[] { ((int*)&msg)[0], ((int*)&msg)[1], ((int*)&msg)[2], ((int*)&msg)[3] });
         Module1.DestroyWindow(window);
