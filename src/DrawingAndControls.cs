@@ -114,7 +114,7 @@ using Gdiplus;
 		sbyte b;
 		// True when the int at offset 12 of the string data is above 1, which means the buffer is
 		// referenced more than once.
-		if (*(int*)((long)a + 12L) > 1)
+		if (*(int*)((byte*)a + 12) > 1)
 		{
 			b = 1;
 		}
@@ -128,7 +128,7 @@ using Gdiplus;
 	internal static void* CStringDataData(CStringData* a)
 	{
 		// The characters start 16 bytes past the header.
-		return (void*)((long)a + 16L);
+		return (byte*)a + 16;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -153,33 +153,33 @@ using Gdiplus;
 
 	internal static _Vector_val_UnknownElement* ConstructVectorPointers(_Vector_val_UnknownElement* a)
 	{
-		*(int*)((void*)a) = 0;
-		*(int*)((long)a + 4L) = 0;
-		*(int*)((long)a + 8L) = 0;
+		*(int*)a = 0;
+		*(int*)((byte*)a + 4) = 0;
+		*(int*)((byte*)a + 8) = 0;
 		return a;
 	}
 
 	internal static _Compressed_pair_UnknownElement* ConstructVectorPair(_Compressed_pair_UnknownElement* a, _Zero_then_variadic_args_t A_0)
 	{
-		*(int*)((void*)a) = 0;
-		*(int*)((long)a + 4L) = 0;
-		*(int*)((long)a + 8L) = 0;
+		*(int*)a = 0;
+		*(int*)((byte*)a + 4) = 0;
+		*(int*)((byte*)a + 8) = 0;
 		return a;
 	}
 
 	internal static _Vector_alloc_UnknownElement* ConstructVectorStorage(_Vector_alloc_UnknownElement* a)
 	{
-		*(int*)((void*)a) = 0;
-		*(int*)((long)a + 4L) = 0;
-		*(int*)((long)a + 8L) = 0;
+		*(int*)a = 0;
+		*(int*)((byte*)a + 4) = 0;
+		*(int*)((byte*)a + 8) = 0;
 		return a;
 	}
 
 	internal static vector_UnknownElement* ConstructVector(vector_UnknownElement* a)
 	{
-		*(int*)((void*)a) = 0;
-		*(int*)((long)a + 4L) = 0;
-		*(int*)((long)a + 8L) = 0;
+		*(int*)a = 0;
+		*(int*)((byte*)a + 4) = 0;
+		*(int*)((byte*)a + 8) = 0;
 		return a;
 	}
 
@@ -211,21 +211,21 @@ using Gdiplus;
 	/// </summary>
 	internal static void DestroyAdjustForRTL(AdjustForRTL* a)
 	{
-		if (*(int*)((void*)a) != 0)
+		if (*(int*)a != 0)
 		{
 			Status b;
-			Gdiplus.Graphics* c = *(Gdiplus.Graphics**)((long)a + 4L);
+			Gdiplus.Graphics* c = *(Gdiplus.Graphics**)((byte*)a + 4);
 			b = GdipResetWorldTransform(*(GpGraphics**)c);
 			if (b != 0)
 			{
-				*(int*)((long)c + 4L) = (int)b;
+				*(int*)((byte*)c + 4) = (int)b;
 			}
 		}
 	}
 
 	internal static void DestroyUniquePtr(unique_ptr* a)
 	{
-		AdjustForRTL* b = *(AdjustForRTL**)((void*)a);
+		AdjustForRTL* b = *(AdjustForRTL**)a;
 		if (b != null)
 		{
 			DeleteAdjustForRTL(b, 1U);
@@ -241,10 +241,10 @@ using Gdiplus;
 		if (a != _Right)
 		{
 			AdjustForRTL* b;
-			AdjustForRTL* c = *(AdjustForRTL**)((void*)_Right);
-			*(int*)((void*)_Right) = 0;
-			b = *(AdjustForRTL**)((void*)a);
-			*(AdjustForRTL**)((void*)a) = c;
+			AdjustForRTL* c = *(AdjustForRTL**)_Right;
+			*(int*)_Right = 0;
+			b = *(AdjustForRTL**)a;
+			*(AdjustForRTL**)a = c;
 			if (b != null)
 			{
 				DeleteAdjustForRTL(b, 1U);
@@ -255,7 +255,7 @@ using Gdiplus;
 
 	internal static unique_ptr* ConstructUniquePtr(unique_ptr* a)
 	{
-		*(int*)((void*)a) = 0;
+		*(int*)a = 0;
 		return a;
 	}
 
@@ -270,8 +270,8 @@ using Gdiplus;
 	/// </summary>
 	internal static void UniquePtrReset(unique_ptr* a, AdjustForRTL* _Ptr)
 	{
-		AdjustForRTL* b = *(AdjustForRTL**)((void*)a);
-		*(AdjustForRTL**)((void*)a) = _Ptr;
+		AdjustForRTL* b = *(AdjustForRTL**)a;
+		*(AdjustForRTL**)a = _Ptr;
 		if (b != null)
 		{
 			DeleteAdjustForRTL(b, 1U);
@@ -284,14 +284,14 @@ using Gdiplus;
 	/// </summary>
 	internal static AdjustForRTL* UniquePtrRelease(unique_ptr* a)
 	{
-		AdjustForRTL* b = *(AdjustForRTL**)((void*)a);
-		*(int*)((void*)a) = 0;
+		AdjustForRTL* b = *(AdjustForRTL**)a;
+		*(int*)a = 0;
 		return b;
 	}
 
 	internal static AdjustForRTL* UniquePtrGet(unique_ptr* a)
 	{
-		return *(AdjustForRTL**)((void*)a);
+		return *(AdjustForRTL**)a;
 	}
 
 	internal static void DefaultDeleteInvoke(default_delete* a, AdjustForRTL* _Ptr)
@@ -308,19 +308,19 @@ using Gdiplus;
 	/// </summary>
 	internal static void* DeleteAdjustForRTL(AdjustForRTL* a, uint A_0)
 	{
-		if (*(int*)((void*)a) != 0)
+		if (*(int*)a != 0)
 		{
 			Status b;
-			Gdiplus.Graphics* c = *(Gdiplus.Graphics**)((long)a + 4L);
+			Gdiplus.Graphics* c = *(Gdiplus.Graphics**)((byte*)a + 4);
 			b = GdipResetWorldTransform(*(GpGraphics**)c);
 			if (b != 0)
 			{
-				*(int*)((long)c + 4L) = (int)b;
+				*(int*)((byte*)c + 4) = (int)b;
 			}
 		}
 		if ((A_0 & 1U) != 0U)
 		{
-			delete((void*)a, 8U);
+			delete(a, 8U);
 		}
 		return a;
 	}
@@ -357,13 +357,13 @@ using Gdiplus;
 
 	internal static _Unique_ptr_base* ConstructUniquePtrBase(_Unique_ptr_base* a, AdjustForRTL* _Ptr)
 	{
-		*(AdjustForRTL**)((void*)a) = _Ptr;
+		*(AdjustForRTL**)a = _Ptr;
 		return a;
 	}
 
 	internal static unique_ptr* ConstructUniquePtr(unique_ptr* a, AdjustForRTL* _Ptr)
 	{
-		*(AdjustForRTL**)((void*)a) = _Ptr;
+		*(AdjustForRTL**)a = _Ptr;
 		return a;
 	}
 
@@ -379,7 +379,7 @@ using Gdiplus;
 
 	internal static _Compressed_pair_AdjustForRTL* ConstructUniquePtrPair(_Compressed_pair_AdjustForRTL* a, _Zero_then_variadic_args_t __unnamed000, AdjustForRTL** b)
 	{
-		*(int*)((void*)a) = *(int*)((void*)b);
+		*(int*)a = *(int*)b;
 		return a;
 	}
 
@@ -399,7 +399,7 @@ using Gdiplus;
 		GpImage* c;
 		if (image != null)
 		{
-			c = *(GpImage**)((long)image + 4L);
+			c = *(GpImage**)((byte*)image + 4);
 		}
 		else
 		{
@@ -407,11 +407,11 @@ using Gdiplus;
 		}
 		// A null image is passed on as a null native image, so GDI+ reports the error itself and
 		// does not fail here. A non-zero status is also kept as the Graphics object's last status.
-		b = GdipDrawImageRectI(*(GpGraphics**)((void*)a), c, x, y, width, height);
+		b = GdipDrawImageRectI(*(GpGraphics**)a, c, x, y, width, height);
 		Status g;
 		if (b != 0)
 		{
-			*(int*)((long)a + 4L) = (int)b;
+			*(int*)((byte*)a + 4) = (int)b;
 			g = b;
 		}
 		else
@@ -431,22 +431,22 @@ using Gdiplus;
 		int p;
 		Status g;
 		// The Rect is laid out as X, Y, Width, Height at offsets 0, 4, 8 and 12.
-		p = *(int*)((long)rect + 12L);
-		n = *(int*)((long)rect + 8L);
-		l = *(int*)((long)rect + 4L);
-		h = *(int*)((void*)rect);
+		p = *(int*)((byte*)rect + 12);
+		n = *(int*)((byte*)rect + 8);
+		l = *(int*)((byte*)rect + 4);
+		h = *(int*)rect;
 		if (image != null)
 		{
-			c = *(GpImage**)((long)image + 4L);
+			c = *(GpImage**)((byte*)image + 4);
 		}
 		else
 		{
 			c = null;
 		}
-		b = GdipDrawImageRectI(*(GpGraphics**)((void*)a), c, h, l, n, p);
+		b = GdipDrawImageRectI(*(GpGraphics**)a, c, h, l, n, p);
 		if (b != 0)
 		{
-			*(int*)((long)a + 4L) = (int)b;
+			*(int*)((byte*)a + 4) = (int)b;
 			g = b;
 		}
 		else
@@ -459,22 +459,22 @@ using Gdiplus;
 	internal static byte GetAlpha(Color* a)
 	{
 		// The byte at offset 3 of an ARGB value is alpha.
-		return *(byte*)((long)a + 3L);
+		return *(byte*)((byte*)a + 3);
 	}
 
 	internal static byte GetA(Color* a)
 	{
-		return *(byte*)((long)a + 3L);
+		return *(byte*)((byte*)a + 3);
 	}
 
 	internal static Status SetPixel(Bitmap* a, int x, int y, Color* color)
 	{
-		uint g = *(uint*)((void*)color);
-		var b = GdipBitmapSetPixel(*(GpBitmap**)((long)a + 4L), x, y, g);
+		uint g = *(uint*)color;
+		var b = GdipBitmapSetPixel(*(GpBitmap**)((byte*)a + 4), x, y, g);
 		Status c;
 		if (b != 0)
 		{
-			*(int*)((long)a + 8L) = (int)b;
+			*(int*)((byte*)a + 8) = (int)b;
 			c = b;
 		}
 		else
@@ -486,37 +486,37 @@ using Gdiplus;
 
 	internal static byte GetRed(Color* a)
 	{
-		return unchecked((byte)(*(short*)((long)a + 2L)));
+		return unchecked((byte)(*(short*)((byte*)a + 2)));
 	}
 
 	internal static byte GetGreen(Color* a)
 	{
-		return unchecked((byte)(*(int*)((void*)a) >> 8));
+		return unchecked((byte)(*(int*)a >> 8));
 	}
 
 	internal static byte GetBlue(Color* a)
 	{
-		return unchecked((byte)(*(int*)((void*)a)));
+		return unchecked((byte)(*(int*)a));
 	}
 
 	internal static byte GetR(Color* a)
 	{
-		return unchecked((byte)(*(short*)((long)a + 2L)));
+		return unchecked((byte)(*(short*)((byte*)a + 2)));
 	}
 
 	internal static byte GetG(Color* a)
 	{
-		return unchecked((byte)(*(int*)((void*)a) >> 8));
+		return unchecked((byte)(*(int*)a >> 8));
 	}
 
 	internal static byte GetB(Color* a)
 	{
-		return unchecked((byte)(*(int*)((void*)a)));
+		return unchecked((byte)(*(int*)a));
 	}
 
 	internal static uint ToCOLORREF(Color* a)
 	{
-		uint b = *(uint*)((void*)a);
+		uint b = *(uint*)a;
 		// Builds a COLORREF (0x00BBGGRR) from ARGB by swapping the red and blue bytes. For
 		// example, 0xFF112233 becomes 0x00332211.
 		return (((byte)(b >> 8) | (uint)((uint)(byte)b << 8)) << 8 | (byte)(b >> 16));
@@ -524,32 +524,32 @@ using Gdiplus;
 
 	internal static void SetColorValue(Color* a, uint argb)
 	{
-		*(int*)((void*)a) = (int)argb;
+		*(int*)a = (int)argb;
 	}
 
 	internal static Color* ConstructColor(Color* a)
 	{
-		*(int*)((void*)a) = -16777216;
+		*(int*)a = -16777216;
 		return a;
 	}
 
 	internal static HINSTANCE__* AfxGetInstanceHandle()
 	{
-		return *(HINSTANCE__**)((long)AfxGetModuleState() + 8L);
+		return *(HINSTANCE__**)((byte*)AfxGetModuleState() + 8);
 	}
 
 	internal static void SetNativeImage(Image* a, GpImage* nativeImage)
 	{
-		*(GpImage**)((long)a + 4L) = nativeImage;
+		*(GpImage**)((byte*)a + 4) = nativeImage;
 	}
 
 	internal static Status ResetTransform(Graphics* a)
 	{
-		var b = GdipResetWorldTransform(*(GpGraphics**)((void*)a));
+		var b = GdipResetWorldTransform(*(GpGraphics**)a);
 		Status c;
 		if (b != 0)
 		{
-			*(int*)((long)a + 4L) = (int)b;
+			*(int*)((byte*)a + 4) = (int)b;
 			c = b;
 		}
 		else
@@ -561,11 +561,11 @@ using Gdiplus;
 
 	internal static Status ScaleTransform(Graphics* a, float sx, float sy, MatrixOrder order)
 	{
-		var b = GdipScaleWorldTransform(*(GpGraphics**)((void*)a), sx, sy, order);
+		var b = GdipScaleWorldTransform(*(GpGraphics**)a, sx, sy, order);
 		Status c;
 		if (b != 0)
 		{
-			*(int*)((long)a + 4L) = (int)b;
+			*(int*)((byte*)a + 4) = (int)b;
 			c = b;
 		}
 		else
@@ -577,11 +577,11 @@ using Gdiplus;
 
 	internal static Status TranslateTransform(Graphics* a, float dx, float dy, MatrixOrder order)
 	{
-		var b = GdipTranslateWorldTransform(*(GpGraphics**)((void*)a), dx, dy, order);
+		var b = GdipTranslateWorldTransform(*(GpGraphics**)a, dx, dy, order);
 		Status c;
 		if (b != 0)
 		{
-			*(int*)((long)a + 4L) = (int)b;
+			*(int*)((byte*)a + 4) = (int)b;
 			c = b;
 		}
 		else
@@ -609,23 +609,23 @@ using Gdiplus;
 	{
 		int c;
 		c = CWndEnableWindow((CWnd*)a, bEnable);
-		CDC* pDC = CDCFromHandle(GetDC(*(HWND__**)((long)a + 32L)));
+		CDC* pDC = CDCFromHandle(GetDC(*(HWND__**)((byte*)a + 32)));
 		ButtonPaint(a, pDC);
-		ReleaseDC(*(HWND__**)((long)a + 32L), *(HDC__**)((long)pDC + 4L));
+		ReleaseDC(*(HWND__**)((byte*)a + 32), *(HDC__**)((byte*)pDC + 4));
 		return c;
 	}
 
 	internal static int ButtonOnMouseLeave(COneHPButton* a, uint wparam, int lparam)
 	{
-		*(int*)((long)a + 216L) = 0;
-		InvalidateRect(*(HWND__**)((long)a + 32L), null, 0);
+		*(int*)((byte*)a + 216) = 0;
+		InvalidateRect(*(HWND__**)((byte*)a + 32), null, 0);
 		return 0;
 	}
 
 	internal static uint ButtonOnGetDlgCode(COneHPButton* a)
 	{
 		int b;
-		if (*(int*)((long)a + 224L) == 0)
+		if (*(int*)((byte*)a + 224) == 0)
 		{
 			b = 32;
 		}
@@ -645,7 +645,7 @@ using Gdiplus;
 
 	internal static void Invalidate(CWnd* a, int bErase)
 	{
-		InvalidateRect(*(HWND__**)((long)a + 32L), null, bErase);
+		InvalidateRect(*(HWND__**)((byte*)a + 32), null, bErase);
 	}
 
 	/// <summary>
@@ -654,10 +654,10 @@ using Gdiplus;
 	/// </summary>
 	internal static void Inflate(Rect* a, int dx, int dy)
 	{
-        *(int*)((void*)a) -= dx;
-        *(int*)((long)a + 4L) -= dy;
-        *(int*)((long)a + 8L) += dx << 1;
-        *(int*)((long)a + 12L) += dy << 1;
+        *(int*)a -= dx;
+        *(int*)((byte*)a + 4) -= dy;
+        *(int*)((byte*)a + 8) += dx << 1;
+        *(int*)((byte*)a + 12) += dy << 1;
     }
 
 	internal static CWnd* CWndGetFocus()
@@ -667,86 +667,86 @@ using Gdiplus;
 
 	internal static RectF* ConstructRectF(RectF* a, float x, float y, float width, float height)
 	{
-		*(float*)((void*)a) = x;
-		*(float*)((long)a + 4L) = y;
-		*(float*)((long)a + 8L) = width;
-		*(float*)((long)a + 12L) = height;
+		*(float*)a = x;
+		*(float*)((byte*)a + 4) = y;
+		*(float*)((byte*)a + 8) = width;
+		*(float*)((byte*)a + 12) = height;
 		return a;
 	}
 
 	internal static PointF* ConstructPointF(PointF* a, float x, float y)
 	{
-		*(float*)((void*)a) = x;
-		*(float*)((long)a + 4L) = y;
+		*(float*)a = x;
+		*(float*)((byte*)a + 4) = y;
 		return a;
 	}
 
 	internal static void DestroyStringFormat(StringFormat* a)
 	{
-		GdipDeleteStringFormat(*(GpStringFormat**)((void*)a));
+		GdipDeleteStringFormat(*(GpStringFormat**)a);
 	}
 
 	internal static StringFormat* ConstructStringFormat(StringFormat* a, int formatFlags, ushort language)
 	{
-		*(int*)((void*)a) = 0;
-		*(int*)((long)a + 4L) = (int)GdipCreateStringFormat(formatFlags, language, (GpStringFormat**)a);
+		*(int*)a = 0;
+		*(int*)((byte*)a + 4) = (int)GdipCreateStringFormat(formatFlags, language, (GpStringFormat**)a);
 		return a;
 	}
 
 	internal static void DestroyFont(Font* a)
 	{
-		GdipDeleteFont(*(GpFont**)((void*)a));
+		GdipDeleteFont(*(GpFont**)a);
 	}
 
 	internal static void SetNativeFont(Font* a, GpFont* Font)
 	{
-		*(GpFont**)((void*)a) = Font;
+		*(GpFont**)a = Font;
 	}
 
 	internal static void DestroyFontFamily(FontFamily* a)
 	{
-		GdipDeleteFontFamily(*(GpFontFamily**)((void*)a));
+		GdipDeleteFontFamily(*(GpFontFamily**)a);
 	}
 
 	internal static FontFamily* ConstructFontFamily(FontFamily* a, char* name, FontCollection* fontCollection)
 	{
 		GpFontCollection* b;
-		*(int*)((void*)a) = 0;
+		*(int*)a = 0;
 		if (fontCollection != null)
 		{
-			b = *(GpFontCollection**)((long)fontCollection + 4L);
+			b = *(GpFontCollection**)((byte*)fontCollection + 4);
 		}
 		else
 		{
 			b = null;
 		}
-		*(int*)((long)a + 4L) = (int)GdipCreateFontFamilyFromName(name, b, (GpFontFamily**)a);
+		*(int*)((byte*)a + 4) = (int)GdipCreateFontFamilyFromName(name, b, (GpFontFamily**)a);
 		return a;
 	}
 
 	internal static int CWndReleaseDC(CWnd* a, CDC* pDC)
 	{
-		return ReleaseDC(*(HWND__**)((long)a + 32L), *(HDC__**)((long)pDC + 4L));
+		return ReleaseDC(*(HWND__**)((byte*)a + 32), *(HDC__**)((byte*)pDC + 4));
 	}
 
 	internal static CDC* CWndGetDC(CWnd* a)
 	{
-		return CDCFromHandle(GetDC(*(HWND__**)((long)a + 32L)));
+		return CDCFromHandle(GetDC(*(HWND__**)((byte*)a + 32)));
 	}
 
 	internal static int GetRight(Rect* a)
 	{
-        return *(int*)((long)a + 8L) + *(int*)((void*)a);
+        return *(int*)((byte*)a + 8) + *(int*)a;
     }
 
 	internal static int GetBottom(Rect* a)
 	{
-        return *(int*)((long)a + 12L) + *(int*)((long)a + 4L);
+        return *(int*)((byte*)a + 12) + *(int*)((byte*)a + 4);
     }
 
 	internal static Color* ConstructColor(Color* a, byte r, byte g, byte b)
 	{
-		*(int*)((void*)a) = ((((r | unchecked((int)0xFFFFFF00)) << 8) | g) << 8) | b;
+		*(int*)a = ((((r | unchecked((int)0xFFFFFF00)) << 8) | g) << 8) | b;
 		return a;
 	}
 
@@ -763,16 +763,16 @@ using Gdiplus;
 			GpImage* c;
 			if (image != null)
 			{
-				c = *(GpImage**)((long)image + 4L);
+				c = *(GpImage**)((byte*)image + 4);
 			}
 			else
 			{
 				c = null;
 			}
-			b = GdipDrawImagePointsI(*(GpGraphics**)((void*)a), c, destPoints, count);
+			b = GdipDrawImagePointsI(*(GpGraphics**)a, c, destPoints, count);
 			if (b != 0)
 			{
-				*(int*)((long)a + 4L) = (int)b;
+				*(int*)((byte*)a + 4) = (int)b;
 				g = b;
 			}
 			else
@@ -781,16 +781,16 @@ using Gdiplus;
 			}
 			return g;
 		}
-		*(int*)((long)a + 4L) = (int)Status.InvalidParameter;
+		*(int*)((byte*)a + 4) = (int)Status.InvalidParameter;
 		return Status.InvalidParameter;
 	}
 
 	internal static Rect* ConstructEmptyRect(Rect* a)
 	{
-        *(int*)((long)a + 12L) = 0;
-        *(int*)((long)a + 8L) = 0;
-        *(int*)((long)a + 4L) = 0;
-        *(int*)((void*)a) = 0;
+        *(int*)((byte*)a + 12) = 0;
+        *(int*)((byte*)a + 8) = 0;
+        *(int*)((byte*)a + 4) = 0;
+        *(int*)a = 0;
         return a;
     }
 
@@ -808,9 +808,9 @@ using Gdiplus;
 	{
 		int c;
 		c = CWndEnableWindow((CWnd*)a, bEnable);
-		CDC* pDC = CDCFromHandle(GetDC(*(HWND__**)((long)a + 32L)));
+		CDC* pDC = CDCFromHandle(GetDC(*(HWND__**)((byte*)a + 32)));
 		CheckBoxPaint(a, pDC);
-		ReleaseDC(*(HWND__**)((long)a + 32L), *(HDC__**)((long)pDC + 4L));
+		ReleaseDC(*(HWND__**)((byte*)a + 32), *(HDC__**)((byte*)pDC + 4));
 		return c;
 	}
 
@@ -819,7 +819,7 @@ using Gdiplus;
 		int c;
 		// 241 is BM_SETCHECK. Any non-zero nCheck, indeterminate included, is cached as a checked
 		// flag of 1 at offset 184, and CheckBoxOnGetCheck reads that flag.
-		SendMessageW(*(HWND__**)((long)a + 32L), 241u, (uint)nCheck, 0);
+		SendMessageW(*(HWND__**)((byte*)a + 32), 241u, (uint)nCheck, 0);
 		int b;
 		if (nCheck == 0)
 		{
@@ -830,35 +830,35 @@ using Gdiplus;
 			c = 1;
 		}
 		b = c;
-		*(sbyte*)((long)a + 184L) = (sbyte)b;
-		InvalidateRect(*(HWND__**)((long)a + 32L), null, 0);
+		*(sbyte*)((byte*)a + 184) = (sbyte)b;
+		InvalidateRect(*(HWND__**)((byte*)a + 32), null, 0);
 	}
 
 	internal static CRect* CheckBoxGetContentRect(COneHPCheckBox* a, CRect* b)
 	{
-        *(int*)((void*)b) = 0;
-        *(int*)((long)b + 4L) = 0;
-        *(int*)((long)b + 8L) = 0;
-        *(int*)((long)b + 12L) = 0;
+        *(int*)b = 0;
+        *(int*)((byte*)b + 4) = 0;
+        *(int*)((byte*)b + 8) = 0;
+        *(int*)((byte*)b + 12) = 0;
         
-        GetClientRect(*(HWND__**)((long)a + 32L), (tagRECT*)b);
-        *(int*)((void*)b) += -3;
+        GetClientRect(*(HWND__**)((byte*)a + 32), (tagRECT*)b);
+        *(int*)b += -3;
         InflateRect((tagRECT*)b, -2, -2);
-        if (IsWindowRTL(*(HWND__**)((long)a + 32L)))
+        if (IsWindowRTL(*(HWND__**)((byte*)a + 32)))
         {
             int c;
-            var g = *(int*)((void*)b);
+            var g = *(int*)b;
             c = g + 1;
-            *(int*)((long)b + 8L) += c - g;
-            *(int*)((void*)b) = c;
+            *(int*)((byte*)b + 8) += c - g;
+            *(int*)b = c;
         }
         return b;
     }
 
 	internal static int CheckBoxOnMouseLeave(COneHPCheckBox* a, uint wparam, int lparam)
 	{
-		*(int*)((long)a + 180L) = 0;
-		InvalidateRect(*(HWND__**)((long)a + 32L), null, 0);
+		*(int*)((byte*)a + 180) = 0;
+		InvalidateRect(*(HWND__**)((byte*)a + 32), null, 0);
 		return 0;
 	}
 
@@ -880,7 +880,7 @@ using Gdiplus;
 	internal static int CheckBoxOnGetCheck(COneHPCheckBox* a, uint wparam, int lparam)
 	{
 		sbyte b;
-		if (*(byte*)((long)a + 184L) == 0)
+		if (*(byte*)((byte*)a + 184) == 0)
 		{
 			b = 0;
 		}
@@ -893,27 +893,27 @@ using Gdiplus;
 
 	internal static int CRectWidth(CRect* a)
 	{
-        return *(int*)((long)a + 8L) - *(int*)((void*)a);
+        return *(int*)((byte*)a + 8) - *(int*)a;
     }
 
 	internal static void MoveToX(CRect* a, int x)
 	{
-        *(int*)((long)a + 8L) += x - *(int*)((void*)a);
-        *(int*)((void*)a) = x;
+        *(int*)((byte*)a + 8) += x - *(int*)a;
+        *(int*)a = x;
     }
 
 	internal static void CWndGetClientRect(CWnd* a, tagRECT* lpRect)
 	{
-		GetClientRect(*(HWND__**)((long)a + 32L), lpRect);
+		GetClientRect(*(HWND__**)((byte*)a + 32), lpRect);
 	}
 
 	internal static Status SetTextRenderingHint(Graphics* a, TextRenderingHint newMode)
 	{
-		var b = GdipSetTextRenderingHint(*(GpGraphics**)((void*)a), newMode);
+		var b = GdipSetTextRenderingHint(*(GpGraphics**)a, newMode);
 		Status c;
 		if (b != 0)
 		{
-			*(int*)((long)a + 4L) = (int)b;
+			*(int*)((byte*)a + 4) = (int)b;
 			c = b;
 		}
 		else
@@ -925,25 +925,25 @@ using Gdiplus;
 
 	internal static PointF* ConstructPointF(PointF* a)
 	{
-		*(float*)((long)a + 4L) = 0f;
-		*(float*)((void*)a) = 0f;
+		*(float*)((byte*)a + 4) = 0f;
+		*(float*)a = 0f;
 		return a;
 	}
 
 	internal static void Offset(Rect* a, int dx, int dy)
 	{
-		*(int*)((void*)a) += dx;
-		*(int*)((long)a + 4L) += dy;
+		*(int*)a += dx;
+		*(int*)((byte*)a + 4) += dy;
 	}
 
 	internal static void SetFromCOLORREF(Color* a, uint rgb)
 	{
-		*(int*)((void*)a) = (((((byte)rgb | unchecked((int)0xFFFFFF00)) << 8) | (byte)((uint)(ushort)rgb >> 8)) << 8) | (byte)(rgb >> 16);
+		*(int*)a = (((((byte)rgb | unchecked((int)0xFFFFFF00)) << 8) | (byte)((uint)(ushort)rgb >> 8)) << 8) | (byte)(rgb >> 16);
 	}
 
 	internal static void CDCDrawFocusRect(CDC* a, tagRECT* lpRect)
 	{
-		DrawFocusRect(*(HDC__**)((long)a + 4L), lpRect);
+		DrawFocusRect(*(HDC__**)((byte*)a + 4), lpRect);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -971,33 +971,33 @@ using Gdiplus;
 
 	internal static CRect* ComboBoxGetTextRect(COneHPComboBox* a, CRect* b)
 	{
-        *(int*)((void*)b) = 0;
-        *(int*)((long)b + 4L) = 0;
-        *(int*)((long)b + 8L) = 0;
-        *(int*)((long)b + 12L) = 0;
+        *(int*)b = 0;
+        *(int*)((byte*)b + 4) = 0;
+        *(int*)((byte*)b + 8) = 0;
+        *(int*)((byte*)b + 12) = 0;
 
-        GetClientRect(*(HWND__**)((long)a + 32L), (tagRECT*)b);
+        GetClientRect(*(HWND__**)((byte*)a + 32), (tagRECT*)b);
 
-        *(int*)((void*)b) += 2;
-        *(int*)((long)b + 4L) += 2;
-        *(int*)((long)b + 8L) += -32;
-        *(int*)((long)b + 12L) += -2;
+        *(int*)b += 2;
+        *(int*)((byte*)b + 4) += 2;
+        *(int*)((byte*)b + 8) += -32;
+        *(int*)((byte*)b + 12) += -2;
         return b;
     }
 
 	internal static CRect* ComboBoxGetArrowRect(COneHPComboBox* a, CRect* b)
 	{
-        *(int*)((void*)b) = 0;
-        *(int*)((long)b + 4L) = 0;
-        *(int*)((long)b + 8L) = 0;
-        *(int*)((long)b + 12L) = 0;
+        *(int*)b = 0;
+        *(int*)((byte*)b + 4) = 0;
+        *(int*)((byte*)b + 8) = 0;
+        *(int*)((byte*)b + 12) = 0;
 
-        GetClientRect(*(HWND__**)((long)a + 32L), (tagRECT*)b);
-        var u = *(int*)((long)b + 8L);
-        *(int*)((void*)b) = u - 31;
-        *(int*)((long)b + 4L) += 2;
-        *(int*)((long)b + 8L) = u - 2;
-        *(int*)((long)b + 12L) += -2;
+        GetClientRect(*(HWND__**)((byte*)a + 32), (tagRECT*)b);
+        var u = *(int*)((byte*)b + 8);
+        *(int*)b = u - 31;
+        *(int*)((byte*)b + 4) += 2;
+        *(int*)((byte*)b + 8) = u - 2;
+        *(int*)((byte*)b + 12) += -2;
         return b;
     }
 
@@ -1014,14 +1014,14 @@ using Gdiplus;
 
 	internal static int ComboBoxOnMouseLeave(COneHPComboBox* a, uint wparam, int lparam)
 	{
-		*(int*)((long)a + 148L) = 0;
-		InvalidateRect(*(HWND__**)((long)a + 32L), null, 0);
+		*(int*)((byte*)a + 148) = 0;
+		InvalidateRect(*(HWND__**)((byte*)a + 32), null, 0);
 		return 0;
 	}
 
 	internal static void ComboBoxMeasureItem(COneHPComboBox* a, tagMEASUREITEMSTRUCT* A_0)
 	{
-		*(int*)((long)A_0 + 16L) = 20;
+		*(int*)((byte*)A_0 + 16) = 20;
 	}
 
 	internal static CGdiObject* CDCSelectObject(CDC* a, CGdiObject* pObject)
@@ -1033,9 +1033,9 @@ using Gdiplus;
 		}
 		else
 		{
-			b = *(void**)((long)pObject + 4L);
+			b = *(void**)((byte*)pObject + 4);
 		}
-		return CDCSelectGdiObject(*(HDC__**)((long)a + 4L), b);
+		return CDCSelectGdiObject(*(HDC__**)((byte*)a + 4), b);
 	}
 
 	internal static int CDCBitBlt(CDC* a, int x, int y, int nWidth, int nHeight, CDC* pSrcDC, int xSrc, int ySrc, uint dwRop)
@@ -1047,14 +1047,14 @@ using Gdiplus;
 		}
 		else
 		{
-			b = *(HDC__**)((long)pSrcDC + 4L);
+			b = *(HDC__**)((byte*)pSrcDC + 4);
 		}
-		return BitBlt(*(HDC__**)((long)a + 4L), x, y, nWidth, nHeight, b, xSrc, ySrc, dwRop);
+		return BitBlt(*(HDC__**)((byte*)a + 4), x, y, nWidth, nHeight, b, xSrc, ySrc, dwRop);
 	}
 
 	internal static int CDCRectangle(CDC* a, tagRECT* lpRect)
 	{
-        return Rectangle(*(HDC__**)((long)a + 4L), *(int*)((void*)lpRect),*(int*) ((long)lpRect + 4L),*(int*) ((long)lpRect + 8L),*(int*) ((long)lpRect + 12L));
+        return Rectangle(*(HDC__**)((byte*)a + 4), *(int*)lpRect,*(int*) ((byte*)lpRect + 4),*(int*) ((byte*)lpRect + 8),*(int*) ((byte*)lpRect + 12));
     }
 
 	internal static tagRECT* CRectToRectPointer(CRect* a)
@@ -1064,12 +1064,12 @@ using Gdiplus;
 
 	internal static int ExtTextOut(CDC* a, int x, int y, uint nOptions, tagRECT* lpRect, CStringT_MFC* str, int* lpDxWidths)
 	{
-		return ExtTextOutW(*(HDC__**)((long)a + 4L), x, y, nOptions, lpRect, CSimpleStringTGetString((CSimpleStringT_MFC*)(str)),(uint) CSimpleStringTGetLength((CSimpleStringT_MFC*)(str)), lpDxWidths);
+		return ExtTextOutW(*(HDC__**)((byte*)a + 4), x, y, nOptions, lpRect, CSimpleStringTGetString((CSimpleStringT_MFC*)(str)),(uint) CSimpleStringTGetLength((CSimpleStringT_MFC*)(str)), lpDxWidths);
 	}
 
 	internal static int CDCPatBlt(CDC* a, int x, int y, int nWidth, int nHeight, uint dwRop)
 	{
-		return PatBlt(*(HDC__**)((long)a + 4L), x, y, nWidth, nHeight, dwRop);
+		return PatBlt(*(HDC__**)((byte*)a + 4), x, y, nWidth, nHeight, dwRop);
 	}
 
 	internal static int GetTextMetrics(HDC__* hdc, tagTEXTMETRICW* lptm)
@@ -1081,17 +1081,17 @@ using Gdiplus;
 	{
 		// The handle is read from offset 8 and not offset 4 as in the other CDC helpers. In MFC,
 		// offset 8 is the attribute DC, which is where text metrics come from.
-		return GetTextMetricsW(*(HDC__**)((long)a + 8L), lpMetrics);
+		return GetTextMetricsW(*(HDC__**)((byte*)a + 8), lpMetrics);
 	}
 
 	internal static int CDCGetAttribDCTextMetrics(CDC* a, tagTEXTMETRICW* lpMetrics)
 	{
-		return GetTextMetricsW(*(HDC__**)((long)a + 8L), lpMetrics);
+		return GetTextMetricsW(*(HDC__**)((byte*)a + 8), lpMetrics);
 	}
 
 	internal static int GetCurSel(CComboBox* a)
 	{
 		// 327 is CB_GETCURSEL, which returns -1 (CB_ERR) when no item is selected.
-		return SendMessageW(*(HWND__**)((long)a + 32L), 327u, 0u, 0);
+		return SendMessageW(*(HWND__**)((byte*)a + 32), 327u, 0u, 0);
 	}
 }
