@@ -405,7 +405,7 @@ internal partial class Module1
 
     internal static unsafe void ProgressDlgDoDataExchange(CProgressDlg* dialog, CDataExchange* pDX)
     {
-        DDX_Control(pDX, 1018, (CWnd*)((byte*)dialog + 296));
+        DDX_Control(pDX, IDC_PROGRESS, (CWnd*)((byte*)dialog + 296));
     }
 
     internal static unsafe AFX_MSGMAP* ProgressDlgGetMessageMap(CProgressDlg* aThis)
@@ -544,7 +544,7 @@ internal partial class Module1
             {
                 // The close command is posted rather than sent so this thread does not block on
                 // the dialog's thread; ProgressDlgDirectorWaitForThread then runs on the thread handle before it is closed.
-                PostMessageW(((HWND__*)dialogHandle), 273u, 4321000u, 0);
+                PostMessageW(((HWND__*)dialogHandle), WM_COMMAND, 4321000u, 0);
                 ProgressDlgDirectorWaitForThread(*(void**)director);
                 CloseHandle(*(void**)director);
                 *(UInt32*)((byte*)director) = 0;
@@ -567,7 +567,7 @@ internal partial class Module1
         {
             if (*(Byte*)((byte*)director + 16) == 0)
             {
-                SendMessageW(((HWND__*)dialogHandle), 273u, 4321001u, percent);
+                SendMessageW(((HWND__*)dialogHandle), WM_COMMAND, 4321001u, percent);
             }
         }
     }
@@ -583,7 +583,7 @@ internal partial class Module1
         {
             if (*(Byte*)((byte*)director + 16) == 0)
             {
-                PostMessageW(((HWND__*)dialogHandle), 273u, 4321003u, (enable ? 1 : 0));
+                PostMessageW(((HWND__*)dialogHandle), WM_COMMAND, 4321003u, (enable ? 1 : 0));
             }
         }
     }

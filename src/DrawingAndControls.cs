@@ -817,9 +817,9 @@ using Gdiplus;
 	internal static void CheckBoxSetCheck(COneHPCheckBox* a, int nCheck)
 	{
 		int c;
-		// 241 is BM_SETCHECK. Any non-zero nCheck, indeterminate included, is cached as a checked
+		// Any non-zero nCheck, indeterminate included, is cached as a checked
 		// flag of 1 at offset 184, and CheckBoxOnGetCheck reads that flag.
-		SendMessageW(*(HWND__**)((byte*)a + 32), 241u, (uint)nCheck, 0);
+		SendMessageW(*(HWND__**)((byte*)a + 32), BM_SETCHECK, (uint)nCheck, 0);
 		int b;
 		if (nCheck == 0)
 		{
