@@ -111,18 +111,9 @@ using Gdiplus;
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsShared(CStringData* a)
 	{
-		sbyte b;
 		// True when the int at offset 12 of the string data is above 1, which means the buffer is
 		// referenced more than once.
-		if (*(int*)((byte*)a + 12) > 1)
-		{
-			b = 1;
-		}
-		else
-		{
-			b = 0;
-		}
-		return unchecked((byte)b) != 0;
+		return *(int*)((byte*)a + 12) > 1;
 	}
 
 	internal static void* CStringDataData(CStringData* a)
@@ -191,18 +182,9 @@ using Gdiplus;
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsWindowRTL(HWND__* hwnd)
 	{
-		sbyte b;
 		// 4194304 is 0x00400000, the WS_EX_LAYOUTRTL bit of the extended style (index -20,
 		// GWL_EXSTYLE). A handle that is not a window always counts as left-to-right.
-		if (IsWindow(hwnd) != 0 && (int)(GetWindowLongW(hwnd, -20) & 4194304U) != 0)
-		{
-			b = 1;
-		}
-		else
-		{
-			b = 0;
-		}
-		return unchecked((byte)b) != 0;
+		return IsWindow(hwnd) != 0 && (GetWindowLongW(hwnd, -20) & 4194304U) != 0;
 	}
 
 	/// <summary>
@@ -879,16 +861,7 @@ using Gdiplus;
 
 	internal static int CheckBoxOnGetCheck(COneHPCheckBox* a, uint wparam, int lparam)
 	{
-		sbyte b;
-		if (*(byte*)((byte*)a + 184) == 0)
-		{
-			b = 0;
-		}
-		else
-		{
-			b = 1;
-		}
-		return unchecked((byte)b);
+		return *(byte*)((byte*)a + 184) == 0 ? 0 : 1;
 	}
 
 	internal static int CRectWidth(CRect* a)

@@ -4,7 +4,7 @@ using System.Threading;
 using HPCPlugin;
 using Xunit;
 
-/// <summary>Issue 6: the file list (a std::vector of FileList) and the strings (std::wstring, CString).</summary>
+/// <summary>The file list (a std::vector of FileList) and the strings (std::wstring, CString).</summary>
 public unsafe class FileListAndStringTests
 {
     /// <summary>Longer than std::wstring's 7-character buffer, so it lives on the heap.</summary>
