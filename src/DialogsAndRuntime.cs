@@ -696,7 +696,7 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Copy assignment: the source string is duplicated and the destination takes the new pointer.
+    /// Copy constructor: the source string is duplicated and the destination takes the new pointer.
     /// </summary>
     [System.Runtime.CompilerServices.SpecialName()]
     internal static unsafe ATL.CComBSTR* ConstructCComBSTRCopy(ATL.CComBSTR* destination, ATL.CComBSTR* source)
@@ -814,8 +814,8 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Move assignment: ownership of the handle passes to the destination and the source is left
-    /// null, so only one wrapper will close it.
+    /// Copy constructor that takes ownership: the handle passes to the destination and the source
+    /// is left null, so only one wrapper will close it.
     /// </summary>
     [System.Runtime.CompilerServices.SpecialName()]
     internal static unsafe ATL.CHandle* ConstructCHandleCopy(ATL.CHandle* destination, ATL.CHandle* h)
@@ -852,8 +852,9 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Move assignment for a registry key: the handle, access flags and transaction manager move
-    /// over and the source is emptied, so only the destination will close the key.
+    /// Copy constructor for a registry key that takes ownership: the handle, access flags and
+    /// transaction manager move over and the source is emptied, so only the destination will close
+    /// the key.
     /// </summary>
     [System.Runtime.CompilerServices.SpecialName()]
     internal static unsafe ATL.CRegKey* ConstructCRegKeyCopy(ATL.CRegKey* destination, ATL.CRegKey* key)
