@@ -706,9 +706,9 @@ internal partial class Module1
         *(Char**)destination = copy;
         // A null copy is only an error when the source was not null; copying a null string
         // correctly gives null without raising E_OUTOFMEMORY.
-        if ((*(void**)source == null ? 1 : 0) == 0)
+        if (*(void**)source != null)
         {
-            if ((copy == null ? 1 : 0) != 0)
+            if (copy == null)
             {
                 AtlThrowImpl(-2147024882);
             }
@@ -722,7 +722,7 @@ internal partial class Module1
         UInt32 text;
         text = *(UInt32*)source;
         // A null source yields null, never an empty allocated string.
-        if ((text == 0 ? 1 : 0) != 0)
+        if (text == 0)
         {
             return null;
         }
@@ -744,7 +744,7 @@ internal partial class Module1
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
     internal static unsafe Boolean CComBSTRIsNull(ATL.CComBSTR* text)
     {
-        return (*(void**)text == null ? 1 : 0) != 0;
+        return *(void**)text == null;
     }
 
     [System.Runtime.CompilerServices.SpecialName()]
@@ -976,7 +976,7 @@ internal partial class Module1
     internal static unsafe Gdiplus.Status GraphicsPathSetStatus(Gdiplus.GraphicsPath* aThis, Gdiplus.Status status)
     {
         Gdiplus.Status result;
-        if ((status == Gdiplus.Status.Ok ? 1 : 0) != 0)
+        if (status == Gdiplus.Status.Ok)
         {
             result = Gdiplus.Status.Ok;
         }
@@ -1094,7 +1094,7 @@ internal partial class Module1
         Byte* data;
         data = *(Byte**)source;
         *(Byte**)destination = data;
-        if ((data != null ? 1 : 0) != 0)
+        if (data != null)
         {
             InterlockedIncrement((Int32*)(data + 8));
         }
