@@ -468,32 +468,32 @@ using Gdiplus;
 
 	internal static byte GetRed(Color* a)
 	{
-		return unchecked((byte)(*(short*)((byte*)a + 2)));
+		return (byte)(*(short*)((byte*)a + 2));
 	}
 
 	internal static byte GetGreen(Color* a)
 	{
-		return unchecked((byte)(*(int*)a >> 8));
+		return (byte)(*(int*)a >> 8);
 	}
 
 	internal static byte GetBlue(Color* a)
 	{
-		return unchecked((byte)(*(int*)a));
+		return (byte)(*(int*)a);
 	}
 
 	internal static byte GetR(Color* a)
 	{
-		return unchecked((byte)(*(short*)((byte*)a + 2)));
+		return (byte)(*(short*)((byte*)a + 2));
 	}
 
 	internal static byte GetG(Color* a)
 	{
-		return unchecked((byte)(*(int*)a >> 8));
+		return (byte)(*(int*)a >> 8);
 	}
 
 	internal static byte GetB(Color* a)
 	{
-		return unchecked((byte)(*(int*)a));
+		return (byte)(*(int*)a);
 	}
 
 	internal static uint ToCOLORREF(Color* a)
@@ -798,21 +798,10 @@ using Gdiplus;
 
 	internal static void CheckBoxSetCheck(COneHPCheckBox* a, int nCheck)
 	{
-		int c;
 		// Any non-zero nCheck, indeterminate included, is cached as a checked
 		// flag of 1 at offset 184, and CheckBoxOnGetCheck reads that flag.
 		SendMessageW(*(HWND__**)((byte*)a + 32), BM_SETCHECK, (uint)nCheck, 0);
-		int b;
-		if (nCheck == 0)
-		{
-			c = 0;
-		}
-		else
-		{
-			c = 1;
-		}
-		b = c;
-		*(sbyte*)((byte*)a + 184) = (sbyte)b;
+		*(sbyte*)((byte*)a + 184) = (sbyte)(nCheck == 0 ? 0 : 1);
 		InvalidateRect(*(HWND__**)((byte*)a + 32), null, 0);
 	}
 
@@ -855,7 +844,7 @@ using Gdiplus;
 
 	internal static int CheckBoxOnSetCheck(COneHPCheckBox* a, uint wparam, int lparam)
 	{
-		CheckBoxSetCheck(a, unchecked((int)wparam));
+		CheckBoxSetCheck(a, (int)wparam);
 		return 0;
 	}
 
